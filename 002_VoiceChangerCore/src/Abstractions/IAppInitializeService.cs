@@ -1,0 +1,9 @@
+/*
+ * Single-method contract for running the app's initialization step.
+ */
+namespace VoiceChanger.Core.Abstractions;
+
+public interface IAppInitializeService
+{
+    void AppInitialize();
+}

@@ -1,0 +1,9 @@
+namespace VoiceChanger.Down
+{
+    public enum ExeDownloadPriority
+    {
+        High = 0,
+        Normal = 1,
+        Low = 2
+    }
+}

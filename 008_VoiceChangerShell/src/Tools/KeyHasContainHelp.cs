@@ -1,0 +1,12 @@
+/*
+ * Declares KeyHasContainHelp, a class with no members.
+ */
+using VoiceChanger.Core.Models;
+
+namespace VoiceChanger.Shell.Tools
+{
+    public class KeyHasContainHelp
+    {
+
+    }
+}
