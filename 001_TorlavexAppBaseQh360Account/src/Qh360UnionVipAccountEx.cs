@@ -7,7 +7,7 @@
  */
 using Torlavex.AppBase.Account;
 using Torlavex.AppBase.Hepers;
-using Torlavex.Common.TorlavexDev;
+using static Torlavex.Common.TorlavexDev;
 using Torlavex.Models.App;
 using Torlavex.Qh360Sdk;
 using Torlavex.Qh360Sdk.Models.UnionVip;

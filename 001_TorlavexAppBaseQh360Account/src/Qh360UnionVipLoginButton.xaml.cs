@@ -5,7 +5,7 @@
  * to screen coordinates and hands them to the extension method. TaskExtensions.Await lets
  * synchronous handlers start a task and route its outcome to callbacks.
  */
-using Torlavex.Common.TorlavexDev;
+using static Torlavex.Common.TorlavexDev;
 using Torlavex.Qh360Sdk;
 using Torlavex.Qh360Sdk.Models.UnionVip;
 using Torlavex.UI;

@@ -9,7 +9,6 @@ using Torlavex.AppBase.Common;
 using Torlavex.AppBase.Pay;
 using Torlavex.Common;
 using Torlavex.Models.App;
-using Torlavex.Models.Business;
 using Torlavex.Qh360Sdk;
 using Torlavex.Qh360Sdk.Models.UnionVip;
 using System;
