@@ -17,8 +17,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using VoiceChanger.Pay.Extended;
-using VoiceChanger.Pay.Models;
-using VoiceChanger.Pay.Pages;
 using VoiceChanger.Pay.Tools;
 
 namespace VoiceChanger.Pay.ViewModel

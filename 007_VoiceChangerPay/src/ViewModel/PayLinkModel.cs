@@ -6,7 +6,6 @@
 using System;
 using Torlavex.AppBase.Pay;
 using Torlavex.Models.App;
-using VoiceChanger.Pay.Models;
 
 namespace VoiceChanger.Pay.ViewModel
 {

@@ -17,13 +17,8 @@ using HandyControl.Controls;
 using Microsoft.Web.WebView2.Core;
 using Torlavex.Analysis.Models;
 using Torlavex.AppBase;
-using Torlavex.AppBase.Pay.CallBackData;
-using Torlavex.AppBase.Pay.Utility;
-using Torlavex.AppBase.Pay.WebSocket;
 using VoiceChanger.Common.Help;
-using VoiceChanger.Common.Service;
 using VoiceChanger.Pay.ViewModel;
-using VoiceChanger.Pay.ViewModel.Param;
 
 namespace VoiceChanger.Pay.View.CodeView
 {

@@ -9,7 +9,6 @@
 using System.Windows;
 using Microsoft.Web.WebView2.Core;
 using Torlavex.AppBase;
-using VoiceChanger.Pay.ViewModel.Param;
 using System;
 using System.IO;
 using Torlavex.Analysis.Models;
