@@ -11,7 +11,6 @@ using FMOD;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
 using Torlavex.AppBase;
-using Torlavex.TorlaVex.AppBase.Managers;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,10 +1,9 @@
-// Stand-in for WPF's PresentationCore, for test runs under Mono only (Mono ships no WPF): a model
-// that holds a field of a PresentationCore type (VoiceItem's KeyGesture) cannot load without an
-// assembly of that name. Copied beside the test assembly, never referenced when compiling; on
-// Windows the real assembly is used.
+// Stand-in for WPF's PresentationCore, which Mono does not have. It lets the helper process VoiceChanger.Down
+// load VoiceItem (its KeyGesture field) under Mono; it is only copied beside that exe and compiled against by
+// nothing. On Windows the real PresentationCore from the GAC is loaded instead.
 namespace System.Windows.Input
 {
-    public class KeyGesture
+    public partial class KeyGesture
     {
     }
 }

@@ -1,6 +1,6 @@
 /*
  * Same capture, crossfade and playback path as the CPU changer, but batches go through
- * OrderedCudaInferenceQueue and cover 250 ms, or five 50 ms segments. The execution provider comes
+ * OrderedInferenceQueue and cover 250 ms, or five 50 ms segments. The execution provider comes
  * from settings and the GPU index from the device service. DataAvailable feeds each chunk to the
  * queue, and a polling loop started in StartAsync takes finished tasks. PlayAudio fades each task
  * against the tail of the previous output and writes PCM to the main buffer, and with ear return
@@ -19,7 +19,6 @@ using VoiceChanger.Core.Configurations;
 using VoiceChanger.Core.Enums;
 using VoiceChanger.Core.Models;
 using VoiceChanger.Infrastructure.ML;
-using VoiceChanger.Infrastructure.Queues;
 using VoiceChanger.Infrastructure.Utils;
 using VoiceChanger.Infrastructure.Voice.AiModel;
 
@@ -46,7 +45,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiCuda
         private int _segLength; // 一段数据长度 samples
 
         private CancellationTokenSource _cts;
-        private OrderedCudaInferenceQueue _queue;
+        private OrderedInferenceQueue _queue;
         /// <summary>
         /// Full output of the last played batch; the part after its first _segPerBatchNum - 1
         /// segments fades into the next batch, and it is null before the first one.
@@ -183,7 +182,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiCuda
             // requested either way.
             var device = AppSettings.Instance.DeviceSettings.AiInferType == AiInferType.CUDA ? MLExecutionProvider.CUDA : MLExecutionProvider.CPU;
             int deviceIndex = _deviceService.GetNvidiaGpuIndex();
-            _queue = new OrderedCudaInferenceQueue(
+            _queue = new OrderedInferenceQueue(
                               path,
                               _modelSampleRate,
                               _segPerBatchNum,

@@ -18,7 +18,6 @@ using VoiceChanger.Core.Abstractions;
 using VoiceChanger.Core.Configurations;
 using VoiceChanger.Core.Models;
 using VoiceChanger.Infrastructure.ML;
-using VoiceChanger.Infrastructure.Queues;
 using VoiceChanger.Infrastructure.Utils;
 
 namespace VoiceChanger.Infrastructure.Voice.AiModel

@@ -71,7 +71,7 @@ namespace VoiceChanger.Infrastructure.Voice.Fmod
             {
                 // The monitoring chain uses the device requested with earReturn false, while the
                 // main chain used the current EarReturn value.
-                int virtualDevice = _deviceService.GetOutputDevice(true, earReturn: false);
+                int virtualDevice = _deviceService.GetOutputDevice(true, isEarReturn: false);
                 InitializeSystem("default2", "MainGroup2", item, virtualDevice, out system2, out channelGroup2, out channel2, out sound2);
             }
 

@@ -112,7 +112,7 @@ namespace VoiceChanger.Infrastructure.Voice.Original
         private void InitializeWave()
         {
             int inputDevice = _deviceService.GetInputDevice(false);
-            int outputDevice = _deviceService.GetOutputDevice(false, earReturn: AppSettings.Instance.VoiceSettings.EarReturn);
+            int outputDevice = _deviceService.GetOutputDevice(false, isEarReturn: AppSettings.Instance.VoiceSettings.EarReturn);
 
             // 输入格式
             _waveFormat = new WaveFormat(16000, 16, 1);
@@ -140,7 +140,7 @@ namespace VoiceChanger.Infrastructure.Voice.Original
             {
                 // This branch runs only when EarReturn is true, so this requests the device with
                 // earReturn false. The main output above was requested with earReturn true.
-                int outputDeviceLocal = _deviceService.GetOutputDevice(false, earReturn: !AppSettings.Instance.VoiceSettings.EarReturn);
+                int outputDeviceLocal = _deviceService.GetOutputDevice(false, isEarReturn: !AppSettings.Instance.VoiceSettings.EarReturn);
                 _secondaryBufferedWaveProvider = new BufferedWaveProvider(_waveFormat) { DiscardOnBufferOverflow = true };
                 _secondaryWaveOut = new WaveOutEvent { DeviceNumber = outputDeviceLocal };
                 _secondaryWaveOut.Init(_secondaryBufferedWaveProvider);
