@@ -42,7 +42,7 @@ namespace VoiceChanger.Down
                     ProgressPipeName,
                     PipeDirection.Out,
                     1,
-                    PipeTransmissionMode.Message,
+                    PipeTransmissionMode.Byte,
                     PipeOptions.Asynchronous);
 
                 server.WaitForConnection();
