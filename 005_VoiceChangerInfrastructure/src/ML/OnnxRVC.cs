@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using VoiceChanger.Core.Constants;
+using VoiceChanger.Infrastructure.Utils;
 
 namespace VoiceChanger.Infrastructure.ML
 {
@@ -47,7 +48,7 @@ namespace VoiceChanger.Infrastructure.ML
 
         public RvcInferData PrepareInferData(float[] audio, int sampleRate, int speakerId, int f0UpKey, float voicedThreshold, bool usePitch)
         {
-            var wav = Resample(audio, sampleRate, VecRate);
+            var wav = AudioHelper.Resample(audio, sampleRate, VecRate);
             float[] feats;
             int frames, channels;
             using (var results = _vec.Run(new[] { NamedOnnxValue.CreateFromTensor(_vec.InputNames[0], new DenseTensor<float>(wav, new[] { 1, 1, wav.Length })) }))
@@ -146,19 +147,6 @@ namespace VoiceChanger.Infrastructure.ML
                 if (r[lag] >= 0.85 * best && r[lag] >= r[lag - 1] && r[lag] >= r[lag + 1])
                     return (double)VecRate / lag;
             return 0;
-        }
-
-        private static float[] Resample(float[] x, int from, int to)
-        {
-            if (from == to) return x;
-            var y = new float[(int)((long)x.Length * to / from)];
-            for (int i = 0; i < y.Length; i++)
-            {
-                double p = (double)i * from / to;
-                int j = (int)p;
-                y[i] = j + 1 < x.Length ? (float)(x[j] + (x[j + 1] - x[j]) * (p - j)) : x[j];
-            }
-            return y;
         }
     }
 }

@@ -38,24 +38,24 @@ namespace VoiceChanger.Infrastructure.Utils
         }
 
         /// <summary>
-        /// Linear interpolation when the rates differ, then 16-bit little-endian PCM.
+        /// Resampled when the rates differ, then 16-bit little-endian PCM.
         /// </summary>
-        public static byte[] ConvertToPcm16Bytes(float[] samples, int fromRate, int toRate)
+        public static byte[] ConvertToPcm16Bytes(float[] samples, int fromRate, int toRate) => FloatToPcm(Resample(samples, fromRate, toRate));
+
+        /// <summary>
+        /// Linear interpolation from one sample rate to another; the same array when they match.
+        /// </summary>
+        public static float[] Resample(float[] x, int from, int to)
         {
-            if (fromRate != toRate && samples.Length > 0)
+            if (from == to || x.Length == 0) return x;
+            var y = new float[(int)((long)x.Length * to / from)];
+            for (int i = 0; i < y.Length; i++)
             {
-                var output = new float[(int)((long)samples.Length * toRate / fromRate)];
-                double step = (double)fromRate / toRate;
-                for (int i = 0; i < output.Length; i++)
-                {
-                    double pos = i * step;
-                    int k = (int)pos;
-                    float next = k + 1 < samples.Length ? samples[k + 1] : samples[k];
-                    output[i] = (float)(samples[k] + (next - samples[k]) * (pos - k));
-                }
-                samples = output;
+                double p = (double)i * from / to;
+                int j = (int)p;
+                y[i] = j + 1 < x.Length ? (float)(x[j] + (x[j + 1] - x[j]) * (p - j)) : x[j];
             }
-            return FloatToPcm(samples);
+            return y;
         }
 
         /// <summary>
