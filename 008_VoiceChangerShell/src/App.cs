@@ -40,7 +40,6 @@ using VoiceChanger.Core.Shortcut;
 using VoiceChanger.Infrastructure;
 using VoiceChanger.Infrastructure.AppConfig;
 using VoiceChanger.Pay;
-using VoiceChanger.Presentation.Base;
 using VoiceChanger.Shell.Help;
 using VoiceChanger.Shell.Manage;
 using VoiceChanger.Shell.Models;
@@ -160,6 +159,42 @@ namespace VoiceChanger.Shell
                 .WithFuncAndLazyWithoutRegistration()
                 .WithTrackingDisposableTransients()
                 .WithFactorySelector(DryIoc.Rules.SelectLastRegisteredFactory()); // 全局策略，应用于所有服务
+
+        /// <summary>
+        /// Shared services are singletons (one set of devices, one voice-changer chain, one hook);
+        /// pages and dialogs are registered by name with the view models they bind to.
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterInstance<IAppConfigProvider>(_appConfigProvider);
+            containerRegistry.RegisterInstance<ISteamAuthCacheService>(_steamAuthCacheService);
+            containerRegistry.RegisterInstance<ISteamPlatformService>(_steamPlatformService);
+            containerRegistry.RegisterInstance(GlobalKeyboardHookService.Instance);
+            containerRegistry.RegisterSingleton<IDeviceService, DeviceService>();
+            containerRegistry.RegisterSingleton<IRemoteConfigurationService, RemoteConfigService>();
+            containerRegistry.RegisterSingleton<ISteamWorkshopService, SteamWorkshopService>();
+            containerRegistry.RegisterSingleton<IOnnxFileService, OnnxFileService>();
+            containerRegistry.RegisterSingleton<IFolderService, FolderService>();
+            containerRegistry.RegisterSingleton<IAudioService, AudioService>();
+            containerRegistry.RegisterSingleton<IRecordService, RecordService>();
+            containerRegistry.RegisterSingleton<VoiceChangerManager>();
+
+            containerRegistry.RegisterForNavigation<RealTimeVoiceChangeView, RealTimeVoiceChangeViewModel>();
+            containerRegistry.RegisterForNavigation<SoundLibraryView, SoundLibraryViewModel>();
+            containerRegistry.RegisterForNavigation<RecordingVoiceChangeView, RecordingVoiceChangeViewModel>();
+            containerRegistry.RegisterForNavigation<FileVoiceChangeView, FileVoiceChangeViewModel>();
+            containerRegistry.RegisterForNavigation<UserGuideView, UserGuideViewModel>();
+            containerRegistry.RegisterForNavigation<SettingsView, SettingsViewModel>();
+            containerRegistry.RegisterForNavigation<VoiceChangerView, VoiceChangerViewModel>();
+            containerRegistry.RegisterForNavigation<EmptyView>();
+            containerRegistry.RegisterForNavigation<GuideContentView, GuideContentViewModel>();
+
+            containerRegistry.RegisterDialog<Views.Dialog.QuestionnaireView, ViewModels.Dialog.QuestionnaireViewModel>();
+            containerRegistry.RegisterDialog<DevicePresetView, ViewModels.Dialog.DevicePresetViewModel>();
+            containerRegistry.RegisterDialog<DeviceSettingTipsView, ViewModels.Dialog.DeviceSettingTipsViewModel>();
+            containerRegistry.RegisterDialog<InstallCoreView, ViewModels.Dialog.InstallCoreViewModel>();
+            containerRegistry.RegisterDialog<MessageTipsView, ViewModels.Dialog.MessageTipsViewModel>();
+        }
 
         /// <summary>
         /// Reads the saved culture name from the registry; a non-empty value sets UICulture_Name
@@ -486,7 +521,7 @@ namespace VoiceChanger.Shell
                         await TorlavexInitializer.MainWindowLoadedAsync();
                         // The download client is set up before the language, config, picture,
                         // model and music downloads that follow.
-                        OssDownloadManager.Instance.InitializeClient(VoiceOssHelp.Endpoint, "YOUR_OSS_ACCESS_KEY_ID", VoiceOssHelp.BucketName);
+                        Down.OssExeDownloadManager.Instance.InitializeClient(VoiceOssHelp.Endpoint, "YOUR_OSS_ACCESS_KEY_ID", VoiceOssHelp.BucketName);
 
                         await DownLaodHelp.DownLangConfig();
                         await ConfigDownHelp.DownConfigInit();
@@ -541,7 +576,7 @@ namespace VoiceChanger.Shell
                 }
 
                 await TorlavexInitializer.MainWindowLoadedAsync();
-                OssDownloadManager.Instance.InitializeClient(VoiceOssHelp.Endpoint, "YOUR_OSS_ACCESS_KEY_ID", VoiceOssHelp.BucketName);
+                Down.OssExeDownloadManager.Instance.InitializeClient(VoiceOssHelp.Endpoint, "YOUR_OSS_ACCESS_KEY_ID", VoiceOssHelp.BucketName);
                 await DownLaodHelp.DownLangConfig();
                 await ConfigDownHelp.DownConfigInit();
                 // Progress then goes to 40, waits one second and goes to 50, whatever the

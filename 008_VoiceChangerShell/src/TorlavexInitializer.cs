@@ -82,7 +82,7 @@ public class TorlavexInitializer
         AppManager.Current.Payment.AutoQueryQrcodePayState();
 
         //默认关闭支付相关的分析
-        PayAnalysisEx.DisabledClientPayAnalysis(AppManager.Current);
+        Torlavex.AppBase.Common.PayAnalysisEx.DisabledClientPayAnalysis(AppManager.Current);
     }
 
     /// <summary>

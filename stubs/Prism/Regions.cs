@@ -63,12 +63,33 @@ namespace Prism.Mvvm
             lock (_map) return _map.TryGetValue(viewType, out var t) ? t : null;
         }
 
-        /// <summary>Gives a view without a DataContext its registered view model from the container.</summary>
+        /// <summary>
+        /// The registered view model type, else by convention: "X.Views.FooView" -> "X.ViewModels.FooViewModel"
+        /// in the view's assembly.
+        /// </summary>
+        public static Type FindViewModelType(Type viewType) => GetViewModelType(viewType) ?? viewType.Assembly.GetType(
+            viewType.FullName.Replace(".Views.", ".ViewModels.") + (viewType.Name.EndsWith("View") ? "Model" : "ViewModel"));
+
+        /// <summary>Gives a view without a DataContext its view model from the container.</summary>
         public static void AutowireViewModel(object view, IContainerProvider container)
         {
-            if (view is FrameworkElement fe && fe.DataContext == null && GetViewModelType(view.GetType()) is Type vm)
+            if (view is FrameworkElement fe && fe.DataContext == null && FindViewModelType(view.GetType()) is Type vm)
                 fe.DataContext = container.Resolve(vm);
         }
+    }
+
+    /// <summary>prism:ViewModelLocator.AutoWireViewModel="True" sets the view's DataContext from the container.</summary>
+    public static partial class ViewModelLocator
+    {
+        public static readonly DependencyProperty AutoWireViewModelProperty = DependencyProperty.RegisterAttached(
+            "AutoWireViewModel", typeof(bool?), typeof(ViewModelLocator), new PropertyMetadata(null, (d, e) =>
+            {
+                if (e.NewValue is true && !System.ComponentModel.DesignerProperties.GetIsInDesignMode(d))
+                    ViewModelLocationProvider.AutowireViewModel(d, ContainerLocator.Container);
+            }));
+
+        public static bool? GetAutoWireViewModel(DependencyObject obj) => (bool?)obj.GetValue(AutoWireViewModelProperty);
+        public static void SetAutoWireViewModel(DependencyObject obj, bool? value) => obj.SetValue(AutoWireViewModelProperty, value);
     }
 }
 

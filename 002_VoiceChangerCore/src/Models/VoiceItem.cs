@@ -62,7 +62,7 @@ public partial class VoiceItem : ViewModelBase
 
     public string Grouptitleid { get; set; }
 
-    public DownStatue DownStatue { get; set; } = DownStatue.Default;
+    public DownStatue DownStatue { get; set; } = DownStatue.Normal;
 
 
     [ObservableProperty] private bool _isFreeActive = false;

@@ -16,7 +16,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using Torlavex.Analysis.Handler;
 using VoiceChanger.AnalysisReport;
 using VoiceChanger.Common.Help;
 using VoiceChanger.Core.Configurations;
@@ -333,11 +332,11 @@ public static class ConfigDownHelp
                     // raises BaseOnnxProgressAction without posting again.
                     Application.Current.Dispatcher.BeginInvoke(() =>
                     {
-                        var archiveFile = new SevenZipWarpper.ArchiveFile { FilePath = TempPath };
+                        var archiveFile = new Zip.SevenZipWarpper.ArchiveFile { FilePath = TempPath };
 
                         AnalysisReportHelper.SendDownFileCustomEvent(ConsTrans.File_Compass_event, "AiModel", ConsTrans.event_state_begin, ConsTrans.OnnxFileName);
 
-                        SevenZipWarpper.SevenZip.TryDecompress(archiveFile, extractPath, null, null, null, (issuccecc) =>
+                        Zip.SevenZipWarpper.SevenZip.TryDecompress(archiveFile, extractPath, null, null, null, (issuccecc) =>
                         {
                             if (issuccecc == true)
                             {

@@ -6,8 +6,6 @@
  * static _mainWindow, so whichever runs first creates it.
  */
 using VoiceChanger.Shell.Views;
-using VoiceChanger.Shell.Views.HomeViews;
-using VoiceChanger.Shell.Views.HomeViews.CombinationVoice;
 using System.Windows;
 using System.Windows.Threading;
 using VoiceChanger.Core;

@@ -15,11 +15,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using VoiceChanger.Common.Help;
-using VoiceChanger.Core.Head;
-using VoiceChanger.Core.Infrastructure.Tool;
 using VoiceChanger.Core.Models;
 using VoiceChanger.Infrastructure.Utils;
-using VoiceChanger.Shell.View.VoiceControlMenu.Models;
 
 namespace VoiceChanger.Shell.Tools
 {

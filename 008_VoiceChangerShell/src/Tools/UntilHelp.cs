@@ -3,15 +3,8 @@
  * for audio.
  */
 using System.Collections.Generic;
-using Torlavex.AppBase.Dialogs.Abstraction;
-using Torlavex.AppBase.Toast;
-using Torlavex.Models.Models;
-using Torlavex.UI.Abstract;
 using Prism.Events;
 using VoiceChanger.Core;
-using VoiceChanger.Core.Drivers;
-using VoiceChanger.Infrastructure.BaseAPI;
-using VoiceChanger.Infrastructure.Events;
 
 namespace VoiceChanger.Shell.Tools
 {

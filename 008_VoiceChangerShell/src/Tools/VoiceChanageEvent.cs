@@ -4,9 +4,7 @@
  */
 using System.Collections.Generic;
 using Prism.Events;
-using VoiceChanger.Core.AIChangeVoice;
 using VoiceChanger.Core.Models;
-using VoiceChanger.Infrastructure.Events;
 
 namespace VoiceChanger.Shell.Tools;
 

@@ -92,8 +92,8 @@ namespace VoiceChanger.Shell.ViewModels
             body.reasons = Suggest;
             body.phoneNo = Contact;
             LantanexRequestBaseModel cb = new LantanexRequestBaseModel();
-            FeedBackModel lantanexRequest = cb.InitRequestModel<FeedBackModel>(body);
-            RestRequest rr = new RestRequest("/win/api/complaints/saveComplaints", Method.POST, DataFormat.Json);
+            FeedBackModel lantanexRequest = cb.InitRequestModel(body);
+            RestRequest rr = new RestRequest("/win/api/complaints/saveComplaints", Method.POST, RestSharp.DataFormat.Json);
             rr.AddJsonBody(lantanexRequest);
             var response = restClient.Post<LantanexWrapPrivilegeJsonModel>(rr);
             if (UserAccountHelper.IsResultOK<LantanexWrapPrivilegeJsonModel>(response))

@@ -11,7 +11,6 @@ using VoiceChanger.Core.Abstractions;
 using VoiceChanger.Shell.ViewModels.Dialog;
 using VoiceChanger.Shell.Views.Dialog;
 using System.Threading.Tasks;
-using Torlavex.Analysister.Mode;
 using Steamworks.Ugc;
 using System;
 using System.Collections.Generic;

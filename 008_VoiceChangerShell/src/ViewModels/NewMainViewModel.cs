@@ -14,11 +14,9 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Torlavex.AppBase;
 using System.Windows.Shell;
-using VoiceChanger.Pay.ViewModels;
 using VoiceChanger.Common.Help;
 using Torlavex.AppBase.Account;
 using Torlavex.AppBase.Pay;
-using Torlavex.Models.Pay;
 using Prism.Events;
 using Prism.Regions;
 using Prism.Services;
@@ -29,11 +27,8 @@ using VoiceChanger.Core.Abstractions;
 using VoiceChanger.Core.Configurations;
 using VoiceChanger.Core.Enums;
 using VoiceChanger.Core.Primitives;
-using VoiceChanger.GuiResources.Controls;
-using VoiceChanger.Infrastructure.Component;
 using VoiceChanger.Infrastructure.Utils;
 using VoiceChanger.Pay.Tools;
-using VoiceChanger.Shell.Events;
 using VoiceChanger.Shell.Help;
 using VoiceChanger.Shell.Manage;
 using VoiceChanger.Shell.Views;
@@ -293,7 +288,7 @@ namespace VoiceChanger.Shell.ViewModels
                         {
                             return;
                         }
-                        AppSettings.Instance.DeviceSettings.AiInferType = AiInferType.Gpu;
+                        AppSettings.Instance.DeviceSettings.AiInferType = AiInferType.CUDA;
                     });
                     //保存是否已经提醒使用GPU提示过
                     AppManager.Current.DataManager.LocalStore.TrySet<bool>("hasReminderSetup", true);

@@ -40,24 +40,16 @@ using VoiceChanger.Core.Enums;
 using VoiceChanger.Core.Events;
 using VoiceChanger.Core.Extensions;
 using VoiceChanger.Core.Models;
-using VoiceChanger.Core.Models.SideBarMenus;
 using VoiceChanger.Core.Shortcut;
 using VoiceChanger.GuiResources.Enum;
-using VoiceChanger.Infrastructure.Helpers;
 using VoiceChanger.Infrastructure.Manager;
-using VoiceChanger.Shell.Converter.Infrastructure;
 using VoiceChanger.Shell.Help;
-using VoiceChanger.Shell.Help.Account;
-using VoiceChanger.Shell.Services;
 using VoiceChanger.Shell.Tools;
 using VoiceChanger.Shell.ViewModels.Dialog;
-using VoiceChanger.Shell.ViewModels.SidebarMenu;
 using VoiceChanger.Shell.Views;
 using VoiceChanger.Shell.Views.Dialog;
-using static VoiceChanger.Core.Models.WebSocketViewModels;
 using static VoiceChanger.Shell.Tools.ConfigDownHelp;
 using static VoiceChanger.Shell.Tools.FavourtyHelp;
-using static VoiceChanger.Shell.Tools.OperateXmLHelp;
 using static VoiceChanger.Shell.Tools.PathUtils;
 using static VoiceChanger.Shell.Tools.RealsTimesHelp;
 using static VoiceChanger.Shell.Tools.SearcHelp;
@@ -797,7 +789,6 @@ namespace VoiceChanger.Shell.ViewModels
             AnalysisReportHelper.SendVoiceSelectEvent("Voice_Select", selectedItem.VoiceType.ToString(), selectedItem.Id, ConsTrans.event_state_succ);
         }
 
-        public VoiceItem CurrentSeleItem;
         private void ToggleComplated(ToggleVoiceArgs item)
         {
             // Both results clear the progress marker on the UI thread. A failure then falls back

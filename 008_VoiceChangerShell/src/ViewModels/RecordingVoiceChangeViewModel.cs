@@ -11,7 +11,6 @@
 namespace VoiceChanger.Shell.ViewModels
 {
     using Torlavex.Analysis.Models;
-    using Torlavex.Common.Models;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -315,7 +314,7 @@ namespace VoiceChanger.Shell.ViewModels
                     // same path.
                     CurrentFile = fullPath;
 
-                    _recordService.Start(CurrentFile, _deviceService.GetInputDevice());
+                    _recordService.Start(CurrentFile, _deviceService.GetInputDevice(false));
 
                     // The flags change only after Start returns; if it throws, the catch leaves
                     // IsRecording false and the file panel as it was.
@@ -366,7 +365,7 @@ namespace VoiceChanger.Shell.ViewModels
             {
                 // The file and output device are passed on every play, with loopback devices
                 // excluded from the output choice.
-                _audioService.Play(CurrentFile, _deviceService.GetOutputDevice(ignoreLoopback: true));
+                _audioService.Play(CurrentFile, _deviceService.GetOutputDevice(false, isEarReturn: true));
                 AudioPlaying = true;
             }
             // All work here is synchronous, so an already completed task is returned.

@@ -181,7 +181,7 @@ namespace VoiceChanger.Shell.ViewModels
             // GPU state is read from DeviceSettings here, so the toggle reflects the saved
             // inference type each time the page loads.
             HasNvidiaGpu = _deviceService.HasNvidiaGpu();
-            EnableGpu = DeviceSettings.AiInferType == AiInferType.NGpu;
+            EnableGpu = DeviceSettings.AiInferType == AiInferType.CUDA;
 
             await LoadDevices();
             LoadNoises();
@@ -292,7 +292,7 @@ namespace VoiceChanger.Shell.ViewModels
                 });
                 return;
             }
-            DeviceSettings.AiInferType = AiInferType.NGpu;
+            DeviceSettings.AiInferType = AiInferType.CUDA;
         }
         #endregion
 

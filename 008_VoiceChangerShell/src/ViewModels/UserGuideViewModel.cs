@@ -50,7 +50,7 @@ namespace VoiceChanger.Shell.ViewModels
                 Icon = "pack://application:,,,/VoiceChanger.Shell;component/Images/guide/ic_voice.png",
                 SeleIcon = "pack://application:,,,/VoiceChanger.Shell;component/Images/guide/ic_voice-1.png",
                 CommandParameter = "GuideContentView",
-                GuideType = GuideTypeEnum.pv
+                GuideType = GuideTypeEnum.Real
             });
 
             ToolbarMenus.Add(new MenuItemViewModel
@@ -59,7 +59,7 @@ namespace VoiceChanger.Shell.ViewModels
                 Icon = "pack://application:,,,/VoiceChanger.Shell;component/Images/guide/ic_windows.png",
                 SeleIcon = "pack://application:,,,/VoiceChanger.Shell;component/Images/guide/ic_windows-1.png",
                 CommandParameter = "GuideContentView",
-                GuideType = GuideTypeEnum.obs
+                GuideType = GuideTypeEnum.Windows
             });
         }
 
@@ -95,7 +95,7 @@ namespace VoiceChanger.Shell.ViewModels
             SetMenuActive(obj, () => ToolbarMenus.FirstOrDefault(x => x.IsActive));
 
             NavigationParameters parameters = new NavigationParameters();
-            // The enum name, for example "pv" or "obs", is the value the content view receives.
+            // The enum name, for example "Real" or "Windows", is the value the content view receives.
             parameters.Add("DataKey", obj.GuideType.ToString());
 
             // Navigation is requested even when the entry was already active, because

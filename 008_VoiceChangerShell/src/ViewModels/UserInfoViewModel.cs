@@ -6,7 +6,6 @@
 using Torlavex.AppBase;
 using Torlavex.Models.App;
 using Torlavex.UI.Mvvm;
-using Torlavex.UI.Notifications;
 using System;
 using System.Windows;
 using System.Windows.Controls;

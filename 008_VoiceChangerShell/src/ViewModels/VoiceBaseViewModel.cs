@@ -149,10 +149,10 @@ namespace VoiceChanger.Shell.ViewModels
         #region 构造方法
 
         /// <summary>
-        /// Protected, so only derived screens can construct this; it just stores the injected
-        /// services.
+        /// Public, so App's hotkey handler can resolve it from the container; it just stores the
+        /// injected services.
         /// </summary>
-        protected VoiceBaseViewModel(IEventAggregator eventAggregator, GlobalKeyboardHookService hookService, IAppConfigProvider appConfigProvider)
+        public VoiceBaseViewModel(IEventAggregator eventAggregator, GlobalKeyboardHookService hookService, IAppConfigProvider appConfigProvider)
         {
             _eventAggregator = eventAggregator;
             _hookService = hookService;
@@ -512,7 +512,7 @@ namespace VoiceChanger.Shell.ViewModels
                     // Captured by the progress closure and shared by every callback of this one
                     // download; it only grows.
                     int counts = 0;
-                    OssDownloadManager.Instance.EnqueueDownload(ossKey_result, localFilePath, DownloadPriority.Normal, (progress) =>
+                    Down.OssExeDownloadManager.Instance.EnqueueDownload(ossKey_result, localFilePath, Down.ExeDownloadPriority.Normal, (progress) =>
                     {
                         selectedItem.DownStatue = DownStatue.Downloading;
                         var CurrentPro = progress.Progress;

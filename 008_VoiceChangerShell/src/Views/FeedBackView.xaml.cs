@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using VoiceChanger.Shell.Manage;
 using VoiceChanger.Shell.ViewModels;
-using VoiceChanger.Shell.Views.SideBar;
 
 namespace VoiceChanger.Shell.Views;
 public partial class FeedBackView : Window

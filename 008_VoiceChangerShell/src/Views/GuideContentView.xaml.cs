@@ -5,7 +5,6 @@
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Diagnostics;
-using Torlavex.Common.ViewBase;
 using System.Collections.Generic;
 using System.Linq;
 using AnalysisReport;

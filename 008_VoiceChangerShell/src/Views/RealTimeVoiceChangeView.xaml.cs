@@ -11,12 +11,8 @@ using System.Windows;
 using System.Windows.Controls;
 using VoiceChanger.Shell.Enums;
 using VoiceChanger.Shell.Models;
-using VoiceChanger.Shell.Messages;
 using VoiceChanger.Core.Models;
-using VoiceChanger.Core.Services;
-using VoiceChanger.Shell.Events;
 using VoiceChanger.Shell.ViewModels;
-using VoiceChanger.Workshop.Models;
 using VoiceChanger.Common.Help;
 using Torlavex.AppBase;
 

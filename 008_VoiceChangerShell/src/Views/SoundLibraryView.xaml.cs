@@ -8,12 +8,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using Prism.Events;
-using VoiceChanger.Shell.Events;
 using VoiceChanger.Shell.Models;
 using VoiceChanger.Core.Models;
-using VoiceChanger.Core.Services;
 using VoiceChanger.Shell.ViewModels;
-using VoiceChanger.Shell.Resources;
 using Torlavex.AppBase;
 using VoiceChanger.Common;
 

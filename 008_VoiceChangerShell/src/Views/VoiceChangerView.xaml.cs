@@ -5,11 +5,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using Prism.Events;
-using VoiceChanger.Shell.Dtos;
 using VoiceChanger.Shell.Enums;
-using VoiceChanger.Shell.Events;
 using VoiceChanger.Shell.Models;
-using VoiceChanger.Shell.Helpers;
 using VoiceChanger.Shell.ViewModels;
 
 namespace VoiceChanger.Shell.Views;

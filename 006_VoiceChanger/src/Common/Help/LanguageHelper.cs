@@ -43,13 +43,13 @@ namespace VoiceChanger.Common.Help
         }
 
         /// <summary>
-        /// Reads a JSON file into T; a missing or unreadable file gives default(T).
+        /// Reads an EncryptHelp-encrypted JSON file into T; a missing or unreadable file gives default(T).
         /// </summary>
         public static T FileExcelParseData<T>(string path)
         {
             try
             {
-                return JsonConvert.DeserializeObject<T>(File.ReadAllText(path));
+                return JsonConvert.DeserializeObject<T>(EncryptHelp.Decrypt(File.ReadAllText(path)));
             }
             catch (Exception)
             {

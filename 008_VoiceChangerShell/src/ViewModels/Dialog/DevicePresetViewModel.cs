@@ -8,7 +8,6 @@
  */
 using CommunityToolkit.Mvvm.Input;
 using NAudio.CoreAudioApi;
-using Torlavex.AppBase.Utils;
 using VoiceChanger.Core.Abstractions;
 using VoiceChanger.Core.Configurations;
 using VoiceChanger.Core.Events;

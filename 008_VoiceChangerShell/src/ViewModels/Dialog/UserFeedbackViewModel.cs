@@ -16,7 +16,7 @@ using VoiceChanger.Core.Primitives;
 
 namespace VoiceChanger.Shell.ViewModels.Dialog
 {
-    public class UserFeedbackViewModel : ViewModelBase, IDialogAware
+    public partial class UserFeedbackViewModel : ViewModelBase, IDialogAware
     {
         private readonly IDialogService _dialogService;
         private readonly ISteamPlatformService _steam;

@@ -13,7 +13,7 @@ using VoiceChanger.Infrastructure.Utils;
 
 namespace VoiceChanger.Shell.ViewModels.Dialog
 {
-    public class VirtualCardViewModel : ViewModelBase, IDialogAware
+    public partial class VirtualCardViewModel : ViewModelBase, IDialogAware
     {
         public bool CanCloseDialog() => true;
 

@@ -1,0 +1,95 @@
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using VoiceChanger.Common.Help;
+using VoiceChanger.Core.Models;
+using VoiceChanger.Shell.Tools;
+using VoiceChanger.Shell.ViewModels;
+using Xunit;
+
+namespace VoiceChanger.Tests.Shell
+{
+    public class CatalogueTests
+    {
+        private static readonly string[] CacheFiles =
+        {
+            PathUtils.CreatUserFilePath(ConsTrans.Free_ActiveName, ConsTrans.VoiceDirctName),
+            PathUtils.CreatUserFilePath(ConsTrans.VoiceFileName, ConsTrans.VoiceDirctName),
+            PathUtils.CreatUserFilePath(ConsTrans.SoundAIFileName, ConsTrans.VoiceDirctName),
+            PathUtils.CreatUserFilePath(ConsTrans.Real_langName, ConsTrans.VoiceDirctName),
+            PathUtils.CreatUserFilePath(ConsTrans.Sound_langName, ConsTrans.VoiceDirctName),
+            PathUtils.CreatUserFilePath(ConsTrans.Version_Name, ConsTrans.VersionDirctName),
+        };
+
+        [Fact]
+        public void CataloguesAreDownloadedCachedAndParsedIntoItems()
+        {
+            ShellTestEnv.UseOss();
+            var old = (LanguageHelper.LangCode, LanguageHelper.IsNeedUpLoad, LanguageHelper.Real_langItems, LanguageHelper.Sound_langItems);
+            var oldLists = (ConfigDownHelp.VoiceItems, ConfigDownHelp.SoundItems, ConfigDownHelp.LimitActiveList, ConfigDownHelp.FreeActiveItems);
+            var favourites = FavourtyHelp.VoiceLocalDownloadPath;
+            ShellTestEnv.WithContainer(() =>
+            {
+                try
+                {
+                    foreach (var f in CacheFiles) File.Delete(f);
+                    LanguageHelper.LangCode = "zh";
+                    FavourtyHelp.VoiceLocalDownloadPath = ShellTestEnv.TempFile("fav-none.bin");
+                    DownLaodHelp.DownLangConfig().GetAwaiter().GetResult();
+                    Assert.True(LanguageHelper.IsNeedUpLoad);
+                    ConfigDownHelp.DownConfigInit().GetAwaiter().GetResult();
+
+                    var voices = ConfigDownHelp.VoiceItems;
+                    Assert.Equal(new[] { "Original_00", "fmod_robot", "fmod_deep", "ai_girl" }, voices.Select(v => v.Id));
+                    Assert.Equal(("机器人", "搞怪"), (voices[1].Title, voices[1].Grouptitle));
+                    // Only the free-trial entry is free; the list holds the catalogue's own object.
+                    Assert.Same(voices[1], Assert.Single(ConfigDownHelp.LimitActiveList));
+                    Assert.Equal(new[] { true, true, false, false }, voices.Select(v => v.IsFreeActive));
+                    Assert.Equal(new[] { "鼓掌", "雨声" }, ConfigDownHelp.SoundItems.Select(s => s.Title));
+                    Assert.All(ConfigDownHelp.SoundItems, s => Assert.True(s.IsFreeActive));
+
+                    // The downloads were cached; the next start reads the cache.
+                    Assert.All(CacheFiles, f => Assert.True(File.Exists(f), f));
+                    Assert.Equal(4, DownLaodHelp.FileExcelParseData<System.Collections.Generic.List<VoiceItem>>(CacheFiles[1]).Count);
+                    DownLaodHelp.DownLangConfig().GetAwaiter().GetResult();
+                    Assert.False(LanguageHelper.IsNeedUpLoad);
+
+                    var groups = RealsTimesHelp.GetTotleList(voices).Classic;
+                    Assert.Equal(new[] { "group_default", "Funny", "AI" }, groups.Select(g => g.Id));
+                }
+                finally
+                {
+                    foreach (var f in CacheFiles) File.Delete(f);
+                    FavourtyHelp.VoiceLocalDownloadPath = favourites;
+                    (LanguageHelper.LangCode, LanguageHelper.IsNeedUpLoad, LanguageHelper.Real_langItems, LanguageHelper.Sound_langItems) = old;
+                    (ConfigDownHelp.VoiceItems, ConfigDownHelp.SoundItems, ConfigDownHelp.LimitActiveList, ConfigDownHelp.FreeActiveItems) = oldLists;
+                }
+            });
+        }
+
+        [Fact]
+        public void MissingCatalogueLeavesTheListsAsTheyWere()
+        {
+            ShellTestEnv.UseOss();
+            var path = ShellTestEnv.TempFile("missing.bin");
+            Assert.Null(DownLaodHelp.DownloadParseData<System.Collections.Generic.List<VoiceItem>>(ConfigDownHelp.BucketName, "Config/none.bin", path).GetAwaiter().GetResult());
+            Assert.False(File.Exists(path));
+            Assert.False(File.Exists(path + ".tmp"));
+        }
+
+        private static VoiceItem Item(string id, string title, string group) => new VoiceItem { Id = id, Title = title, Grouptitleid = group };
+
+        [Fact]
+        public void SearchNarrowsByTitleAndCategory()
+        {
+            var all = new ObservableCollection<VoiceItem> { Item("a", "Deep voice Male", "Funny"), Item("b", "Robot", "Funny,AI"), Item("c", "Sweet Girl", "AI") };
+
+            Assert.Equal(new[] { "a" }, SearcHelp.FillterText(all, "Deep Voice").Select(i => i.Id));
+            Assert.Same(all, SearcHelp.FillterText(all, " "));
+            Assert.Equal(new[] { "b", "c" }, SearcHelp.FillterCategrayText(all, new SortGroup { Id = "AI" }).Select(i => i.Id));
+            Assert.Same(all, SearcHelp.FillterCategrayText(all, new SortGroup { Id = "group_Sound_default" }));
+            Assert.Equal(new[] { "c" }, SearcHelp.NewFilterText(all.ToList(), "girl").GetAwaiter().GetResult().Select(i => i.Id));
+            Assert.Equal(new[] { "a", "b" }, SearcHelp.NewFillterCategrayID(all.ToList(), new SortGroup { Id = "Funny" }).GetAwaiter().GetResult().Select(i => i.Id));
+        }
+    }
+}
