@@ -59,19 +59,26 @@ namespace Torlavex.AppBase.Account
         private readonly Dictionary<string, IAccount> _accounts = new Dictionary<string, IAccount>();
         private string _current;
 
-        public bool IsLogin => User != null;
+        public bool IsLogin { get; private set; }
 
-        public User User { get; private set; }
+        /// <summary>Never null: a guest user (not VIP) stands here while nobody is logged in.</summary>
+        public User User { get; private set; } = new User();
 
         public Task<bool> LoginAsync(User user)
         {
-            User = user;
-            return Task.FromResult(user != null);
+            User = user ?? new User();
+            IsLogin = user != null;
+            UserChanged?.Invoke(this, EventArgs.Empty);
+            LoginStateChanged?.Invoke(this, EventArgs.Empty);
+            return Task.FromResult(IsLogin);
         }
 
         public Task LogoutAsync()
         {
-            User = null;
+            User = new User();
+            IsLogin = false;
+            UserChanged?.Invoke(this, EventArgs.Empty);
+            LoginStateChanged?.Invoke(this, EventArgs.Empty);
             return Task.CompletedTask;
         }
 

@@ -1,7 +1,8 @@
 /*
  * Short messages to the user: a small borderless tip that shows the text for a few seconds and
  * then closes itself. With isGlobal the tip stands on its own at the top of the screen, otherwise
- * it is centred over the main window. A new message replaces the one shown; HideTips closes it.
+ * it is centred over the main window. A new message replaces the one shown; while HideTips is set
+ * no message is shown.
  * Calls from any thread are passed to the UI thread.
  */
 using System;
@@ -20,15 +21,12 @@ namespace VoiceChanger.Infrastructure.Utils
 
         public static void ShowError(string message, bool isGlobal = false) => Show(message, Brushes.IndianRed, isGlobal);
 
-        public static void HideTips() => Application.Current?.Dispatcher.Invoke(() =>
-        {
-            _tip?.Close();
-            _tip = null;
-        });
+        public static bool HideTips { get; set; }
 
         private static void Show(string message, Brush background, bool isGlobal) => Application.Current?.Dispatcher.Invoke(() =>
         {
-            HideTips();
+            if (HideTips) return;
+            _tip?.Close();
             var owner = Application.Current.MainWindow;
             var tip = new Window
             {

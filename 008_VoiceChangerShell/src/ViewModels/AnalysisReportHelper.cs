@@ -12,7 +12,7 @@ namespace AnalysisReport
     {
         public static void SendCustomDic(string eventName, CustomEventParams eventParams) => Report.SendCustomDic(eventName, eventParams);
 
-        public static void SendPageEvent(string page, string action, string value, string id) => Report.SendPageEvent(page, action, value, id);
+        public static void SendPageEvent(string page, string action, string value = "", string id = "") => Report.SendPageEvent(page, action, value, id);
 
         public static void ReportPageCustomEvent(string page, string action, string value, string state) => Report.ReportPageCustomEvent(page, action, value, state);
 

@@ -29,7 +29,6 @@ using VoiceChanger.Core.Abstractions;
 using VoiceChanger.Core.Events;
 using VoiceChanger.Core.Extensions;
 using VoiceChanger.Common.Help;
-using VoiceChanger.Zip.Dto;
 using VoiceChanger.Core.Shortcut;
 
 

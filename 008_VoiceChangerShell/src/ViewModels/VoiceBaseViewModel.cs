@@ -40,7 +40,6 @@ using VoiceChanger.Core.Enums;
 using VoiceChanger.Core.Models;
 using VoiceChanger.Core.Primitives;
 using VoiceChanger.Core.Shortcut;
-using VoiceChanger.GuiResources.Help;
 using VoiceChanger.Infrastructure.Utils;
 using VoiceChanger.Shell.Help;
 using VoiceChanger.Shell.Manage;
