@@ -1,10 +1,11 @@
 // Stand-in for Prism.DryIoc's PrismApplication: on start-up it creates the container with the rules
 // the application gives, registers Prism's own services and the application's types, creates the
-// shell, attaches the region manager to it, then calls OnInitialized, which shows the shell.
+// shell, gives it its view model, attaches the region manager to it, then calls OnInitialized, which shows the shell.
 using System.Windows;
 using System.Windows.Markup;
 using Prism.Events;
 using Prism.Ioc;
+using Prism.Mvvm;
 using Prism.Regions;
 using Prism.Services.Dialogs;
 
@@ -33,6 +34,7 @@ namespace Prism.DryIoc
             var shell = CreateShell();
             if (shell != null)
             {
+                ViewModelLocationProvider.AutowireViewModel(shell, _containerExtension);
                 RegionManager.SetRegionManager(shell, _containerExtension.Resolve<IRegionManager>());
                 RegionManager.UpdateRegions();
                 MainWindow = shell;

@@ -42,6 +42,8 @@ namespace Torlavex.Models.App
         Evritra,
         October_Event,
         AntiqueSelfServiceMachine,
+        官网,
+        五周年活动,
     }
 
     public static partial class PublishPlatformEx

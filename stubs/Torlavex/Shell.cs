@@ -337,7 +337,10 @@ namespace Torlavex.AppBase.Pay
             return window.ShowDialog();
         }
     }
+}
 
+namespace Torlavex.AppBase
+{
     /// <summary>The goods-window members that name WPF types, kept out of PaymentManager so that it loads under Mono.</summary>
     public static partial class PaymentManagerGoodsWindowEx
     {
@@ -348,7 +351,8 @@ namespace Torlavex.AppBase.Pay
         public static bool? OpenGoodsWindow(this IPaymentManager m, Window owner = null, GoodsWindowSettings settings = null) =>
             ((PaymentManager)m).OpenGoodsWindow(owner, settings);
 
-        public static bool? OpenCustomGoodsWindow<TView, TViewModel>(this IPaymentManager m, Window owner, GoodsWindowSettings settings) where TView : Window, new() where TViewModel : GoodsWindowVm, new() =>
-            ((PaymentManager)m).Open(new TView(), new TViewModel(), owner, settings);
+        /// <summary>Shows the given goods window modally; true when it closed with a true result.</summary>
+        public static bool OpenCustomGoodsWindow<TView, TViewModel>(this IPaymentManager m, Window owner, GoodsWindowSettings settings) where TView : Window, new() where TViewModel : GoodsWindowVm, new() =>
+            ((PaymentManager)m).Open(new TView(), new TViewModel(), owner, settings) == true;
     }
 }
