@@ -194,6 +194,7 @@ namespace VoiceChanger.Shell
             containerRegistry.RegisterDialog<DeviceSettingTipsView, ViewModels.Dialog.DeviceSettingTipsViewModel>();
             containerRegistry.RegisterDialog<InstallCoreView, ViewModels.Dialog.InstallCoreViewModel>();
             containerRegistry.RegisterDialog<MessageTipsView, ViewModels.Dialog.MessageTipsViewModel>();
+            containerRegistry.RegisterDialog<Views.Dialog.UserFeedbackView, ViewModels.Dialog.UserFeedbackViewModel>();
         }
 
         /// <summary>
