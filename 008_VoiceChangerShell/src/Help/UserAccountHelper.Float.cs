@@ -1,10 +1,12 @@
 /*
  * The floating window of UserAccountHelper: created once from the voice changer panel, shown when
  * the main window is minimised or hidden, hidden again when it comes back. The user can turn it
- * off (FloatVoiceHelp.IsNoShowFloat); a shortcut key hides it whatever the setting.
+ * off (ConsTrans.Regist_float_Show "1", as Settings and the panel's own buttons store it); a shortcut
+ * key hides it whatever the setting.
  */
 using Prism.Events;
 using Prism.Regions;
+using VoiceChanger.Common.Help;
 using VoiceChanger.Shell.Manage;
 using VoiceChanger.Shell.ViewModels;
 using VoiceChanger.Shell.Views;
@@ -20,7 +22,7 @@ public static partial class UserAccountHelper
 
     public static void ShowFloatWindow()
     {
-        if (App.floatingView == null || FloatVoiceHelp.Current.IsNoShowFloat) return;
+        if (App.floatingView == null || RegistryHelper.GetValue(ConsTrans.Regist_float_Show, "", "") == "1") return;
         App.floatingView.Show();
     }
 
