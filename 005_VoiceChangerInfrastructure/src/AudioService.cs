@@ -95,14 +95,8 @@ namespace VoiceChanger.Infrastructure
         public void PlayBgEffect(string filePath) => PlayOnce(ref _bgOut, filePath, _deviceService.GetOutputDevice(false, AppSettings.Instance.VoiceSettings.EarReturn));
 
         public string ChangeFileVoice(string filePath, VoiceItem voiceItem, int pitch, string format)
-            => ChangeFileVoice(filePath, voiceItem.AiInferSettings, voiceItem.FileName, pitch, format);
-
-        /// <summary>
-        /// The conversion itself needs only the item's AI settings and model file; VoiceItem
-        /// carries WPF types.
-        /// </summary>
-        public string ChangeFileVoice(string filePath, AiInferSettings aiSettings, string modelFile, int pitch, string format)
         {
+            var aiSettings = voiceItem.AiInferSettings;
             int rate;
             float[] audio;
             using (var reader = OpenReader(filePath))
@@ -115,7 +109,7 @@ namespace VoiceChanger.Infrastructure
                 audio = AudioHelper.ConvertToFloats(resampled, resampled.Length);
                 rate = modelRate;
                 var provider = AppSettings.Instance.DeviceSettings.AiInferType == AiInferType.CUDA ? MLExecutionProvider.CUDA : MLExecutionProvider.CPU;
-                var rvc = new OnnxRVC(Path.Combine(_folderService.GetOnnxFolder(), modelFile), provider,
+                var rvc = new OnnxRVC(Path.Combine(_folderService.GetOnnxFolder(), voiceItem.RealFileName), provider,
                     provider == MLExecutionProvider.CUDA ? _deviceService.GetNvidiaGpuIndex() : 0);
                 // 按 5 秒分段推理，每段向前多取 10 ms，与上一段的结尾交叉淡化
                 int chunk = rate * 5, fade = rate / 100;

@@ -40,17 +40,17 @@ namespace VoiceChanger.Tests.Shell
                     ConfigDownHelp.DownConfigInit().GetAwaiter().GetResult();
 
                     var voices = ConfigDownHelp.VoiceItems;
-                    Assert.Equal(new[] { "Original_00", "fmod_robot", "fmod_deep", "ai_girl" }, voices.Select(v => v.Id));
+                    Assert.Equal(new[] { "Original_00", "Normal_17", "Normal_20", "ai_girl", "rec_boy", "file_cat" }, voices.Select(v => v.Id));
                     Assert.Equal(("机器人", "搞怪"), (voices[1].Title, voices[1].Grouptitle));
                     // Only the free-trial entry is free; the list holds the catalogue's own object.
                     Assert.Same(voices[1], Assert.Single(ConfigDownHelp.LimitActiveList));
-                    Assert.Equal(new[] { true, true, false, false }, voices.Select(v => v.IsFreeActive));
+                    Assert.Equal(new[] { true, true, false, false, false, false }, voices.Select(v => v.IsFreeActive));
                     Assert.Equal(new[] { "鼓掌", "雨声" }, ConfigDownHelp.SoundItems.Select(s => s.Title));
                     Assert.All(ConfigDownHelp.SoundItems, s => Assert.True(s.IsFreeActive));
 
                     // The downloads were cached; the next start reads the cache.
                     Assert.All(CacheFiles, f => Assert.True(File.Exists(f), f));
-                    Assert.Equal(4, DownLaodHelp.FileExcelParseData<System.Collections.Generic.List<VoiceItem>>(CacheFiles[1]).Count);
+                    Assert.Equal(6, DownLaodHelp.FileExcelParseData<System.Collections.Generic.List<VoiceItem>>(CacheFiles[1]).Count);
                     DownLaodHelp.DownLangConfig().GetAwaiter().GetResult();
                     Assert.False(LanguageHelper.IsNeedUpLoad);
 
@@ -71,10 +71,29 @@ namespace VoiceChanger.Tests.Shell
         public void MissingCatalogueLeavesTheListsAsTheyWere()
         {
             ShellTestEnv.UseOss();
-            var path = ShellTestEnv.TempFile("missing.bin");
-            Assert.Null(DownLaodHelp.DownloadParseData<System.Collections.Generic.List<VoiceItem>>(ConfigDownHelp.BucketName, "Config/none.bin", path).GetAwaiter().GetResult());
-            Assert.False(File.Exists(path));
-            Assert.False(File.Exists(path + ".tmp"));
+            var old = (ConfigDownHelp.VoiceDownURL, ConfigDownHelp.SoundDownURL, LanguageHelper.IsNeedUpLoad);
+            var oldLists = (ConfigDownHelp.VoiceItems, ConfigDownHelp.SoundItems, ConfigDownHelp.LimitActiveList, ConfigDownHelp.FreeActiveItems);
+            var (voices, sounds) = (new System.Collections.Generic.List<VoiceItem>(), new System.Collections.Generic.List<VoiceItem>());
+            ShellTestEnv.WithContainer(() =>
+            {
+                try
+                {
+                    foreach (var f in CacheFiles) File.Delete(f);
+                    (ConfigDownHelp.VoiceDownURL, ConfigDownHelp.SoundDownURL, LanguageHelper.IsNeedUpLoad) = ("Config/none.bin", "Config/none.bin", true);
+                    (ConfigDownHelp.VoiceItems, ConfigDownHelp.SoundItems) = (voices, sounds);
+                    ConfigDownHelp.DownConfigInit().GetAwaiter().GetResult();
+                    Assert.Same(voices, ConfigDownHelp.VoiceItems);
+                    Assert.Same(sounds, ConfigDownHelp.SoundItems);
+                    // nothing is cached for a catalogue that was not there
+                    Assert.False(File.Exists(CacheFiles[1]) || File.Exists(CacheFiles[1] + ".tmp") || File.Exists(CacheFiles[2]));
+                }
+                finally
+                {
+                    foreach (var f in CacheFiles) File.Delete(f);
+                    (ConfigDownHelp.VoiceDownURL, ConfigDownHelp.SoundDownURL, LanguageHelper.IsNeedUpLoad) = old;
+                    (ConfigDownHelp.VoiceItems, ConfigDownHelp.SoundItems, ConfigDownHelp.LimitActiveList, ConfigDownHelp.FreeActiveItems) = oldLists;
+                }
+            });
         }
 
         private static VoiceItem Item(string id, string title, string group) => new VoiceItem { Id = id, Title = title, Grouptitleid = group };

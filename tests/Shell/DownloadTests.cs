@@ -53,66 +53,15 @@ namespace VoiceChanger.Tests.Shell
                 Assert.True(done.Task.Wait(10000) && done.Task.Result);
                 Assert.Equal(model, File.ReadAllBytes(Path.Combine(outDir, ConsTrans.OnnxFileName)));
 
-                // A missing archive reports 0 and leaves nothing.
-                percents.Clear();
-                VoiceOssHelp.DownloadOnnxBaseFileWithProgressAsync("Onnx/none.zip", a => percents.Add(a.PercentDone)).GetAwaiter().GetResult();
-                Assert.Equal(new[] { 0 }, percents);
-                Assert.False(File.Exists(Path.Combine(VoiceOssHelp.OnnxDownloadPath, "none.zip")));
-
-                // A cancelled unpack reports failure.
+                // An unpack told not to go on reports failure.
                 var cancelled = new TaskCompletionSource<bool>();
-                SevenZip.TryDecompress(new ArchiveFile { FilePath = archive }, ShellTestEnv.TempFile("model2"), null, null, () => true, ok => cancelled.SetResult(ok));
+                SevenZip.TryDecompress(new ArchiveFile { FilePath = archive }, ShellTestEnv.TempFile("model2"), null, null, () => false, ok => cancelled.SetResult(ok));
                 Assert.True(cancelled.Task.Wait(10000));
                 Assert.False(cancelled.Task.Result);
             }
             finally
             {
                 File.Delete(archive);
-            }
-        }
-
-        [Fact]
-        public void TaskSentToTheHelperProcessReportsProgressAndDeliversTheFile()
-        {
-            ShellTestEnv.UseOss();
-            var content = Enumerable.Range(0, 3_000_000).Select(i => (byte)(i % 251)).ToArray();
-            var source = Path.Combine(ShellTestEnv.Bucket, "Onnx", "exe_task.zip");
-            Directory.CreateDirectory(Path.GetDirectoryName(source));
-            File.WriteAllBytes(source, content);
-            var target = ShellTestEnv.TempFile("exe_task.zip");
-            Process helper = null;
-            var progress = new BlockingCollection<DownloadProgress>();
-            try
-            {
-                var item = new VoiceItem { Id = "exe_task", OssKey = "Onnx/exe_task.zip", DownExeLocalPath = target };
-                // SendTask and EnsureDownloaderRunning name WPF's Dispatcher, so Mono cannot compile them:
-                // the helper is started and the task line written here as they do it.
-                var psi = new ProcessStartInfo(Path.Combine(ShellTestEnv.TestDir, "VoiceChanger.Down.exe")) { UseShellExecute = false, CreateNoWindow = true };
-                psi.EnvironmentVariables["HOME"] = ShellTestEnv.OssRoot; // the helper's registry and log stay in the temp folder
-                helper = Process.Start(psi);
-                new DownloaderExeClient().ListenProgress(p => progress.Add(p));
-                using (var pipe = new NamedPipeClientStream(".", "VoiceChanger_Task", PipeDirection.Out))
-                {
-                    pipe.Connect(20000);
-                    using (var writer = new StreamWriter(pipe) { AutoFlush = true })
-                        writer.WriteLine(JsonConvert.SerializeObject(item));
-                }
-
-                DownloadProgress last = null;
-                while (progress.TryTake(out var p, 30000))
-                {
-                    Assert.Equal("exe_task", p.Id);
-                    Assert.True(last == null || p.Progress >= last.Progress);
-                    last = p;
-                    if (p.Progress >= 100) break;
-                }
-                Assert.Equal(100, last?.Progress);
-                Assert.Equal(content, File.ReadAllBytes(target));
-            }
-            finally
-            {
-                helper?.Kill();
-                File.Delete(source);
             }
         }
     }

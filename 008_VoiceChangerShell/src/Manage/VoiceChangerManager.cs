@@ -1,8 +1,8 @@
 /*
  * Runs the live voice chain with one engine at a time. The engine comes from the voice item and the
  * device settings: an item with AI settings goes to the AI engine (CUDA when the settings ask for
- * it, otherwise CPU), an item with FMOD settings to the FMOD engine, any other to the original
- * path. SwitchTo stores the item as the current voice and, while running, restarts the chain with
+ * it, otherwise CPU), an effect preset to the FMOD engine, which picks its effect by the voice's
+ * Id, and "Original_00" or any other item to the original path. SwitchTo stores the item as the current voice and, while running, restarts the chain with
  * it; SwitchEarReturn rebuilds the running chain so the engine reads the new ear-return setting.
  * While running, the input and output levels (0-100) of the chosen devices are read every 50 ms.
  */
@@ -34,11 +34,6 @@ public class VoiceChangerManager
     public event EventHandler<VolumeChangedEventArgs> VolumeOutputChanged;
 
     public VoiceChangerManager(OriginalVoiceChanger original, FmodVoiceChanger fmod, AiModelVoiceChanger ai, CudaVoiceChanger cuda)
-        : this((IVoiceChanger)original, fmod, ai, cuda)
-    {
-    }
-
-    public VoiceChangerManager(IVoiceChanger original, IVoiceChanger fmod, IVoiceChanger ai, IVoiceChanger cuda)
     {
         _original = original;
         _fmod = fmod;
@@ -76,7 +71,7 @@ public class VoiceChangerManager
     {
         if (item?.AiInferSettings != null)
             return AppSettings.Instance.DeviceSettings.AiInferType == AiInferType.CUDA ? _cuda : _ai;
-        return item?.FModSettings != null ? _fmod : _original;
+        return item?.VoiceType == VoiceType.AudioEffect && item.Id != "Original_00" ? _fmod : _original;
     }
 
     private async Task Locked(Func<Task> action)

@@ -106,11 +106,11 @@ namespace VoiceChanger.Shell.Tools
                             {
                                 var pramKey = CompareAddKey(dto, addkeyList);
                                 if (!string.IsNullOrEmpty(pramKey)) {
-                                    dto.AddKeyWord = pramKey;
+                                    result.AddKeyWord = pramKey;
                                 }
                              }
                             result.IsFavour = faviourtyDict.ContainsKey(result.Id);
-                            return dto;
+                            return result;
                         }).ToList();
                     }
                     // When risky items are allowed, FilterRiskElements returns the cached list

@@ -744,6 +744,12 @@ namespace VoiceChanger.Shell.ViewModels
             {
                 return;
             }
+            // A locked voice opens the membership page instead, as the download button does.
+            if (!selectedItem.IsFreeActive && !AccountOrDeviceManage.Instance.IsAccountOrDeviceVip())
+            {
+                UserAccountHelper.ShowVipView("vip_page", "select_item", "RealTimePage", selectedItem.Id);
+                return;
+            }
             //设置当前的handle else select 执行下载 execute download
             UserAccountHelper.HandelVoiceItem = selectedItem;
             if (!IsCanSele(selectedItem))

@@ -207,6 +207,13 @@ namespace VoiceChanger.Shell.ViewModels
             }
         }
         /// <summary>
+        /// Voices whose model archive is downloaded and unpacked into the model folder: the
+        /// real-time models and the models of the recording and file pages.
+        /// </summary>
+        private static bool IsModelVoice(VoiceItem voiceItem) =>
+            voiceItem.VoiceType is VoiceType.ModelChange or VoiceType.AIModel or VoiceType.AIHelloWorld;
+
+        /// <summary>
         /// Returns true only when the item can be used now. A model needs its extracted model file;
         /// an audio effect needs its VideoPath file; every other type is always usable. When false
         /// is returned, a download or extraction has been started and selection happens later
@@ -214,7 +221,7 @@ namespace VoiceChanger.Shell.ViewModels
         /// </summary>
         public bool IsCanSele(VoiceItem voiceItem)
         {
-            if ((int)voiceItem.VoiceType == (int)VoiceType.ModelChange)
+            if (IsModelVoice(voiceItem))
             {
                 // Going by how the results are tested, an empty string from these lookups means
                 // that file is not on disk; a non-empty one is its path.
@@ -301,7 +308,7 @@ namespace VoiceChanger.Shell.ViewModels
                 string effVideoPath = PathUtils.IsNeedToDown(voiceItem.VideoPath);
                 if (string.IsNullOrEmpty(effVideoPath))
                 {
-                    NewDownLoadResource(voiceItem);
+                    DownLoadResource(voiceItem);
                     return false;
                 }
                 else
@@ -323,7 +330,7 @@ namespace VoiceChanger.Shell.ViewModels
         public void UnCompassZipFile(VoiceItem voiceItem)
         {
             AnalysisReport.AnalysisReportHelper.SendDownFileCustomEvent(ConsTrans.File_Compass_event, voiceItem.VoiceType.ToString(), ConsTrans.event_state_begin, voiceItem.Id);
-            if ((int)voiceItem.VoiceType == (int)VoiceType.ModelChange)
+            if (IsModelVoice(voiceItem))
             {
               
                 string ExistFileName = PathUtils.IsNeedToDown(voiceItem.RealFileName);
@@ -387,7 +394,7 @@ namespace VoiceChanger.Shell.ViewModels
         /// </summary>
         public void RealModelDown(VoiceItem voiceItem)
         {
-            if ((int)voiceItem.VoiceType == (int)VoiceType.ModelChange)
+            if (IsModelVoice(voiceItem))
             {
                 string ExistFileName = PathUtils.IsNeedToDown(voiceItem.RealFileName);
                 string TempPath = PathUtils.IsNeedToDownZip(voiceItem.FileName);
@@ -449,7 +456,7 @@ namespace VoiceChanger.Shell.ViewModels
                 string effVideoPath = PathUtils.IsNeedToDown(voiceItem.VideoPath);
                 if (string.IsNullOrEmpty(effVideoPath))
                 {
-                    NewDownLoadResource(voiceItem);
+                    DownLoadResource(voiceItem);
                 }
             }
         }
@@ -457,11 +464,10 @@ namespace VoiceChanger.Shell.ViewModels
 
 
         /// <summary>
-        /// Queues a model download on the shared OSS download manager. Only ModelChange items are
-        /// handled: for any other type, including the audio effects passed in by IsCanSele and
-        /// RealModelDown, the method returns without doing anything, and the type parameter is not
-        /// read. The DownStatue check stops a second download of an item that is already preparing
-        /// or downloading.
+        /// Queues a model download on the shared OSS download manager. Only model voices are
+        /// handled: for any other type the method returns without doing anything, and the type
+        /// parameter is not read. The DownStatue check stops a second download of an item that is
+        /// already preparing or downloading.
         /// </summary>
         public void NewDownLoadResource(VoiceItem selectedItem, VoiceType type = VoiceType.AudioEffect, bool OnlyDown = false)
         {
@@ -471,7 +477,7 @@ namespace VoiceChanger.Shell.ViewModels
                 return;
             try
             {
-                if (selectedItem.VoiceType == VoiceType.ModelChange)
+                if (IsModelVoice(selectedItem))
                 {
                     selectedItem.DownStatue = DownStatue.Presening;
                     //下载过的文件路径
@@ -611,7 +617,7 @@ namespace VoiceChanger.Shell.ViewModels
 
                 try
                 {
-                    if (selectedItem.VoiceType == VoiceType.ModelChange)
+                    if (IsModelVoice(selectedItem))
                     {
                         selectedItem.DownStatue = DownStatue.Presening;
                         //下载过的文件路径
@@ -725,6 +731,7 @@ namespace VoiceChanger.Shell.ViewModels
                                     {
                                         selectedItem.DownStatue = DownStatue.Normal;
                                         AnalysisReport.AnalysisReportHelper.SendDownFileCustomEvent(ConsTrans.File_Download_event, selectedItem.VoiceType.ToString(), ConsTrans.event_state_succ, selectedItem.Id);
+                                        DownLoadOverToSelectItem(selectedItem);
                                     }
                                 }));
                             }
@@ -1428,7 +1435,7 @@ namespace VoiceChanger.Shell.ViewModels
                 {
                     if (selectedItem.DownStatue != DownStatue.Normal)
                         return;
-                    if (selectedItem.VoiceType == VoiceType.ModelChange)
+                    if (IsModelVoice(selectedItem))
                     {
                         selectedItem.DownStatue = DownStatue.Presening;
                         //下载过的文件路径

@@ -1,8 +1,8 @@
 /*
  * Unpacks the downloaded model archives (.zip) into a folder with the framework's zip support, on
  * a worker thread. Each entry goes to its relative path under the folder, replacing a file of the
- * same name; isCancelled is asked before each entry. onCompleted gets true only when every entry
- * was written; a failure is passed to onError first.
+ * same name; isContinue is asked before each entry, and false stops the unpack. onCompleted gets
+ * true only when every entry was written; a failure is passed to onError first.
  */
 using System;
 using System.IO;
@@ -19,7 +19,7 @@ namespace VoiceChanger.Zip.SevenZipWarpper
     public static class SevenZip
     {
         public static Task TryDecompress(ArchiveFile archiveFile, string outputDirectory, Action<string> onEntry,
-            Action<Exception> onError, Func<bool> isCancelled, Action<bool> onCompleted)
+            Action<Exception> onError, Func<bool> isContinue, Action<bool> onCompleted)
         {
             return Task.Run(() =>
             {
@@ -30,7 +30,7 @@ namespace VoiceChanger.Zip.SevenZipWarpper
                     {
                         foreach (var entry in zip.Entries)
                         {
-                            if (isCancelled?.Invoke() == true)
+                            if (isContinue?.Invoke() == false)
                                 break;
                             string target = Path.Combine(outputDirectory, entry.FullName);
                             if (entry.FullName.EndsWith("/"))
@@ -42,7 +42,7 @@ namespace VoiceChanger.Zip.SevenZipWarpper
                             entry.ExtractToFile(target, true);
                             onEntry?.Invoke(entry.FullName);
                         }
-                        ok = isCancelled?.Invoke() != true;
+                        ok = isContinue?.Invoke() != false;
                     }
                 }
                 catch (Exception ex)

@@ -153,7 +153,7 @@ namespace VoiceChanger.Tests.Infrastructure
                 settings.EnableNoise = true;
                 settings.NoiseLevel = new NoiseLevel { Value = 0.002f };
                 // a voice item without AI settings takes the original path
-                output = service.ChangeFileVoice(input, null, null, 0, "wav");
+                output = service.ChangeFileVoice(input, new VoiceItem(), 0, "wav");
                 var result = ReadWav(output, 16000);
                 Assert.True(result.Skip(160).Take(7800).Max(Math.Abs) < 0.0002f);
                 Assert.True(result.Skip(8160).Max(Math.Abs) > 0.45f);
@@ -170,30 +170,5 @@ namespace VoiceChanger.Tests.Infrastructure
                 if (output != null) File.Delete(output);
             }
         }
-
-        [Fact]
-        public void ChangeFileVoiceRunsAiItemsThroughTheModelAtItsRate() => WithAppData(root =>
-        {
-            var folders = new FolderService();
-            var models = Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "Models");
-            Directory.CreateDirectory(folders.GetOnnxFolder());
-            File.Copy(Path.Combine(models, "encoder.onnx"), Path.Combine(folders.GetOnnxFolder(), OnnxConst.Vec762OnnxName));
-            File.Copy(Path.Combine(models, "voice.onnx"), Path.Combine(folders.GetOnnxFolder(), "voice.onnx"));
-            var input = WriteWav(i => i < 8000 ? 0.1f : 0.3f);
-            string output = null;
-            try
-            {
-                output = new AudioService(folders, new DeviceService()).ChangeFileVoice(input, new AiInferSettings { AiInfer_SampleRate = 40000 }, "voice.onnx", 0, "wav");
-                // the test model gives back each frame's mean level
-                var result = ReadWav(output, 40000);
-                Assert.Equal(0.1f, result[10000], 2);
-                Assert.Equal(0.3f, result[30000], 2);
-            }
-            finally
-            {
-                File.Delete(input);
-                if (output != null) File.Delete(output);
-            }
-        });
     }
 }

@@ -177,7 +177,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
 
         public Task StartAsync(VoiceItem item)
         {
-            string path = Path.Combine(_folderService.GetOnnxFolder(), item.FileName);
+            string path = Path.Combine(_folderService.GetOnnxFolder(), item.RealFileName);
             _modelSampleRate = Convert.ToInt32(Convert.ToInt32(item.AiInferSettings.AiInfer_SampleRate));
             _segPerBatchNum = _inferPerMs / _segMilliseconds; //一批推理需要的数据段数
             // Divides before it multiplies, e.g. 40000 / 1000 * 50 = 2000 samples per segment.
