@@ -322,7 +322,9 @@ namespace VoiceChanger.Shell.ViewModels
             // The null check lets a save be reported when no voice item is selected.
             CustomEventParams customEventData = new CustomEventParams { { "operate", "save" }, { "item_id", FileSettings.FileVoiceItem?.Id } };
             AnalysisReportHelper.SendCustomDic("fileVoiceChange", customEventData);
-            // Hands the current file and the chosen folder to AudioHelper.Move.
+            // Releases the loaded file, which Windows will not move while it is open, then hands
+            // the current file and the chosen folder to AudioHelper.Move.
+            _audioService.Dispose();
             AudioHelper.Move(CurrentFile, FileSettings.FileSavePath);
             MsgHelper.ShowInfo(LanguageHelper.GetValue("Tips_SaveSuccess"), true);
         }

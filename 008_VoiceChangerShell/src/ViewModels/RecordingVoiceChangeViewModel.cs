@@ -595,7 +595,8 @@ namespace VoiceChanger.Shell.ViewModels
                 });
 
             // The save event is sent before this call, so a save is reported even if moving the
-            // file then fails.
+            // file then fails. The loaded file is released first: Windows will not move it open.
+            _audioService.Dispose();
             AudioHelper.Move(CurrentFile, FileSettings.FileSavePath);
             MsgHelper.ShowInfo(LanguageHelper.GetValue("Tips_SaveSuccess"));
         }

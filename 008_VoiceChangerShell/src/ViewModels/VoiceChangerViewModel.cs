@@ -490,7 +490,7 @@ namespace VoiceChanger.Shell.ViewModels
         private async Task SetSoundEffect(SoundEffectChangeArgs args)
         {
             AppSettings.Instance.VoiceSettings.SoundEffect = args.Item;
-            string videoPath = Path.Combine(_folderService.GetSoundEffectFolder(args.Item.VoiceType), AppSettings.Instance.VoiceSettings.SoundEffect.FileName);
+            string videoPath = args.Item.VideoPath;
             if (!File.Exists(videoPath)) return;
             try
             {
@@ -529,7 +529,7 @@ namespace VoiceChanger.Shell.ViewModels
         private void PlaySoundEffect()
         {
             if (AppSettings.Instance.VoiceSettings.SoundEffect == null) return;
-            string videoPath = Path.Combine(_folderService.GetSoundEffectFolder(AppSettings.Instance.VoiceSettings.SoundEffect.VoiceType), AppSettings.Instance.VoiceSettings.SoundEffect.FileName);
+            string videoPath = AppSettings.Instance.VoiceSettings.SoundEffect.VideoPath;
             if (!File.Exists(videoPath)) return;
             if (DeviceSettings.OutputDevice?.MMDeviceID == null)
             {
