@@ -6,7 +6,6 @@
  * CurrentStep and SeleNum. The left and right commands find the given step by ID and pass its
  * neighbour to SelectStep, and the picture command opens an ImageBrowerControl for a step's image.
  */
-using Prism.Commands;
 using Prism.Regions;
 using System;
 using System.Collections.ObjectModel;

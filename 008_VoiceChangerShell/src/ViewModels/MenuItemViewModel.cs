@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Torlavex.AppBase;
-using Prism.Commands;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;

@@ -42,7 +42,6 @@ using System.Linq;
 using Torlavex.Analysis.Models;
 using VoiceChanger.Common.Helper;
 using System.Windows;
-using Prism.Commands;
 using System.Windows.Threading;
 
 namespace VoiceChanger.Shell.ViewModels

@@ -4,7 +4,6 @@
  */
 using System;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Prism.Commands;
 using Prism.Regions;
 using VoiceChanger.Core.Primitives;
 using VoiceChanger.Common.Help;
