@@ -1,7 +1,7 @@
 /*
  * Task-based calls over Qh360SdkWrapper for the QR-code payment: SDK360_Init with the app's
  * environment, SDK360_UnInit, and SDK360_Pay, whose filled response is read back into the model.
- * Pay status changes reported by the SDK are raised as PayStatusChanged.
+ * The SDK's pay status callback is ignored: pay status comes from the app's server.
  */
 namespace Torlavex.Qh360Sdk
 {
@@ -37,9 +37,7 @@ namespace Torlavex.Qh360Sdk
         /// <summary>
         /// Static so the delegate stays reachable for as long as the SDK may call it.
         /// </summary>
-        private static readonly SDK360_PAYSTATUS_CALLBACK s_payStatusCallback = OnPayStatus;
-
-        public static event Sdk360PayStatusChangedHandler PayStatusChanged;
+        private static readonly SDK360_PAYSTATUS_CALLBACK s_payStatusCallback = (ticket, status, channel) => { };
 
         /// <summary>
         /// 申请授权，返回值等于0表示成功.
@@ -73,11 +71,6 @@ namespace Torlavex.Qh360Sdk
                 response.CopyFromOderResponse(oderResponse);
                 return response;
             });
-        }
-
-        private static void OnPayStatus(uint dwTicket, uint dwPayStatus, uint dwPayChannel)
-        {
-            PayStatusChanged?.Invoke(new Sdk360PayStatusChangedEventArgs(dwTicket, (Sdk360PayStatus)dwPayStatus, (Sdk360PayChannel)dwPayChannel));
         }
     }
 }
