@@ -254,9 +254,7 @@ namespace Torlavex.AppBase.Common
 
     public static partial class PayAnalysisEx
     {
-        public static bool ClientPayAnalysisDisabled { get; private set; }
-
-        public static void DisabledClientPayAnalysis(AppManager app) => ClientPayAnalysisDisabled = true;
+        public static void DisabledClientPayAnalysis(AppManager app) { }
     }
 }
 
