@@ -93,7 +93,6 @@ namespace Prism.Ioc
         public static IContainerRegistry Register<T>(this IContainerRegistry r, Func<IContainerProvider, object> factory) => r.Register(typeof(T), factory);
         public static IContainerRegistry RegisterSingleton<T>(this IContainerRegistry r, Func<IContainerProvider, object> factory) => r.RegisterSingleton(typeof(T), factory);
         public static IContainerRegistry RegisterInstance<T>(this IContainerRegistry r, T instance) => r.RegisterInstance(typeof(T), instance);
-        public static bool IsRegistered<T>(this IContainerRegistry r) => r.IsRegistered(typeof(T));
     }
 }
 
