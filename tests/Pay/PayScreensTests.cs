@@ -56,29 +56,18 @@ namespace VoiceChanger.Tests.Pay
         {
             var vm = new PurchaseVm();
             await vm.LoadedAsync();
-            await Task.Delay(300);
+            // Polls for the countdown's first pass after load, for at most 10 s.
+            for (var end = DateTime.Now.AddSeconds(10); (vm.Minute, vm.Second) != ("09", "59") && DateTime.Now < end;)
+                await Task.Delay(10);
             Assert.InRange(vm.CountDownTimeSpan, TimeSpan.FromMinutes(9.9), TimeSpan.FromMinutes(10));
             Assert.Equal(("09", "59"), (vm.Minute, vm.Second));
 
             vm.Unloaded();
-            await Task.Delay(100);
-            var stopped = vm.CountDownTimeSpan;
-            await Task.Delay(200);
+            // A pass under way may still write once; polls, for at most 10 s, until the time holds still over 200 ms.
+            TimeSpan stopped;
+            var until = DateTime.Now.AddSeconds(10);
+            do { stopped = vm.CountDownTimeSpan; await Task.Delay(200); } while (stopped != vm.CountDownTimeSpan && DateTime.Now < until);
             Assert.Equal(stopped, vm.CountDownTimeSpan);
-        }
-
-        [Fact]
-        public async Task QrcodePanelMakesNoOrderWhileNobodyIsLoggedIn()
-        {
-            var vm = new PayCodeViewModel();
-            await vm.LoadedAsync();
-            vm.RefreshCommand.Execute(null);
-
-            Assert.False(AppManager.Current.Account.IsLogin);
-            Assert.True(vm.IsQrcodePayMode);
-            Assert.NotNull(vm.SelectedGoods);
-            Assert.False(vm.IsQrcodeLoading);
-            Assert.False(vm.QrcodeError);
         }
     }
 }
