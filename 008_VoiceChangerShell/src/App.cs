@@ -356,12 +356,9 @@ namespace VoiceChanger.Shell
                         _autoStartInitialized = true;
                         
                         // 手动调用初始化
-                        mainWindow.Loaded += (s, e) =>
-                        {
-                            RegionManager.SetRegionManager(mainWindow, Container.Resolve<IRegionManager>());
-                            RegionManager.UpdateRegions();
-                            viewModel.AppInitialize();
-                        };
+                        RegionManager.SetRegionManager(mainWindow, Container.Resolve<IRegionManager>());
+                        RegionManager.UpdateRegions();
+                        viewModel.AppInitialize();
                     }
 
                     ShowHomeView();
