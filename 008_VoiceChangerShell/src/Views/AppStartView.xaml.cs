@@ -30,6 +30,7 @@ namespace VoiceChanger.Shell.Views
         {
             this.Dispatcher.Invoke(() =>
             {
+                progressBar.Value = value;
             });
         }
 
