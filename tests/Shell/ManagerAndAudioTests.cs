@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using NAudio.Wave;
+using VoiceChanger.Core;
 using VoiceChanger.Core.Abstractions;
 using VoiceChanger.Core.Configurations;
 using VoiceChanger.Core.Enums;
@@ -58,6 +60,21 @@ namespace VoiceChanger.Tests.Shell
             {
                 (settings.VoiceSettings.VoiceItem, settings.DeviceSettings.AiInferType) = old;
             }
+        }
+
+        [Fact]
+        public void UsageTimeIsCountedWhileTheVoiceChainRuns()
+        {
+            var log = new List<string>();
+            var manager = new VoiceChangerManager(new Engine("original", log), new Engine("fmod", log), new Engine("ai", log), new Engine("cuda", log));
+            int before = GlobalTimer.Instance.GetElapsedSeconds();
+            manager.StartAsync().Wait();
+            Thread.Sleep(1100);
+            manager.StopAsync().Wait();
+            int counted = GlobalTimer.Instance.GetElapsedSeconds();
+            Assert.True(counted >= before + 1);
+            Thread.Sleep(1100); // time with the chain stopped is not usage
+            Assert.Equal(counted, GlobalTimer.Instance.GetElapsedSeconds());
         }
 
         [Fact]

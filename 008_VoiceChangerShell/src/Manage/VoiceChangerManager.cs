@@ -4,7 +4,8 @@
  * it, otherwise CPU), an item with FMOD settings to the FMOD engine, any other to the original
  * path. SwitchTo stores the item as the current voice and, while running, restarts the chain with
  * it; SwitchEarReturn rebuilds the running chain so the engine reads the new ear-return setting.
- * While running, the input and output levels (0-100) of the chosen devices are read every 50 ms.
+ * While running, the input and output levels (0-100) of the chosen devices are read every 50 ms,
+ * and GlobalTimer counts the running time that App reports as usage time at exit.
  */
 using System;
 using System.Threading;
@@ -91,6 +92,7 @@ public class VoiceChangerManager
         var engine = EngineFor(item);
         await engine.StartAsync(item);
         _current = engine;
+        Core.GlobalTimer.Instance.Start();
         StartMeter();
     }
 
@@ -100,6 +102,7 @@ public class VoiceChangerManager
         _meter = null;
         var engine = _current;
         _current = null;
+        Core.GlobalTimer.Instance.Stop();
         if (engine != null)
             await engine.StopAsync();
     }
