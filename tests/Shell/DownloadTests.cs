@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using VoiceChanger.Common.Help;
 using VoiceChanger.Core.Models;
+using VoiceChanger.Infrastructure;
 using VoiceChanger.Shell.Tools;
 using VoiceChanger.Zip.SevenZipWarpper;
 using Xunit;
@@ -68,6 +69,35 @@ namespace VoiceChanger.Tests.Shell
             finally
             {
                 File.Delete(archive);
+            }
+        }
+
+        /// <summary>
+        /// Start-up's base model from the sample storage, in DownSystemOnnx's steps: the archive App names is
+        /// fetched to 100 and unpacked into the model folder, where CheckDownloadVec762Onnx finds the model.
+        /// </summary>
+        [Fact]
+        public void StartUpBaseModelComesFromTheSampleStorage()
+        {
+            ShellTestEnv.UseOss();
+            const string name = "local_dmVjLTc2OC.zip"; // as App passes it
+            var archive = PathUtils.CreatUserFilePath(name, ConsTrans.VoiceOnnxDirctName);
+            var check = new OnnxFileService();
+            Assert.False(check.CheckDownloadVec762Onnx());
+            try
+            {
+                var percents = new List<int>();
+                VoiceOssHelp.DownloadOnnxBaseFileWithProgressAsync($"Onnx/{name}", a => percents.Add(a.PercentDone)).GetAwaiter().GetResult();
+                Assert.Equal(100, percents.Last());
+                var done = new TaskCompletionSource<bool>();
+                SevenZip.TryDecompress(new ArchiveFile { FilePath = archive }, PathUtils.CreateFileDirectoryIfNeed(ConsTrans.VoiceOnnxDirctName), null, null, null, ok => done.SetResult(ok));
+                Assert.True(done.Task.Wait(10000) && done.Task.Result);
+                Assert.True(check.CheckDownloadVec762Onnx());
+            }
+            finally
+            {
+                File.Delete(archive);
+                File.Delete(PathUtils.CreatUserFilePath(ConsTrans.OnnxFileName, ConsTrans.VoiceOnnxDirctName));
             }
         }
 
