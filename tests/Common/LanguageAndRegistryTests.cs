@@ -50,6 +50,7 @@ namespace VoiceChanger.Tests.Common
                 AppInfo.Current.LoadChangeLanuage();
                 Assert.Equal("zh-Hant", LanguageHelper.UICulture_Name);
                 Assert.Equal("zh", LanguageHelper.LangCode);
+                Assert.Equal("设置", LanguageHelper.GetValue("Main_item6")); // both Chinese choices read Lang/zh.json
                 // A name the table lacks is applied but leaves the code as it was.
                 RegistryHelper.SetValue(name, "nl-NL");
                 AppInfo.Current.LoadChangeLanuage();
