@@ -1,6 +1,7 @@
 // Stand-in for Prism.Wpf's dialog service (Prism.Services.Dialogs): ShowDialog resolves the view
-// registered under the dialog's name, wires its IDialogAware view model, hosts it in a window, and
-// hands the result the view model closed with to the caller's callback.
+// registered under the dialog's name, wires its IDialogAware view model, hosts it in a window that
+// shares the view model and binds its title to Title, and hands the result the view model closed
+// with to the caller's callback.
 using System;
 using System.Windows;
 using Prism.Common;
@@ -85,7 +86,7 @@ namespace Prism.Services.Dialogs
             var window = new Window
             {
                 Content = view,
-                Title = aware.Title,
+                DataContext = aware,
                 SizeToContent = SizeToContent.WidthAndHeight,
                 ResizeMode = ResizeMode.NoResize,
                 ShowInTaskbar = false,
@@ -109,6 +110,7 @@ namespace Prism.Services.Dialogs
                 callback?.Invoke(result ?? new DialogResult());
             };
             aware.OnDialogOpened(parameters ?? new DialogParameters());
+            window.SetBinding(Window.TitleProperty, nameof(IDialogAware.Title));
             if (modal) window.ShowDialog();
             else window.Show();
         }
