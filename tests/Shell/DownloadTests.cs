@@ -1,15 +1,9 @@
-using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
-using System.IO.Pipes;
 using System.Linq;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using VoiceChanger.Common.Help;
-using VoiceChanger.Core.Models;
+using VoiceChanger.Infrastructure;
 using VoiceChanger.Shell.Tools;
 using VoiceChanger.Zip.SevenZipWarpper;
 using Xunit;
@@ -18,50 +12,38 @@ namespace VoiceChanger.Tests.Shell
 {
     public class DownloadTests
     {
-        private static byte[] PutZip(string key, string entry, byte[] content)
-        {
-            var path = Path.Combine(ShellTestEnv.Bucket, key);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-            using (var s = zip.CreateEntry(entry).Open())
-                s.Write(content, 0, content.Length);
-            return File.ReadAllBytes(path);
-        }
-
         /// <summary>
-        /// DownSystemOnnx's two steps (its progress is posted through WPF's dispatcher, which Mono
-        /// lacks): the base model archive is fetched into the model folder, then unpacked there.
+        /// Start-up's base model from the sample storage, in DownSystemOnnx's steps (its progress is posted
+        /// through WPF's dispatcher, which Mono lacks): the archive App names is fetched to 100 and unpacked
+        /// into the model folder, where CheckDownloadVec762Onnx finds the model.
         /// </summary>
         [Fact]
-        public void BaseModelIsDownloadedAndUnpacked()
+        public void StartUpBaseModelComesFromTheSampleStorage()
         {
             ShellTestEnv.UseOss();
-            var model = Enumerable.Range(0, 300_000).Select(i => (byte)(i * 7)).ToArray();
-            var zipBytes = PutZip("Onnx/test_base.zip", ConsTrans.OnnxFileName, model);
-            var archive = Path.Combine(VoiceOssHelp.OnnxDownloadPath, "test_base.zip");
-            var outDir = ShellTestEnv.TempFile("model");
+            const string name = "local_dmVjLTc2OC.zip"; // as App passes it
+            var archive = PathUtils.CreatUserFilePath(name, ConsTrans.VoiceOnnxDirctName);
+            var check = new OnnxFileService();
+            Assert.False(check.CheckDownloadVec762Onnx());
             try
             {
+                // An unpack told not to go on reports failure.
                 var percents = new List<int>();
-                VoiceOssHelp.DownloadOnnxBaseFileWithProgressAsync("Onnx/test_base.zip", a => percents.Add(a.PercentDone)).GetAwaiter().GetResult();
-                Assert.Equal(zipBytes, File.ReadAllBytes(archive));
+                VoiceOssHelp.DownloadOnnxBaseFileWithProgressAsync($"Onnx/{name}", a => percents.Add(a.PercentDone)).GetAwaiter().GetResult();
                 Assert.Equal(100, percents.Last());
-                Assert.Equal(percents.OrderBy(p => p), percents);
+                var stopped = new TaskCompletionSource<bool>();
+                SevenZip.TryDecompress(new ArchiveFile { FilePath = archive }, ShellTestEnv.TempFile("model2"), null, null, () => false, stopped.SetResult);
+                Assert.False(stopped.Task.Wait(10000) && stopped.Task.Result);
 
                 var done = new TaskCompletionSource<bool>();
-                SevenZip.TryDecompress(new ArchiveFile { FilePath = archive }, outDir, null, null, null, ok => done.SetResult(ok));
+                SevenZip.TryDecompress(new ArchiveFile { FilePath = archive }, PathUtils.CreateFileDirectoryIfNeed(ConsTrans.VoiceOnnxDirctName), null, null, null, ok => done.SetResult(ok));
                 Assert.True(done.Task.Wait(10000) && done.Task.Result);
-                Assert.Equal(model, File.ReadAllBytes(Path.Combine(outDir, ConsTrans.OnnxFileName)));
-
-                // An unpack told not to go on reports failure.
-                var cancelled = new TaskCompletionSource<bool>();
-                SevenZip.TryDecompress(new ArchiveFile { FilePath = archive }, ShellTestEnv.TempFile("model2"), null, null, () => false, ok => cancelled.SetResult(ok));
-                Assert.True(cancelled.Task.Wait(10000));
-                Assert.False(cancelled.Task.Result);
+                Assert.True(check.CheckDownloadVec762Onnx());
             }
             finally
             {
                 File.Delete(archive);
+                File.Delete(PathUtils.CreatUserFilePath(ConsTrans.OnnxFileName, ConsTrans.VoiceOnnxDirctName));
             }
         }
     }

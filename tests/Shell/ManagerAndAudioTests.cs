@@ -5,11 +5,13 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using NAudio.Wave;
 using Newtonsoft.Json;
 using Prism.Ioc;
 using VoiceChanger.Common.Help;
+using VoiceChanger.Core;
 using VoiceChanger.Core.Abstractions;
 using VoiceChanger.Core.Configurations;
 using VoiceChanger.Core.Constants;
@@ -126,11 +128,16 @@ namespace VoiceChanger.Tests.Shell
 
                 var manager = ContainerLocator.Container.Resolve<VoiceChangerManager>();
                 settings.DeviceSettings.InputDevice = settings.DeviceSettings.OutputDevice = new AudioDeviceInfo { FMODIndex = 0 };
-                // The effect voice runs on FMOD (its stand-in has no drivers but runs).
+                // The effect voice runs on FMOD (its stand-in has no drivers but runs); the time the chain
+                // runs is the usage time App reports at exit.
                 manager.SwitchTo(voices["Normal_17"]).Wait();
+                int used = GlobalTimer.Instance.GetElapsedSeconds();
                 manager.StartAsync().Wait();
                 Assert.True(manager.IsRunning);
+                Thread.Sleep(1100);
                 manager.StopAsync().Wait();
+                Assert.True(GlobalTimer.Instance.GetElapsedSeconds() >= used + 1);
+                Assert.False(GlobalTimer.Instance.IsRunning);
                 // Original_00 and the AI voice go to the NAudio engines, which stop at Windows audio (winmm).
                 manager.SwitchTo(voices["Original_00"]).Wait();
                 Assert.IsType<DllNotFoundException>(Record.Exception(() => manager.StartAsync().Wait())?.InnerException);

@@ -2,9 +2,11 @@
  * Runs the live voice chain with one engine at a time. The engine comes from the voice item and the
  * device settings: an item with AI settings goes to the AI engine (CUDA when the settings ask for
  * it, otherwise CPU), an effect preset to the FMOD engine, which picks its effect by the voice's
- * Id, and "Original_00" or any other item to the original path. SwitchTo stores the item as the current voice and, while running, restarts the chain with
- * it; SwitchEarReturn rebuilds the running chain so the engine reads the new ear-return setting.
- * While running, the input and output levels (0-100) of the chosen devices are read every 50 ms.
+ * Id, and "Original_00" or any other item to the original path. SwitchTo stores the item as the
+ * current voice and, while running, restarts the chain with it; SwitchEarReturn rebuilds the
+ * running chain so the engine reads the new ear-return setting. While running, the input and
+ * output levels (0-100) of the chosen devices are read every 50 ms, and GlobalTimer counts the
+ * running time that App reports as usage time at exit.
  */
 using System;
 using System.Threading;
@@ -86,6 +88,7 @@ public class VoiceChangerManager
         var engine = EngineFor(item);
         await engine.StartAsync(item);
         _current = engine;
+        Core.GlobalTimer.Instance.Start();
         StartMeter();
     }
 
@@ -95,6 +98,7 @@ public class VoiceChangerManager
         _meter = null;
         var engine = _current;
         _current = null;
+        Core.GlobalTimer.Instance.Stop();
         if (engine != null)
             await engine.StopAsync();
     }
