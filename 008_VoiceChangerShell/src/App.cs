@@ -132,6 +132,8 @@ namespace VoiceChanger.Shell
         // 添加快捷键事件处理方法
         private void OnHotkeyPressed(object sender, HotkeyPressedEventArgs e)
         {
+            // No hotkey fires while a shortcut box is being edited.
+            if (!ShortManageHelp.IsCanShort) return;
             var vm = Container.Resolve<VoiceBaseViewModel>();
             if (vm == null) return;
             // Maps the pressed hotkey to a voice model entry; the command runs only when the entry

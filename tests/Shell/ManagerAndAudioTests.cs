@@ -15,6 +15,7 @@ using VoiceChanger.Core;
 using VoiceChanger.Core.Abstractions;
 using VoiceChanger.Core.Configurations;
 using VoiceChanger.Core.Constants;
+using VoiceChanger.Core.Enums;
 using VoiceChanger.Core.Models;
 using VoiceChanger.Infrastructure;
 using VoiceChanger.Infrastructure.Utils;
@@ -86,44 +87,40 @@ namespace VoiceChanger.Tests.Shell
 
         private static string ArchiveName(VoiceItem item) => AlphaNumericObfuscator.Obfuscate(Path.GetFileNameWithoutExtension(item.FileName.ToLower())) + ".zip";
 
+        // NewDownLoadResource / RealModelDown: the download manager App starts fetches the model archive.
+        private static void Fetch(VoiceItem item)
+        {
+            var zip = Path.Combine(VoiceOssHelp.OnnxTempDownloadPath, ArchiveName(item));
+            File.Delete(zip);
+            var manager = VoiceChanger.Down.OssExeDownloadManager.Instance;
+            manager.InitializeClient(VoiceOssHelp.Endpoint, "YOUR_OSS_ACCESS_KEY_ID", VoiceOssHelp.BucketName).Wait();
+            var done = new TaskCompletionSource<int>();
+            manager.EnqueueDownload("Onnx/" + item.FileName, zip, VoiceChanger.Down.ExeDownloadPriority.Normal, p =>
+            {
+                if (p.Progress <= 0 || p.Progress >= 100) done.TrySetResult(p.Progress);
+            }, true);
+            Assert.True(done.Task.Wait(20000));
+            Assert.Equal(100, done.Task.Result);
+        }
+
         [Fact]
         public void EachRealTimeVoiceIsFetchedAndReachesItsEngine() => WithCatalogue(voices =>
         {
             var settings = AppSettings.Instance;
             var old = (settings.VoiceSettings.VoiceItem, settings.DeviceSettings.InputDevice, settings.DeviceSettings.OutputDevice);
-            Process helper = null;
             try
             {
                 // IsCanSele: an effect voice needs its VideoPath file, which DownLoadResource fetches.
-                foreach (var effect in new[] { voices["Original_00"], voices["Normal_17"] })
+                foreach (var effect in new[] { voices["Original_00"], voices["Normal_17"], voices["Normal_20"] })
                 {
-                    File.Delete(Path.Combine(VoiceOssHelp.mp3DownloadPath, effect.FileName));
+                    foreach (var name in new[] { effect.FileName, effect.RealFileName + ".wav" })
+                        File.Delete(Path.Combine(VoiceOssHelp.mp3DownloadPath, name));
                     Assert.Equal("", PathUtils.IsNeedToDown(effect.VideoPath));
                     VoiceOssHelp.DownloadFileWithProgressAsync("SoundEffect/" + effect.FileName, null).GetAwaiter().GetResult();
                     Assert.NotEqual("", PathUtils.IsNeedToDown(effect.VideoPath));
                 }
-
-                // OpenExeToDown: the helper process fetches the model archive to its rewritten name.
                 var ai = voices["ai_girl"];
-                ai.OssKey = "Onnx/" + ai.FileName;
-                ai.DownExeLocalPath = Path.Combine(VoiceOssHelp.OnnxTempDownloadPath, ArchiveName(ai));
-                File.Delete(ai.DownExeLocalPath);
-                var psi = new ProcessStartInfo(Path.Combine(ShellTestEnv.TestDir, "VoiceChanger.Down.exe")) { UseShellExecute = false, CreateNoWindow = true };
-                psi.EnvironmentVariables["HOME"] = ShellTestEnv.OssRoot; // the helper's registry and log stay in the temp folder
-                helper = Process.Start(psi);
-                var progress = new BlockingCollection<DownloadProgress>();
-                new DownloaderExeClient().ListenProgress(progress.Add);
-                // SendTask's line (EnsureDownloaderRunning names WPF's Dispatcher)
-                using (var pipe = new NamedPipeClientStream(".", "VoiceChanger_Task", PipeDirection.Out))
-                {
-                    pipe.Connect(20000);
-                    using (var writer = new StreamWriter(pipe) { AutoFlush = true })
-                        writer.WriteLine(JsonConvert.SerializeObject(ai));
-                }
-                DownloadProgress last = null;
-                while ((last == null || last.Progress > 0 && last.Progress < 100) && progress.TryTake(out last, 30000))
-                    Assert.Equal("ai_girl", last.Id);
-                Assert.Equal(100, last?.Progress);
+                Fetch(ai);
                 Unpack(ai, ArchiveName(ai));
 
                 var manager = ContainerLocator.Container.Resolve<VoiceChangerManager>();
@@ -133,10 +130,16 @@ namespace VoiceChanger.Tests.Shell
                 manager.SwitchTo(voices["Normal_17"]).Wait();
                 int used = GlobalTimer.Instance.GetElapsedSeconds();
                 manager.StartAsync().Wait();
-                Assert.True(manager.IsRunning);
-                Thread.Sleep(1100);
+                var fmod = Field(manager, "_fmod");
+                var first = (CancellationTokenSource)Field(fmod, "_updateCts");
+                // another voice chosen while it runs: the chain is stopped and started again with it
+                manager.SwitchTo(voices["Normal_20"]).Wait();
+                Assert.True(first.IsCancellationRequested);
+                Assert.False(((CancellationTokenSource)Field(fmod, "_updateCts")).IsCancellationRequested);
+                Assert.Same(fmod, Field(manager, "_current"));
+                Assert.Same(voices["Normal_20"], settings.VoiceSettings.VoiceItem);
+                Assert.True(SpinWait.SpinUntil(() => GlobalTimer.Instance.GetElapsedSeconds() > used, 5000));
                 manager.StopAsync().Wait();
-                Assert.True(GlobalTimer.Instance.GetElapsedSeconds() >= used + 1);
                 Assert.False(GlobalTimer.Instance.IsRunning);
                 // Original_00 and the AI voice go to the NAudio engines, which stop at Windows audio (winmm).
                 manager.SwitchTo(voices["Original_00"]).Wait();
@@ -151,28 +154,62 @@ namespace VoiceChanger.Tests.Shell
             }
             finally
             {
-                helper?.Kill();
-                helper?.WaitForExit();
                 (settings.VoiceSettings.VoiceItem, settings.DeviceSettings.InputDevice, settings.DeviceSettings.OutputDevice) = old;
+            }
+        });
+
+        [Fact]
+        public void HelperDownloadsFromEachPageCompleteOnThatPage() => WithCatalogue(voices =>
+        {
+            // OpenExeToDown on each page: the item is looked up in the page's own list (the real-time
+            // list holds every voice) and selected there at 100.
+            var pages = new Dictionary<string, List<VoiceItem>>
+            {
+                ["RealTime"] = voices.Values.Where(v => v.VoiceType != VoiceType.SoundEffect).ToList(),
+                ["Recording"] = new List<VoiceItem> { voices["rec_boy"] },
+                ["File"] = new List<VoiceItem> { voices["file_cat"] },
+            };
+            var selected = new BlockingCollection<string>();
+            var psi = new ProcessStartInfo(Path.Combine(ShellTestEnv.TestDir, "VoiceChanger.Down.exe")) { UseShellExecute = false, CreateNoWindow = true };
+            psi.EnvironmentVariables["HOME"] = ShellTestEnv.OssRoot; // the helper's registry and log stay in the temp folder
+            var helper = Process.Start(psi);
+            try
+            {
+                foreach (var (page, id) in new[] { ("Recording", "rec_boy"), ("File", "file_cat"), ("RealTime", "ai_girl"), ("File", "file_cat") })
+                {
+                    var item = voices[id];
+                    item.OssKey = "Onnx/" + item.FileName;
+                    item.DownExeLocalPath = Path.Combine(VoiceOssHelp.OnnxTempDownloadPath, ArchiveName(item));
+                    File.Delete(item.DownExeLocalPath);
+                    new DownloaderExeClient().ListenProgress(id, progress =>
+                    {
+                        if (pages[page].Any(v => v.Id == progress.Id) && (progress.Progress <= 0 || progress.Progress >= 100))
+                            selected.Add($"{page} {progress.Id} {progress.Progress}");
+                    });
+                    // SendTask's line (its EnsureDownloaderRunning looks for the helper beside the test runner)
+                    using (var pipe = new NamedPipeClientStream(".", "VoiceChanger_Task", PipeDirection.Out))
+                    {
+                        pipe.Connect(20000);
+                        using (var writer = new StreamWriter(pipe) { AutoFlush = true })
+                            writer.WriteLine(JsonConvert.SerializeObject(item));
+                    }
+                    Assert.True(selected.TryTake(out var result, 30000));
+                    Assert.Equal($"{page} {id} 100", result);
+                    Assert.True(File.Exists(item.DownExeLocalPath));
+                }
+            }
+            finally
+            {
+                helper.Kill();
+                helper.WaitForExit();
             }
         });
 
         [Fact]
         public void FilePageModelIsFetchedUnpackedAndConvertsAWavThatIsSaved() => WithCatalogue(voices =>
         {
-            // NewDownLoadResource: the download manager App starts fetches the page's model archive.
             var cat = voices["file_cat"];
-            var zip = Path.Combine(VoiceOssHelp.OnnxTempDownloadPath, ArchiveName(cat));
-            File.Delete(zip);
-            var manager = VoiceChanger.Down.OssExeDownloadManager.Instance;
-            manager.InitializeClient(VoiceOssHelp.Endpoint, "YOUR_OSS_ACCESS_KEY_ID", VoiceOssHelp.BucketName).Wait();
-            var done = new TaskCompletionSource<int>();
-            manager.EnqueueDownload("Onnx/" + cat.FileName, zip, VoiceChanger.Down.ExeDownloadPriority.Normal, p =>
-            {
-                if (p.Progress <= 0 || p.Progress >= 100) done.TrySetResult(p.Progress);
-            }, true);
-            Assert.True(done.Task.Wait(20000));
-            Assert.Equal(100, done.Task.Result);
+            Fetch(cat);
             Unpack(cat, ArchiveName(cat));
 
             // FileVoiceChange, then SaveFile, with a WAV of 0.1 then 0.3
@@ -202,22 +239,39 @@ namespace VoiceChanger.Tests.Shell
             Assert.False(File.Exists(output));
         });
 
+        // SoundLibraryViewModel.SelectItemAsync: the sound is looked up by FileName and downloaded when
+        // missing; VideoPath, the file the soundboard plays, is the file found, and FileName becomes
+        // RealFileName plus its extension.
+        private static void Choose(VoiceItem sound)
+        {
+            string videoPath = PathUtils.IsNeedToDown(sound.FileName);
+            if (videoPath == "")
+            {
+                VoiceOssHelp.DownloadFileWithProgressAsync("SoundEffect/" + sound.FileName, null).GetAwaiter().GetResult();
+                videoPath = PathUtils.IsNeedToDown(sound.FileName);
+            }
+            sound.VideoPath = videoPath;
+            sound.FileName = sound.RealFileName + Path.GetExtension(videoPath.ToLower());
+            Assert.True(File.Exists(sound.VideoPath));
+        }
+
         [Fact]
         public void SoundboardAndOwnSoundsPlayTheFileThatIsThere() => WithCatalogue(voices =>
         {
-            // SoundLibraryViewModel.SelectItemAsync: a missing sound is downloaded, and VideoPath, the
-            // file the soundboard plays, is the file that is there.
-            var sound = voices["snd_applause"];
-            File.Delete(Path.Combine(VoiceOssHelp.mp3DownloadPath, sound.FileName));
-            Assert.Equal("", PathUtils.IsNeedToDown(sound.FileName));
-            VoiceOssHelp.DownloadFileWithProgressAsync("SoundEffect/" + sound.FileName, null).GetAwaiter().GetResult();
-            sound.VideoPath = PathUtils.IsNeedToDown(sound.FileName);
-            Assert.True(File.Exists(sound.VideoPath));
+            var (applause, rain) = (voices["snd_applause"], voices["snd_rain"]);
+            foreach (var name in new[] { applause.FileName, rain.FileName, applause.RealFileName + ".wav", rain.RealFileName + ".wav" })
+                File.Delete(Path.Combine(VoiceOssHelp.mp3DownloadPath, name));
+            Choose(applause);
+            Choose(rain);
+            Choose(applause);
+            // WindowLoaded / ChangeItemToSele: the recent sound is chosen again from the catalogue.
+            FavourtyHelp.SetSoundRecently(applause, FavourtyHelp.SoundRecentlyUsedPath);
+            Choose(voices[FavourtyHelp.GetRecentlyData(FavourtyHelp.SoundRecentlyUsedPath).First().Id]);
 
             // UpMusicViewModel.UpMusic stores an own sound under its rewritten name; the page finds it.
             var own = new VoiceItem { Id = "OtherGroupId01", FileName = "OtherGroupId01.wav" };
             var stored = Path.Combine(FavourtyHelp.LocalMineVideoPath, AlphaNumericObfuscator.Obfuscate(own.Id.ToLower()) + ".wav");
-            File.Copy(sound.VideoPath, stored, true);
+            File.Copy(applause.VideoPath, stored, true);
             try
             {
                 own.VideoPath = PathUtils.IsNeedToDown(own.FileName);

@@ -1,15 +1,18 @@
 /*
  * Hands download jobs to a separate downloader executable and receives its progress over two local
  * named pipes. SendTask starts the downloader when no process of that name is running, then writes
- * the item as one JSON line. ListenProgress reads newline-separated JSON progress records on a
- * background thread.
+ * the item as one JSON line. ListenProgress registers the caller for an item's Id; one background
+ * reader per process (the downloader serves one for its life) reads the newline-separated JSON
+ * progress records and hands each to the caller registered for its Id.
  */
 using Newtonsoft.Json;
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using VoiceChanger.Common.Help;
 using VoiceChanger.Core.Models;
@@ -21,6 +24,8 @@ namespace VoiceChanger.Shell.Tools
     {
         private const string TaskPipeName = "VoiceChanger_Task";       // 下载任务命名管道
         private const string ProgressPipeName = "VoiceChanger_Progress"; // 进度反馈命名管道
+        private static readonly ConcurrentDictionary<string, Action<DownloadProgress>> _listeners = new ConcurrentDictionary<string, Action<DownloadProgress>>();
+        private static int _reading;
 
         // 发送下载任务给下载 EXE
         public void SendTask(VoiceItem item)
@@ -44,10 +49,14 @@ namespace VoiceChanger.Shell.Tools
         }
 
         // 监听下载 EXE 进度（异步）
-        public void ListenProgress(Action<DownloadProgress> onProgress)
+        public void ListenProgress(string id, Action<DownloadProgress> onProgress)
         {
+            _listeners[id] = onProgress;
+            if (Interlocked.Exchange(ref _reading, 1) == 1)
+                return;
             // Connect without a timeout blocks until the progress pipe exists. onProgress then
-            // runs on a thread-pool thread, so UI work inside it needs the dispatcher.
+            // runs on a thread-pool thread, so UI work inside it needs the dispatcher. When the
+            // downloader goes away, the next ListenProgress connects to the one started then.
             Task.Run(() =>
             {
                 using (var pipe = new NamedPipeClientStream(".", ProgressPipeName, PipeDirection.In))
@@ -58,16 +67,20 @@ namespace VoiceChanger.Shell.Tools
                         while (true)
                         {
                             string? line = reader.ReadLine()?.Trim();
+                            if (line == null)
+                                break;
                             // Blank lines are skipped; every other line must be one complete JSON
                             // DownloadProgress record.
                             if (string.IsNullOrEmpty(line))
                                 continue;
 
                             var progress = JsonConvert.DeserializeObject<DownloadProgress>(line);
-                            onProgress?.Invoke(progress);
+                            if (_listeners.TryGetValue(progress.Id, out var handler))
+                                handler(progress);
                         }
                     }
                 }
+                _reading = 0;
             });
         }
 

@@ -126,10 +126,13 @@ namespace VoiceChanger.Shell.Tools
 
         public static string ControlMusicPath(ControlMusicType type) => Path.Combine(MusicDownloadPath, type + ".wav");
 
-        /// <summary>Sound effects: key "SoundEffect/&lt;name&gt;" goes to mp3DownloadPath/&lt;name&gt;.</summary>
+        /// <summary>
+        /// Sound effects: key "SoundEffect/&lt;name&gt;" goes to mp3DownloadPath under the rewritten
+        /// base name that PathUtils.IsNeedToDown looks for (the item's RealFileName).
+        /// </summary>
         public static async Task DownloadFileWithProgressAsync(string key, DownloadProgressHandler handler)
         {
-            bool ok = await DownloadAsync(key, Path.Combine(mp3DownloadPath, Path.GetFileName(key)),
+            bool ok = await DownloadAsync(key, Path.Combine(mp3DownloadPath, StoredName(key)),
                 (done, total) => handler?.Invoke(key, done, total, false));
             if (!ok)
                 handler?.Invoke(key, 0, 0, true);
@@ -139,12 +142,13 @@ namespace VoiceChanger.Shell.Tools
         /// Voice model archives go to OnnxTempDownloadPath under the rewritten base name that
         /// PathUtils.IsNeedToDownZip looks for; a failure reports 0 percent.
         /// </summary>
-        public static Task DownloadOnnxFileWithProgressAsync(string key, Action<StreamTransferProgressArgs> progress)
+        public static Task DownloadOnnxFileWithProgressAsync(string key, Action<StreamTransferProgressArgs> progress) =>
+            DownloadWithArgsAsync(key, Path.Combine(OnnxTempDownloadPath, StoredName(key)), progress);
+
+        private static string StoredName(string key)
         {
             string name = Path.GetFileName(key).ToLower();
-            string localPath = Path.Combine(OnnxTempDownloadPath,
-                AlphaNumericObfuscator.Obfuscate(Path.GetFileNameWithoutExtension(name)) + Path.GetExtension(name));
-            return DownloadWithArgsAsync(key, localPath, progress);
+            return AlphaNumericObfuscator.Obfuscate(Path.GetFileNameWithoutExtension(name)) + Path.GetExtension(name);
         }
 
         /// <summary>The base model archive goes to OnnxDownloadPath under its own name.</summary>

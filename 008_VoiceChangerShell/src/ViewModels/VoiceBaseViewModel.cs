@@ -1486,13 +1486,12 @@ namespace VoiceChanger.Shell.ViewModels
                             // is passed to SendTask.
                             selectedItem.DownExeLocalPath = localFilePath;
                             selectedItem.OssKey = ossKey_result;
-                            // The listener is registered before SendTask sends the item to the
-                            // helper.
-                            downloader.ListenProgress((progress) =>
+                            // The listener is registered for the item's Id before SendTask sends
+                            // the item to the helper, so its progress comes back to this page.
+                            downloader.ListenProgress(selectedItem.Id, (progress) =>
                             {
-                                // Each progress message is matched by Id against TotalContentList,
-                                // so updates go to that list's instance, which may differ from
-                                // selectedItem, and messages for other Ids are dropped.
+                                // The message is matched by Id against TotalContentList, so updates
+                                // go to that list's instance, which may differ from selectedItem.
                                 var items = TotalContentList.FirstOrDefault(item => !string.IsNullOrEmpty(item.Id) && item.Id == progress.Id);
                                 if (items == null)
                                     return;
