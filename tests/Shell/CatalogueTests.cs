@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using VoiceChanger.Common.Help;
 using VoiceChanger.Core.Models;
+using VoiceChanger.Shell.Enums;
+using VoiceChanger.Shell.Help;
 using VoiceChanger.Shell.Tools;
 using VoiceChanger.Shell.ViewModels;
 using Xunit;
@@ -33,6 +35,10 @@ namespace VoiceChanger.Tests.Shell
                 try
                 {
                     foreach (var f in CacheFiles) File.Delete(f);
+                    foreach (var cover in new[] { "original", "robot", "deep", "girl", "boy", "cat", "applause", "rain" })
+                        File.Delete(Path.Combine(VoiceOssHelp.LocalDownloadPath, cover + ".png"));
+                    foreach (ControlMusicType type in System.Enum.GetValues(typeof(ControlMusicType)))
+                        File.Delete(VoiceOssHelp.ControlMusicPath(type));
                     LanguageHelper.LangCode = "zh";
                     FavourtyHelp.VoiceLocalDownloadPath = ShellTestEnv.TempFile("fav-none.bin");
                     DownLaodHelp.DownLangConfig().GetAwaiter().GetResult();
@@ -47,6 +53,12 @@ namespace VoiceChanger.Tests.Shell
                     Assert.Equal(new[] { true, true, false, false, false, false }, voices.Select(v => v.IsFreeActive));
                     Assert.Equal(new[] { "鼓掌", "雨声" }, ConfigDownHelp.SoundItems.Select(s => s.Title));
                     Assert.All(ConfigDownHelp.SoundItems, s => Assert.True(s.IsFreeActive));
+                    // App then fetches the covers and the control sounds.
+                    VoiceOssHelp.DownloadPicToCacheAsync(ConfigDownHelp.ConverItem).GetAwaiter().GetResult();
+                    Assert.All(voices.Concat(ConfigDownHelp.SoundItems), v => Assert.True(File.Exists(v.Cover), v.Cover));
+                    VoiceOssHelp.DownLoadControlMusic().GetAwaiter().GetResult();
+                    foreach (ControlMusicType type in System.Enum.GetValues(typeof(ControlMusicType)))
+                        Assert.NotEqual("", UserAccountHelper.FeedBackMusicPath(type));
 
                     // The downloads were cached; the next start reads the cache.
                     Assert.All(CacheFiles, f => Assert.True(File.Exists(f), f));
