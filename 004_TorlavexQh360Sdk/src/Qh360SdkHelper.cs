@@ -15,18 +15,6 @@ namespace Torlavex.Qh360Sdk
     /// </summary>
     public class Sdk360PayStatusChangedEventArgs : EventArgs
     {
-        public Sdk360PayStatusChangedEventArgs(uint ticket, Sdk360PayStatus status, Sdk360PayChannel channel)
-        {
-            Ticket = ticket;
-            Status = status;
-            Channel = channel;
-        }
-
-        public uint Ticket { get; }
-
-        public Sdk360PayStatus Status { get; }
-
-        public Sdk360PayChannel Channel { get; }
     }
 
     /// <summary>

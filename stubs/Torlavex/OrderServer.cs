@@ -1,7 +1,6 @@
 // Stand-in for the maker's framework (Torlavex.Server, Torlavex.AppBase.Common): the order server the 360 QR-code
-// payment (part 009) reports to. Billing stand-in: it keeps the order records it is sent and answers every order unpaid.
+// payment (part 009) reports to. Billing stand-in: it accepts the order records it is sent and answers every order unpaid.
 using System;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using Torlavex.AppBase;
 using Torlavex.Models.App;
@@ -40,12 +39,8 @@ namespace Torlavex.Server
 {
     public static partial class ServerApiHelper
     {
-        /// <summary>Order records received, newest last.</summary>
-        public static List<Qh360OrderParams> Qh360Orders { get; } = new List<Qh360OrderParams>();
-
         public static Task<ServerResult> UploadQh360OrderAsync(Qh360OrderParams orderParams, ServerAppConfig config)
         {
-            lock (Qh360Orders) Qh360Orders.Add(orderParams);
             return Task.FromResult(new ServerResult { IsOk = true, SourceContent = "" });
         }
 

@@ -27,9 +27,7 @@ namespace Torlavex.AppBase
 
         public AppConfig AppConfig { get; private set; }
 
-        public bool DevLogsEnabled { get; private set; }
-
-        public void EnabledDevLogs() => DevLogsEnabled = true;
+        public void EnabledDevLogs() { }
 
         public void SetAppConfig(AppConfig config)
         {
@@ -211,16 +209,6 @@ namespace Torlavex.AppBase.Account
         public Task<User> UpdateUserAsync(User user) => Task.FromResult(user);
     }
 
-    public partial interface IAccountManager
-    {
-        bool UsingTorlavexDeviceVipInfo { get; set; }
-    }
-
-    public partial class AccountManager
-    {
-        public bool UsingTorlavexDeviceVipInfo { get; set; } = true;
-    }
-
     public static partial class AccountManagerRegisterEx
     {
         private static void Register(IAccountManager m, string name, object config = null) => m.RegisterAccount(name, new ServerAccount(name, config));
@@ -233,7 +221,7 @@ namespace Torlavex.AppBase.Account
         public static void UseLenovoAccount(this IAccountManager m) => m.SetCurrentAccount("Lenovo");
         public static void UseWxOfficialAccount(this IAccountManager m) => m.SetCurrentAccount("WxOfficial");
         public static void UseWxAliAccount(this IAccountManager m) => m.SetCurrentAccount("WxAli");
-        public static void EnableUsingTorlavexDeviceVipInfo(this IAccountManager m, bool enabled) => m.UsingTorlavexDeviceVipInfo = enabled;
+        public static void EnableUsingTorlavexDeviceVipInfo(this IAccountManager m, bool enabled) { }
 
         private static T Options<T>(Action<T> init) where T : new()
         {
@@ -298,13 +286,11 @@ namespace Torlavex.AppBase.Pay
     {
         public static void RegisterWxQrcodePay(this IPaymentManager m, WxQrcodePayConfig config) => m.RegisterQrcodePay(PayType.cn_wechat, new ServerQrcodePay(config));
         public static void RegisterAliQrcodePay(this IPaymentManager m, AliQrcodePayConfig config) => m.RegisterQrcodePay(PayType.cn_alipay, new ServerQrcodePay(config));
-        public static void RegisterLenovoQrcodePayV1(this IPaymentManager m, LenovoPayConfig config) => m.LenovoPayConfig = config;
+        public static void RegisterLenovoQrcodePayV1(this IPaymentManager m, LenovoPayConfig config) { }
     }
 
     public partial interface IPaymentManager
     {
-        LenovoPayConfig LenovoPayConfig { get; set; }
-        bool AutoQueryQrcodePayStateEnabled { get; }
         event EventHandler<GoodsWindowClosedEventArgs> GoodsWindowClosed;
         void AutoQueryQrcodePayState();
     }
@@ -314,11 +300,9 @@ namespace Torlavex.AppBase.Pay
         private Func<object> _goodsView; // object: Mono loads this type without WPF
         private Func<GoodsWindowVm> _goodsViewModel;
 
-        public LenovoPayConfig LenovoPayConfig { get; set; }
-        public bool AutoQueryQrcodePayStateEnabled { get; private set; }
         public event EventHandler<GoodsWindowClosedEventArgs> GoodsWindowClosed;
 
-        public void AutoQueryQrcodePayState() => AutoQueryQrcodePayStateEnabled = true;
+        public void AutoQueryQrcodePayState() { }
 
         internal void SetGoodsWindow(Func<object> view, Func<GoodsWindowVm> viewModel) { _goodsView = view; _goodsViewModel = viewModel; }
 

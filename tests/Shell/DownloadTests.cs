@@ -27,10 +27,10 @@ namespace VoiceChanger.Tests.Shell
             Assert.False(check.CheckDownloadVec762Onnx());
             try
             {
-                // An unpack told not to go on reports failure.
                 var percents = new List<int>();
                 VoiceOssHelp.DownloadOnnxBaseFileWithProgressAsync($"Onnx/{name}", a => percents.Add(a.PercentDone)).GetAwaiter().GetResult();
                 Assert.Equal(100, percents.Last());
+                // An unpack told not to go on reports failure.
                 var stopped = new TaskCompletionSource<bool>();
                 SevenZip.TryDecompress(new ArchiveFile { FilePath = archive }, ShellTestEnv.TempFile("model2"), null, null, () => false, stopped.SetResult);
                 Assert.False(stopped.Task.Wait(10000) && stopped.Task.Result);
