@@ -145,11 +145,7 @@ namespace VoiceChanger.Shell.Tools
         public static Task DownloadOnnxFileWithProgressAsync(string key, Action<StreamTransferProgressArgs> progress) =>
             DownloadWithArgsAsync(key, Path.Combine(OnnxTempDownloadPath, StoredName(key)), progress);
 
-        private static string StoredName(string key)
-        {
-            string name = Path.GetFileName(key).ToLower();
-            return AlphaNumericObfuscator.Obfuscate(Path.GetFileNameWithoutExtension(name)) + Path.GetExtension(name);
-        }
+        private static string StoredName(string key) => AlphaNumericObfuscator.subObfuscate(key) + Path.GetExtension(key).ToLower();
 
         /// <summary>The base model archive goes to OnnxDownloadPath under its own name.</summary>
         public static Task DownloadOnnxBaseFileWithProgressAsync(string key, Action<StreamTransferProgressArgs> progress) =>
