@@ -101,7 +101,8 @@ namespace VoiceChanger.Common.Helper
         public static bool IsMircTkArgArea()
         {
             int office = LocatInternet.GetUserGeoID(LocatInternet.GEOCLASS_NATION);
-            if (office == 235 || office == LocatInternet.GEO_OFFICIALLANGUAGES)
+            //墨西哥166 土耳其235 阿根廷11
+            if (office == 166 || office == 235 || office == 11)
             {
                 return true;
             }
