@@ -76,8 +76,10 @@ namespace VoiceChanger.Tests.Core
                 var item = VoiceItemResolveHelp.CreatVoiceItemResolve(Dto("other", VoiceType.SoundEffect, "animals"));
                 Assert.Equal(("raw", true), (item.Title, item.IsFreeActive));
 
-                item = VoiceItemResolveHelp.CreatVoiceItemResolve(Dto("Original_00", VoiceType.AudioEffect, "Original"));
-                Assert.Equal((LanguageHelper.GetValue("Orginal_sound"), "raw-group", true), (item.Title, item.Grouptitle, item.IsFreeActive));
+                var original = Dto("Original_00", VoiceType.AudioEffect, "Original");
+                original.Risk = "1";
+                item = VoiceItemResolveHelp.CreatVoiceItemResolve(original);
+                Assert.Equal((LanguageHelper.GetValue("Orginal_sound"), "raw-group", true, "0"), (item.Title, item.Grouptitle, item.IsFreeActive, item.Risk));
 
                 Assert.True(VoiceItemResolveHelp.CreatVoiceItemResolve(Dto("mine", VoiceType.MineEffect, "x")).IsFreeActive);
             });

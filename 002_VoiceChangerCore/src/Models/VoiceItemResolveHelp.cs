@@ -156,7 +156,8 @@ public class VoiceItemResolveHelp
         item.IsFavour = dto.IsFavour;
         item.IsDownloading = dto.IsDownloading;
         item.DownloadProgress = dto.DownloadProgress;
-        item.Risk = dto.Risk;
+        // Original_00 keeps the "0" set above, so hiding risky items never hides the original voice.
+        item.Risk ??= dto.Risk;
         item.FileName = dto.FileName;
         // An empty or null RealFileName is derived from FileName through the helper call, while
         // RecordFileName always keeps the dto's FileName.
