@@ -58,7 +58,7 @@ namespace VoiceChanger.Tests.Core
         }
 
         [Fact]
-        public void UnreadableSettingsFileIsDeletedAndValuesKept()
+        public void UnparsableSettingsFileIsDeletedAndValuesKept()
         {
             WithTempFile((s, file) =>
             {
@@ -67,6 +67,37 @@ namespace VoiceChanger.Tests.Core
                 s.Load();
                 Assert.False(File.Exists(file));
                 Assert.Equal(left, s.WindowPosition.Left);
+            });
+        }
+
+        [Fact]
+        public void LockedSettingsFileIsKept()
+        {
+            WithTempFile((s, file) =>
+            {
+                File.WriteAllText(file, "{ \"EnableDebug\": false }");
+                using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    s.Load();
+                Assert.True(File.Exists(file));
+            });
+        }
+
+        [Fact]
+        public void FirstSaveCreatesTheSettingsFolder()
+        {
+            WithTempFile((s, file) =>
+            {
+                var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                FileField.SetValue(s, Path.Combine(dir, "appsettings.json"));
+                try
+                {
+                    s.Save();
+                    Assert.True(File.Exists(Path.Combine(dir, "appsettings.json")));
+                }
+                finally
+                {
+                    if (Directory.Exists(dir)) Directory.Delete(dir, true);
+                }
             });
         }
 

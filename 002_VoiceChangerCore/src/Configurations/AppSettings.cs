@@ -48,11 +48,16 @@ public class AppSettings
                 var json = File.ReadAllText(_settingsFile);
                 JsonConvert.PopulateObject(json, this);
             }
-            catch (Exception)
+            catch (JsonException)
             {
-                // A file that cannot be read or parsed is deleted, so the next start uses defaults
+                // A file that cannot be parsed is deleted, so the next start uses defaults
                 // instead of hitting the same error again.
                 File.Delete(_settingsFile);
+            }
+            catch (Exception)
+            {
+                // A file that cannot be read now (e.g. held open by another instance) is kept,
+                // and the values in memory stay.
             }
         }
     }
@@ -64,6 +69,7 @@ public class AppSettings
             // Json.NET writes public properties only, so the private file path and the generated
             // backing fields are left out while their public counterparts are saved.
             var json = JsonConvert.SerializeObject(this, Formatting.Indented);
+            Directory.CreateDirectory(Path.GetDirectoryName(_settingsFile));
             File.WriteAllText(_settingsFile, json);
         }
         catch (Exception)
