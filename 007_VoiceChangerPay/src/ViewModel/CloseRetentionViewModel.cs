@@ -239,7 +239,8 @@ namespace VoiceChanger.Pay.ViewModel
         {
             base.Unloaded();
 
-            _dispatcherTimer.Stop();
+            // The timer is still null when the window closes before the base load has finished.
+            _dispatcherTimer?.Stop();
         }
 
         /// <summary>
