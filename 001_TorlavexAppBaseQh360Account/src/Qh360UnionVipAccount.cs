@@ -104,7 +104,7 @@ namespace Torlavex.AppBase.Qh360Account
             var resp = await Qh360UnionVipSdkHelper.GetUserInfoAsync();
             // An empty or whitespace account id counts as failure, and the response's error code
             // and message go into the LoginException.
-            if (string.IsNullOrWhiteSpace(resp.Result.Account?.Id))
+            if (string.IsNullOrWhiteSpace(resp?.Result?.Account?.Id))
             {
                 throw new LoginException($"360 sdk get user info error {resp?.Error?.Code} {resp?.Error?.Message}");
             }

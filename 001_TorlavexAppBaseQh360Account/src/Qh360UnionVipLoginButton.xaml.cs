@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace Torlavex.AppBase.Qh360Account
 {
@@ -73,23 +74,30 @@ namespace Torlavex.AppBase.Qh360Account
         /// Shows the card only when hover mode is on and the user is logged in; otherwise mouse
         /// enter is ignored.
         /// </summary>
-        private async void Button_MouseEnter(object sender, MouseEventArgs e)
+        private void Button_MouseEnter(object sender, MouseEventArgs e)
         {
             if (IsHoverPopup && AppManager.Current.Account.IsLogin)
             {
-                await ShowUserCardAsync();
+                ShowUserCardAsync().Await(() =>
+                {
+                }, ex =>
+                {
+                    Logger.Error(ex, nameof(Button_MouseEnter));
+                });
             }
         }
 
         private async Task ShowUserCardAsync()
         {
             // Maps the centre point to the screen, then rebuilds the rectangle around it from the
-            // control's size. Example: a 40x30 control whose centre maps to (500,300) gives Left
-            // 480, Top 285, Right 520, Bottom 315. The int casts truncate any fractional values
-            // toward zero.
+            // control's size, scaled like PointToScreen from device-independent units to screen
+            // pixels. Example: at 100% a 40x30 control whose centre maps to (500,300) gives Left
+            // 480, Top 285, Right 520, Bottom 315; at 150% it gives Left 470, Top 277, Right 530,
+            // Bottom 322. The int casts truncate any fractional values toward zero.
             Point relativeLocation = new Point(ActualWidth / 2, ActualHeight / 2);
-            var buttonW = ActualWidth;
-            var buttonH = ActualHeight;
+            var dpi = VisualTreeHelper.GetDpi(this);
+            var buttonW = ActualWidth * dpi.DpiScaleX;
+            var buttonH = ActualHeight * dpi.DpiScaleY;
             Point screenLocation = PointToScreen(relativeLocation);
             int left = (int)(screenLocation.X - buttonW / 2);
             int top = (int)(screenLocation.Y - buttonH / 2);
