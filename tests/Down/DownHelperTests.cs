@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -93,6 +94,20 @@ namespace VoiceChanger.Tests.Down
             string missing = Path.Combine(_dir, "local", "missing.zip");
             Assert.Equal(new List<double> { 0 }, Download("m", "missing.zip", missing));
             Assert.False(File.Exists(missing) || File.Exists(missing + ".tmp"));
+        }
+
+        [Fact]
+        public void ANewProgressReaderTakesOverFromTheLast()
+        {
+            PutObject("again.zip", 3000);
+            Start();
+            _progress.Dispose(); // the program closes and starts again while the helper runs on
+            var pipe = new NamedPipeClientStream(".", "VoiceChanger_Progress", PipeDirection.In);
+            pipe.Connect(20000);
+            _progress = new StreamReader(pipe);
+            var download = Task.Run(() => Download("r", "again.zip", Path.Combine(_dir, "local", "again.zip")));
+            Assert.True(download.Wait(20000));
+            Assert.Equal(new List<double> { 100 }, download.Result);
         }
 
         public void Dispose()

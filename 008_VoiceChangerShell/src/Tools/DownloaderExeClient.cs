@@ -2,7 +2,7 @@
  * Hands download jobs to a separate downloader executable and receives its progress over two local
  * named pipes. SendTask starts the downloader when no process of that name is running, then writes
  * the item as one JSON line. ListenProgress registers the caller for an item's Id; one background
- * reader per process (the downloader serves one for its life) reads the newline-separated JSON
+ * reader per process (the downloader serves the newest reader) reads the newline-separated JSON
  * progress records and hands each to the caller registered for its Id.
  */
 using Newtonsoft.Json;

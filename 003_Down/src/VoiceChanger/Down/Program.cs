@@ -36,23 +36,29 @@ namespace VoiceChanger.Down
         // =========================
         static void ListenProgressPipe()
         {
-            try
+            // 主进程重启或重连后，新的读者接替上一个
+            while (true)
             {
-                var server = new NamedPipeServerStream(
-                    ProgressPipeName,
-                    PipeDirection.Out,
-                    1,
-                    PipeTransmissionMode.Byte,
-                    PipeOptions.Asynchronous);
+                try
+                {
+                    var server = new NamedPipeServerStream(
+                        ProgressPipeName,
+                        PipeDirection.Out,
+                        NamedPipeServerStream.MaxAllowedServerInstances,
+                        PipeTransmissionMode.Byte,
+                        PipeOptions.Asynchronous);
 
-                server.WaitForConnection();
+                    server.WaitForConnection();
 
-                _progressWriter = new StreamWriter(server) { AutoFlush = true };
-                LogHelper.Info("VOICECHANGER_DOWN_PROGRESS_PIPE_CONNECTED");
-            }
-            catch (Exception ex)
-            {
-                LogHelper.Error("VOICECHANGER_DOWN_PROGRESS_PIPE_FAILED", ex);
+                    var last = _progressWriter;
+                    _progressWriter = new StreamWriter(server) { AutoFlush = true };
+                    LogHelper.Info("VOICECHANGER_DOWN_PROGRESS_PIPE_CONNECTED");
+                    last?.Dispose();
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.Error("VOICECHANGER_DOWN_PROGRESS_PIPE_FAILED", ex);
+                }
             }
         }
         // =========================
