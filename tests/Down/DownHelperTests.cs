@@ -4,7 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using Aliyun.OSS;
+using Aliyun.OSS.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -108,6 +111,55 @@ namespace VoiceChanger.Tests.Down
             var download = Task.Run(() => Download("r", "again.zip", Path.Combine(_dir, "local", "again.zip")));
             Assert.True(download.Wait(20000));
             Assert.Equal(new List<double> { 100 }, download.Result);
+        }
+
+        // The storage with the first range of each object failing, as a dropped connection does.
+        private sealed class FirstRangeFails : IOss
+        {
+            private readonly IOss _oss;
+            public FirstRangeFails(IOss oss) => _oss = oss;
+            public ObjectMetadata GetObjectMetadata(string bucketName, string key) => _oss.GetObjectMetadata(bucketName, key);
+            public OssObject GetObject(GetObjectRequest request) => request.Range[0] == 0 ? throw new IOException("connection reset") : _oss.GetObject(request);
+            public Uri GeneratePresignedUri(string bucketName, string key, DateTime expiration) => _oss.GeneratePresignedUri(bucketName, key, expiration);
+            public PutObjectResult PutObject(string bucketName, string key, Stream content) => _oss.PutObject(bucketName, key, content);
+        }
+
+        // The manager in the program's own process, writing straight to the local path: a failed range
+        // fails the download and leaves no file, so the next request fetches the whole object again.
+        [Fact]
+        public void AFailedRangeFailsTheDownloadAndTheNextOneFetchesItAgain()
+        {
+            var data = PutObject("range.zip", 40 * 1024 * 1024);
+            string target = Path.Combine(_dir, "local", "range.zip");
+            var manager = VoiceChanger.Down.OssExeDownloadManager.Instance;
+            var client = typeof(VoiceChanger.Down.OssExeDownloadManager).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance);
+            var old = client.GetValue(manager);
+            var root = Environment.GetEnvironmentVariable("VOICECHANGER_OSS_ROOT");
+            Environment.SetEnvironmentVariable("VOICECHANGER_OSS_ROOT", _dir);
+            var oss = new OssClient("", "", "", new ClientConfiguration());
+            Environment.SetEnvironmentVariable("VOICECHANGER_OSS_ROOT", root);
+            int Fetch(IOss storage)
+            {
+                client.SetValue(manager, storage);
+                var done = new TaskCompletionSource<int>();
+                manager.EnqueueDownload("Onnx/range.zip", target, VoiceChanger.Down.ExeDownloadPriority.Normal, p =>
+                {
+                    if (p.Progress <= 0 || p.Progress >= 100) done.TrySetResult(p.Progress);
+                });
+                Assert.True(done.Task.Wait(20000));
+                return done.Task.Result;
+            }
+            try
+            {
+                Assert.Equal(0, Fetch(new FirstRangeFails(oss)));
+                Assert.False(File.Exists(target));
+                Assert.Equal(100, Fetch(oss));
+                Assert.True(data.SequenceEqual(File.ReadAllBytes(target)));
+            }
+            finally
+            {
+                client.SetValue(manager, old);
+            }
         }
 
         public void Dispose()

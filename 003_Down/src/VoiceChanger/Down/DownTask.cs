@@ -211,6 +211,7 @@ namespace VoiceChanger.Down
             LogDownloadDebugInfo(task);
 
             Directory.CreateDirectory(Path.GetDirectoryName(task.LocalPath));
+            bool sized = false;
 
             try
             {
@@ -228,6 +229,7 @@ namespace VoiceChanger.Down
                 }
 
                 // ② 预创建文件（固定大小，避免重复 Seek）
+                sized = true;
                 using (var fs = new FileStream(tempFilePath,
                                                FileMode.Create,
                                                FileAccess.Write,
@@ -291,7 +293,9 @@ namespace VoiceChanger.Down
                         }
                         catch
                         {
-                            // ignore (继续等待其他任务)
+                            // 一块失败即整个下载失败（等其他任务结束后抛出）
+                            await Task.WhenAll(tasks);
+                            throw;
                         }
                     }
                 }
@@ -302,6 +306,7 @@ namespace VoiceChanger.Down
                     await Task.WhenAll(tasks);
                 }
 
+                sized = false;
                 if (task.IsTemp)
                 {
                     if (File.Exists(tempFilePath))
@@ -316,6 +321,14 @@ namespace VoiceChanger.Down
             }
             catch (Exception ex)
             {
+                // 删除已预分配长度的残缺文件，免得下次按长度当成已下载
+                try
+                {
+                    if (sized) File.Delete(tempFilePath);
+                }
+                catch (Exception)
+                {
+                }
                 task.ProgressCallback?.Invoke(
                     new ExeStreamTransferProgressArgs(0, 0, 0));
             }
