@@ -86,9 +86,9 @@ namespace Torlavex.Qh360Sdk.Native
 
         /// <summary>获取错误信息.</summary>
         /// <param name="handle">句柄.</param>
-        /// <returns>错误信息.</returns>
+        /// <returns>错误信息（SDK 持有的 UTF-16 文本指针，不可释放）.</returns>
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-        public delegate string SDK360_GetErrorMsg(nint handle);
+        public delegate nint SDK360_GetErrorMsg(nint handle);
 
         /// <summary>获得任务中心的任务列表.</summary>
         /// <param name="iSecondTimeOut">超时时间,单位秒.</param>
