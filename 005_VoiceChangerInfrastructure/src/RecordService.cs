@@ -61,7 +61,7 @@ namespace VoiceChanger.Infrastructure
                 for (int i = 0; i < e.BytesRecorded; i += 2)
                 {
                     short sample = BitConverter.ToInt16(e.Buffer, i);
-                    double analogValue = Math.Abs(sample);
+                    double analogValue = Math.Abs((int)sample);
                     if (analogValue > maxAbsoluteValue)
                         maxAbsoluteValue = analogValue;
                 }

@@ -128,13 +128,16 @@ namespace VoiceChanger.Tests.Infrastructure
                 BitConverter.GetBytes((short)-16384).CopyTo(buffer, 10);
                 record.OnDataAvailable(null, new WaveInEventArgs(buffer, buffer.Length));
                 record.OnDataAvailable(null, new WaveInEventArgs(new byte[1600], 1600));
+                // the lowest 16-bit sample is full scale
+                record.OnDataAvailable(null, new WaveInEventArgs(BitConverter.GetBytes(short.MinValue), 2));
                 try { record.OnRecordingStopped(null, new StoppedEventArgs()); } catch (DllNotFoundException) { }
-                Assert.Equal(2, levels.Count);
+                Assert.Equal(3, levels.Count);
                 Assert.Equal(50.0, levels[0], 1);
                 Assert.Equal(0.0, levels[1]);
+                Assert.Equal(100.0, levels[2], 1);
                 using var reader = new WaveFileReader(file);
                 Assert.Equal(16000, reader.WaveFormat.SampleRate);
-                Assert.Equal(4800, reader.Length);
+                Assert.Equal(4802, reader.Length);
             }
             finally { File.Delete(file); }
         }
