@@ -194,10 +194,14 @@ namespace VoiceChanger.Infrastructure
         {
             var isSubscribed = SteamApps.IsSubscribedToApp(_dlcId);
             SteamApps.InstallDlc(_dlcId);//调用Steam下载安装DLC   
-            while (true)
+            // Waits until Steam reports the add-on installed, or until no download of it runs any
+            // more, because the install was refused or failed.
+            while (!SteamApps.IsDlcInstalled(_dlcId))
             {
-                var progress = SteamApps.DlcDownloadProgress(_dlcId);//获取下载进度
                 System.Threading.Thread.Sleep(500);
+                var progress = SteamApps.DlcDownloadProgress(_dlcId);//获取下载进度
+                if (!progress.Active)
+                    break;
             }
         }
 

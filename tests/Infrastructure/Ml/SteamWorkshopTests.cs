@@ -19,5 +19,13 @@ namespace VoiceChanger.Tests.Infrastructure
             Assert.Null(await workshop.GetItemStateAsync(1));
             Assert.Equal(0UL, await workshop.PublishItemAsync(new VoicePackSubmission()));
         }
+
+        [Fact]
+        public void GpuAddOnInstallEndsWhenSteamRunsNoDownload()
+        {
+            var platform = new SteamPlatformService(new SteamAuthCacheService());
+            Assert.True(Task.Run(platform.InstallCuda).Wait(5000));
+            Assert.False(platform.CheckCudaInstalled());
+        }
     }
 }
