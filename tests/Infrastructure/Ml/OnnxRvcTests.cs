@@ -56,6 +56,29 @@ namespace VoiceChanger.Tests.Infrastructure
         }
 
         [Fact]
+        public void QueueGoesOnAfterABatchTheModelRefuses()
+        {
+            var queue = new OrderedInferenceQueue(Voice, 40000, 4, 200, MLExecutionProvider.CPU, 0);
+            queue.Start();
+            // the first batch, taken after 200 ms, is two one-sample chunks: no sample at 16 kHz, so
+            // the encoder refuses it
+            queue.Enqueue(new float[1]);
+            queue.Enqueue(new float[1]);
+            Thread.Sleep(1000);
+            for (int k = 0; k < 6; k++)
+                queue.Enqueue(Enumerable.Repeat(0.05f, 2000).ToArray());
+
+            InferenceTask task;
+            var clock = Stopwatch.StartNew();
+            while (!queue.TryDequeue(out task) && clock.ElapsedMilliseconds < 10000)
+                Thread.Sleep(5);
+            queue.Stop();
+
+            Assert.NotNull(task);
+            Assert.Equal(0.05f, task.Output[task.Output.Length - 1000], 4);
+        }
+
+        [Fact]
         public void PrepareEstimatesPitchShiftsItByKeyAndQuantizesIt()
         {
             var rvc = new OnnxRVC(Voice, MLExecutionProvider.CPU, 0);

@@ -238,9 +238,11 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
                                 EnqueueTime = Stopwatch.GetTimestamp()
                             };
                             _prepareQueue.TryAdd(task);
-                            // Suspends the scheduler until the infer worker completes this task,
-                            // so batches reach the play queue one at a time in window order.
-                            await task.Completion.Task;
+                            // Suspends the scheduler until a worker completes this task, so
+                            // batches reach the play queue one at a time in window order; Stop's
+                            // cancel also ends the wait for a task the workers leave behind.
+                            using (_cts.Token.Register(() => task.Completion.TrySetCanceled()))
+                                await task.Completion.Task;
 
                             merged = null;
                         }
@@ -264,8 +266,8 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
                             try
                             {
                                 task.StartPrepareTime = Stopwatch.GetTimestamp();
-                                // If this throws, the task is logged and never passed to the infer
-                                // stage.
+                                // If this throws, the task is logged and completed without being
+                                // passed to the infer stage, so the scheduler goes on.
                                 var data = _infer.PrepareInferData(task.Input, _modelSampleRate, 0, 0, 0f, true);
                                 task.EndPrepareTime = Stopwatch.GetTimestamp();
                                 task.InferData = data;
@@ -274,6 +276,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
                             catch (Exception ex)
                             {
                                 Console.WriteLine("Prepare任务异常: " + ex.Message);
+                                task.Completion.TrySetResult(false);
                             }
                         }
                     }
@@ -308,6 +311,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
                             catch (Exception ex)
                             {
                                 Console.WriteLine("Infer任务异常: " + ex.Message);
+                                task.Completion.TrySetResult(false);
                             }
                         }
                     }
