@@ -3,8 +3,8 @@
  * one-second user sound, plays that sound on a channel with a DSP chain chosen by the voice item's
  * Id, and sends it to the output device. With ear return on, a second, independent system repeats
  * the same setup for another output device. A background loop calls update every 50 ms until
- * StopAsync cancels it, after which each system stops recording and its sound and system are
- * released. _isInitialized links the two calls, so StopAsync does nothing until StartAsync has
+ * StopAsync cancels it and waits for it, after which each system stops recording and its sound and
+ * system are released. _isInitialized links the two calls, so StopAsync does nothing until StartAsync has
  * finished.
  */
 using FMOD;
@@ -45,6 +45,14 @@ namespace VoiceChanger.Infrastructure.Voice.Fmod
         /// A new source is created on each start; StopAsync cancels it to end the update loop.
         /// </summary>
         private CancellationTokenSource _updateCts;
+        /// <summary>
+        /// The update loop, which StopAsync awaits before it releases the systems.
+        /// </summary>
+        private Task _updateTask;
+        /// <summary>
+        /// EarReturn as it was at start, that is, whether the second chain was built.
+        /// </summary>
+        private bool _earReturn;
         private readonly IDeviceService _deviceService;
         /// <summary>
         /// Set only at the very end of StartAsync, after the 1500 ms wait, so a StopAsync made
@@ -62,12 +70,13 @@ namespace VoiceChanger.Infrastructure.Voice.Fmod
             _inputDevice = _deviceService.GetInputDevice(true);
             _outputDevice = _deviceService.GetOutputDevice(true, AppSettings.Instance.VoiceSettings.EarReturn);
             _updateCts = new CancellationTokenSource();
+            _earReturn = AppSettings.Instance.VoiceSettings.EarReturn;
 
             // 主链初始化
             InitializeSystem("default", "MainGroup", item, _outputDevice, out system, out channelGroup, out channel, out sound);
 
             // 若启用耳返，初始化第二链
-            if (AppSettings.Instance.VoiceSettings.EarReturn)
+            if (_earReturn)
             {
                 // The monitoring chain uses the device requested with earReturn false, while the
                 // main chain used the current EarReturn value.
@@ -76,14 +85,14 @@ namespace VoiceChanger.Infrastructure.Voice.Fmod
             }
 
             await Task.Delay(1500);
-            _ = Task.Run(async () =>
+            _updateTask = Task.Run(async () =>
             {
                 while (!_updateCts.Token.IsCancellationRequested)
                 {
-                    // update is called on a thread-pool thread. EarReturn is read again on every
-                    // pass rather than captured at start.
+                    // update is called on a thread-pool thread, for the second chain only if it
+                    // was built.
                     system.update();
-                    if (AppSettings.Instance.VoiceSettings.EarReturn)
+                    if (_earReturn)
                     {
                         system2.update();
                     }
@@ -142,10 +151,12 @@ namespace VoiceChanger.Infrastructure.Voice.Fmod
         {
             if (!_isInitialized) return;
             _updateCts.Cancel();
+            await _updateTask;
 
-            // The second chain is released only if EarReturn is still on at stop time.
+            // The second chain is released whenever it was built, even if EarReturn was turned
+            // off since.
             ReleaseSystem(ref system, ref sound);
-            if (AppSettings.Instance.VoiceSettings.EarReturn)
+            if (_earReturn)
                 ReleaseSystem(ref system2, ref sound2);
 
             await Task.Delay(50);
