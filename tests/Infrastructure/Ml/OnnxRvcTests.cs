@@ -3,10 +3,16 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using VoiceChanger.Core.Abstractions;
+using VoiceChanger.Core.Configurations;
 using VoiceChanger.Core.Constants;
+using VoiceChanger.Core.Models;
+using VoiceChanger.Infrastructure;
 using VoiceChanger.Infrastructure.ML;
 using VoiceChanger.Infrastructure.Utils;
+using VoiceChanger.Infrastructure.Voice.AiCuda;
 using VoiceChanger.Infrastructure.Voice.AiModel;
 using Xunit;
 
@@ -76,6 +82,30 @@ namespace VoiceChanger.Tests.Infrastructure
 
             Assert.NotNull(task);
             Assert.Equal(0.05f, task.Output[task.Output.Length - 1000], 4);
+        }
+
+        [Fact]
+        public void AiChangersCutSegmentsAtTheModelRateAndStartWithoutTheLastOutput()
+        {
+            var settings = AppSettings.Instance.DeviceSettings;
+            var oldInput = settings.InputDevice;
+            settings.InputDevice = new AudioDeviceInfo();
+            try
+            {
+                var item = new VoiceItem { RealFileName = "voice.onnx", AiInferSettings = new AiInferSettings { AiInfer_SampleRate = 44100 } };
+                foreach (IVoiceChanger changer in new IVoiceChanger[] { new AiModelVoiceChanger(new FolderService(), new DeviceService()), new CudaVoiceChanger(new FolderService(), new DeviceService()) })
+                {
+                    FieldInfo Field(string name) => changer.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                    // the output of the session before
+                    Field("_lastBuffer").SetValue(changer, new float[8820]);
+                    // the start stops here at Windows audio (winmm), or for CUDA at the GPU query (WMI)
+                    Assert.NotNull(Record.Exception(() => changer.StartAsync(item).Wait()));
+                    // 50 ms at 44.1 kHz, the length of a captured chunk
+                    Assert.Equal(2205, Field("_segLength").GetValue(changer));
+                    Assert.Null(Field("_lastBuffer").GetValue(changer));
+                }
+            }
+            finally { settings.InputDevice = oldInput; }
         }
 
         [Fact]

@@ -48,7 +48,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiCuda
         private OrderedInferenceQueue _queue;
         /// <summary>
         /// Full output of the last played batch; the part after its first _segPerBatchNum - 1
-        /// segments fades into the next batch, and it is null before the first one.
+        /// segments fades into the next batch, and it is null before the first one of each start.
         /// </summary>
         private float[] _lastBuffer;
 
@@ -173,9 +173,11 @@ namespace VoiceChanger.Infrastructure.Voice.AiCuda
 
             // 250 / 50 = 5 segments per batch.
             _segPerBatchNum = _inferPerMs / _segMilliseconds;
-            // Evaluated left to right, e.g. 40000 / 1000 * 50 = 2000 samples.
-            _segLength = _modelSampleRate / 1000 * _segMilliseconds;
+            // The length of one capture chunk, e.g. 44100 * 50 / 1000 = 2205 samples.
+            _segLength = _modelSampleRate * _segMilliseconds / 1000;
 
+            // A new session fades its first batch against nothing, not the last session's output.
+            _lastBuffer = null;
             _cts = new CancellationTokenSource();
 
             // Uses the CPU provider unless the configured infer type is CUDA; the GPU index is
@@ -212,14 +214,16 @@ namespace VoiceChanger.Infrastructure.Voice.AiCuda
             {
                 while (!_cts.IsCancellationRequested)
                 {
-                    // StopAsync sets _queue to null; the loop idles until cancellation is seen.
-                    if (_queue == null)
+                    // StopAsync sets _queue to null, so it is read once per pass; the loop idles
+                    // until cancellation is seen.
+                    var queue = _queue;
+                    if (queue == null)
                     {
                         await Task.Delay(5);
                         continue;
                     }
 
-                    if (_queue.TryDequeue(out InferenceTask result))
+                    if (queue.TryDequeue(out InferenceTask result))
                     {
                         if (result != null)
                             PlayAudio(result);

@@ -50,7 +50,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
         private OrderedInferenceQueue _queue;
         /// <summary>
         /// Full output of the batch played last; PlayAudio uses its tail as the fade-out side of
-        /// the next crossfade, and it is null until the first batch plays.
+        /// the next crossfade, and it is null until the first batch of each start plays.
         /// </summary>
         private float[] _lastBuffer;
 
@@ -180,9 +180,11 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
             string path = Path.Combine(_folderService.GetOnnxFolder(), item.RealFileName);
             _modelSampleRate = Convert.ToInt32(Convert.ToInt32(item.AiInferSettings.AiInfer_SampleRate));
             _segPerBatchNum = _inferPerMs / _segMilliseconds; //一批推理需要的数据段数
-            // Divides before it multiplies, e.g. 40000 / 1000 * 50 = 2000 samples per segment.
-            _segLength = _modelSampleRate / 1000 * _segMilliseconds; //一段数据长度
+            // The length of one capture chunk, e.g. 44100 * 50 / 1000 = 2205 samples per segment.
+            _segLength = _modelSampleRate * _segMilliseconds / 1000; //一段数据长度
 
+            // A new session fades its first batch against nothing, not the last session's output.
+            _lastBuffer = null;
             _cts = new CancellationTokenSource();
 
             // Always the CPU provider with device index 0 here; settings are not consulted.
@@ -212,15 +214,16 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
             {
                 while (!_cts.IsCancellationRequested)
                 {
-                    // _queue becomes null once StopAsync runs; the loop idles here until the
-                    // cancellation check ends it.
-                    if (_queue == null)
+                    // _queue becomes null once StopAsync runs, so it is read once per pass; the
+                    // loop idles here until the cancellation check ends it.
+                    var queue = _queue;
+                    if (queue == null)
                     {
                         await Task.Delay(5);
                         continue;
                     }
 
-                    if (_queue.TryDequeue(out InferenceTask result))
+                    if (queue.TryDequeue(out InferenceTask result))
                     {
                         if (result != null)
                             PlayAudio(result);
