@@ -3,8 +3,8 @@
  * each captured block into a buffer played on the chosen output device, with optional noise
  * suppression first. When ear return is on, a second buffer and player send the same audio to the
  * user's own output for monitoring. StartAsync builds the whole chain through InitializeWave, and
- * StopAsync stops and disposes the players. The data callback reads the noise and ear-return
- * settings on every block, so changing them takes effect while recording.
+ * StopAsync stops and disposes the recorder and the players. The data callback reads the noise
+ * and ear-return settings on every block, so changing them takes effect while recording.
  */
 using NAudio.Wave;
 using System.Threading.Tasks;
@@ -55,7 +55,8 @@ namespace VoiceChanger.Infrastructure.Voice.Original
 
         /// <summary>
         /// The handler is detached first so that no late block reaches the providers being cleared.
-        /// The players are disposed in finally even if stopping throws.
+        /// The recorder and the players are disposed in finally even if stopping throws; the next
+        /// start builds new ones.
         /// </summary>
         public async Task StopAsync()
         {
@@ -71,6 +72,7 @@ namespace VoiceChanger.Infrastructure.Voice.Original
             }
             finally
             {
+                _waveIn?.Dispose();
                 _waveOut?.Dispose();
                 _secondaryWaveOut?.Dispose();
             }
