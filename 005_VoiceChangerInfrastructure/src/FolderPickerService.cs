@@ -35,7 +35,7 @@ namespace VoiceChanger.Infrastructure
         /// </summary>
         public string PickAudioFile()
         {
-            var dialog = new System.Windows.Forms.OpenFileDialog()
+            using var dialog = new System.Windows.Forms.OpenFileDialog()
             {
                 Filter = "Audio Files|*.mp3;*.wav;*.flac;*.aac;*.ogg;*.m4a"
             };
