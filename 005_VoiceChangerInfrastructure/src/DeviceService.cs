@@ -244,10 +244,11 @@ namespace VoiceChanger.Infrastructure
         {
             if (_nvidiaGraphicsIndex.HasValue)
                 return _nvidiaGraphicsIndex;
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
+            using ManagementObjectCollection adapters = searcher.Get();
             int index = 0;
 
-            foreach (ManagementObject obj in searcher.Get())
+            foreach (ManagementObject obj in adapters)
             {
                 string name = obj["Name"] != null ? obj["Name"].ToString() : string.Empty;
                 string? adapterCompatibility = obj["AdapterCompatibility"] != null ? obj["AdapterCompatibility"].ToString() : string.Empty;
