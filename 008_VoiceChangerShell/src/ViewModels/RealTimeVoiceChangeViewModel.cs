@@ -409,8 +409,8 @@ namespace VoiceChanger.Shell.ViewModels
         {
             // An empty or null page appends nothing, leaves _currentPage unchanged and records
             // that no more data is expected. Otherwise all UI changes run as one queued dispatcher
-            // action, and _currentPage advances inside it, so the next page number moves on only
-            // once this page has been appended.
+            // action, and _currentPage is set past this page inside it, so the next page number
+            // moves on only once this page has been appended, also when two page-1 loads overlap.
             if (pageData != null && pageData.Count > 0)
             {
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
@@ -422,7 +422,7 @@ namespace VoiceChanger.Shell.ViewModels
                         ItemMenus.Clear();
                     }
                     AddRange(ItemMenus, pageData);
-                    _currentPage++;
+                    _currentPage = pageToLoad + 1;
                     _hasMoreData = true;
                     IsLoadingMore = false;
                     // UIItemList is seeded only once, from the first page that arrives while it is
@@ -576,13 +576,13 @@ namespace VoiceChanger.Shell.ViewModels
             {
                 await Task.Delay(100);
                 // The worker thread only marshals back to the dispatcher, so LoadPageDataAsync
-                // runs on the UI thread. It is not awaited, so finally clears IsLoadingMore once
-                // the load has started, not once its page is shown.
+                // runs on the UI thread. It is awaited, and its page is queued before this method
+                // resumes, so finally clears IsLoadingMore once the page is shown.
                 await Task.Run(() =>
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                    return System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
-                        LoadPageDataAsync(_currentPage);
+                        return LoadPageDataAsync(_currentPage);
                     });
 
                 });
@@ -768,12 +768,14 @@ namespace VoiceChanger.Shell.ViewModels
             selectedItem.IsItemChanaging = 0.1;
             try
             {
-                // Publishes the switch. If it throws, the exception is discarded and the method
-                // still records the voice as selected and recent.
+                // Publishes the switch. If it throws, no completion event will clear the progress
+                // marker, so it is cleared here; the method still records the voice as selected
+                // and recent.
                 EventExtensions.UpdateVoiceChange(_eventAggregator, selectedItem);
             }
             catch (Exception ex)
             {
+                selectedItem.IsItemChanaging = 0;
             }
             SetSoundRecently(selectedItem, FavourtyHelp.VoiceRecentlyUsedPath);
             FaviourtyList = RealsTimesHelp.GetVoiceListRecnyFaviourtyData();
@@ -797,9 +799,9 @@ namespace VoiceChanger.Shell.ViewModels
 
         private void ToggleComplated(ToggleVoiceArgs item)
         {
-            // Both results clear the progress marker on the UI thread. A failure then falls back
-            // to the first catalogue voice, which passes through the same checks as a user
-            // selection.
+            // Both results clear the progress marker on the UI thread. A failure then falls back,
+            // on the UI thread once the marker is cleared, to the first catalogue voice, which
+            // passes through the same checks as a user selection.
             if (item.Success)
             {
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
@@ -812,8 +814,8 @@ namespace VoiceChanger.Shell.ViewModels
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     item.Item.IsItemChanaging = 0;
+                    SelectItemAsync(TotalContentList.First());
                 }));
-                SelectItemAsync(TotalContentList.First());
             }
         }
         protected override void DownLoadOverToSelectItem(VoiceItem voiceItem)
