@@ -352,9 +352,9 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
                     {
                         RealsTimesHelp.AddRange(ItemMenus, pageData);
                     }
-                    // Advancing only after a non-empty page makes the next call fetch the
-                    // following slice.
-                    _currentPage++;
+                    // Set from the page just added, only after a non-empty page, so the next call
+                    // fetches the following slice even when two page-1 loads overlap.
+                    _currentPage = pageToLoad + 1;
                     _hasMoreData = true;
                     IsLoadingMore = false;
                     // After a first page the layout is forced before RequestScrollToTop, so the
@@ -544,10 +544,10 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
                         if (progress >= 100)
                         {
 
-                            // At completion FileName is replaced by the value
-                            // PathUtils.IsNeedToDown returns for it.
+                            // At completion VideoPath is set to the local file PathUtils.IsNeedToDown
+                            // finds for FileName, as a selection does.
                             string VideoPath = PathUtils.IsNeedToDown(selectedItem.FileName);
-                            selectedItem.FileName = VideoPath;
+                            selectedItem.VideoPath = VideoPath;
                             AnalysisReportHelper.SendDownFileCustomEvent(ConsTrans.File_Download_event, selectedItem.VoiceType.ToString(), ConsTrans.event_state_succ, selectedItem.Id);
                         }
                     });
@@ -691,6 +691,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
                                 IsNoPlayCurrentMusice = false;
                                 FavourtyHelp.SetSoundRecently(selectedItem, FavourtyHelp.SoundRecentlyUsedPath);
                                 FaviourtyList = RealsTimesHelp.GetSoundFaviourtyData();
+                                CurrentSeleItem = selectedItem;
                                 if (SelectedCategory == SoundItemCategory.Favorite)
                                 {
                                     ItemMenus.Clear();
@@ -767,9 +768,9 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
         }
     }
     /// <summary>
-    /// Skips when a load is already running, waits briefly, then queues the page load on the UI
-    /// dispatcher. The finally clears IsLoadingMore once the dispatch is queued, before the page
-    /// has been added.
+    /// Skips when a load is already running, waits briefly, then runs the page load on the UI
+    /// dispatcher and waits for it. The finally clears IsLoadingMore after the page has been added,
+    /// so a second scroll cannot load the same page again.
     /// </summary>
     public async Task LoadNextPage()
     {
@@ -783,9 +784,9 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
 
             await Task.Run(() =>
             {
-                Application.Current.Dispatcher.BeginInvoke(() =>
+                return Application.Current.Dispatcher.Invoke(() =>
                 {
-                    LoadPageDataAsync(_currentPage);
+                    return LoadPageDataAsync(_currentPage);
 
                 });
 
