@@ -629,12 +629,14 @@ namespace VoiceChanger.Shell.ViewModels
                         string osskey = selectedItem.FileName;
                         AnalysisReport.AnalysisReportHelper.SendDownFileCustomEvent(ConsTrans.File_Download_event, selectedItem.VoiceType.ToString(), ConsTrans.event_state_begin, selectedItem.Id);
                         int counts = 0;
+                        int lastPro = 0;
                         await VoiceOssHelp.DownloadOnnxFileWithProgressAsync("Onnx/" + osskey, (progress) =>
                         {
                             selectedItem.DownStatue = DownStatue.Downloading;
                             // Duplicate percents are dropped before anything is queued to the
                             // dispatcher, which keeps UI work to one call per percent step.
                             int CurrentPro = progress.PercentDone;
+                            lastPro = CurrentPro;
                             if (selectedItem.DownloadProgress == CurrentPro)
                                 return;
                             // The progress callback may arrive on a worker thread, so the bound
@@ -683,10 +685,10 @@ namespace VoiceChanger.Shell.ViewModels
                         });
 
                         // Completion is checked once, after the awaited download returns, using
-                        // the DownloadProgress last written by the dispatched updates. Copying to
-                        // the temp-copy folder and calling the hook then happen on this worker
-                        // thread.
-                        if (selectedItem.DownloadProgress >= 100)
+                        // the last percent the download reported, which the dispatched updates
+                        // may not have written yet. Copying to the temp-copy folder and calling
+                        // the hook then happen on this worker thread.
+                        if (lastPro >= 100)
                         {
                             selectedItem.DownStatue = DownStatue.Normal;
                             AnalysisReport.AnalysisReportHelper.SendDownFileCustomEvent(ConsTrans.File_Download_event, selectedItem.VoiceType.ToString(), ConsTrans.event_state_succ, selectedItem.Id);
@@ -804,9 +806,9 @@ namespace VoiceChanger.Shell.ViewModels
         VoiceItem _lastVoiceItem = null;
         /// <summary>
         /// Plays a three-second progress animation on one item. The item shown before has its value
-        /// reset so only one item animates at a time. Every call adds another pair of handlers to
-        /// the shared CountdownHelper events, which is why each handler checks CurrentTarget and
-        /// reacts only while its own item is the target.
+        /// reset so only one item animates at a time. StartCountdown drops the handlers of the
+        /// previous countdown, so only the pair added here is attached; each still checks
+        /// CurrentTarget and reacts only while its own item is the target.
         /// </summary>
         public void ItemChangeAnimation(VoiceItem voiceItem)
         {
