@@ -195,7 +195,9 @@ namespace VoiceChanger.Shell.ViewModels
             }
             catch (Exception e)
             {
-
+                // A failed toggle puts the switch back to what the voice changer is doing.
+                VoiceChanageStatue = _voiceChanger.IsRunning;
+                VoiceLoading = _voiceChangerVm.VoiceLoading;
             }
         }
         /// <summary>
@@ -345,14 +347,12 @@ namespace VoiceChanger.Shell.ViewModels
                             VoiceLoading = _voiceChangerVm.VoiceLoading;
                             CleanInputAnamtion();
                         } 
-                        app.ShowHomeView();
-                        app.mainWindow.ShowDeviceToast();
                     }
                 }
             }
             catch (Exception e)
             {
-
+                VoiceLoading = _voiceChangerVm.VoiceLoading;
             }
         }
     }
