@@ -2,8 +2,8 @@
  * Backs the feedback dialog: the view pushes typed text into Suggest and Contact, AddPic picks an
  * optional image, and the Sure command validates, uploads the image and posts the complaint.
  * Validation stops at the first failing field with a localized error. An uploaded image's link is
- * appended to Suggest, so it travels inside the reasons text, and only a reply whose succ is true
- * closes ThisWindow.
+ * appended to the reasons text sent, after Suggest, and only a reply whose succ is true closes
+ * ThisWindow.
  */
 using VoiceChanger.Common;
 using VoiceChanger.Common.Help;
@@ -69,6 +69,7 @@ namespace VoiceChanger.Shell.ViewModels
             // IsHide stays false from here until one of the exits below sets it back, spanning
             // both the upload and the post.
             IsHide = false;
+            string imageLink = "";
             if (!string.IsNullOrEmpty(ImagePath))
             {
                 if (!File.Exists(ImagePath))
@@ -82,20 +83,20 @@ namespace VoiceChanger.Shell.ViewModels
                 {
                     // The link is joined to the message with '#', so the service gets text and
                     // picture address in the single reasons field; a failed upload sends the text
-                    // alone.
-                    Suggest += "#https://wallpaper.image-host.example/" + result.ObjectName;
+                    // alone. Suggest itself is left as typed, so a retry adds no second link.
+                    imageLink = "#https://wallpaper.image-host.example/" + result.ObjectName;
                 }
             }
             var body = new FeedBackModel();
             body.appName = AppInfo.Current.GAName;
             body.systemType = "win";
-            body.reasons = Suggest;
+            body.reasons = Suggest + imageLink;
             body.phoneNo = Contact;
             LantanexRequestBaseModel cb = new LantanexRequestBaseModel();
             FeedBackModel lantanexRequest = cb.InitRequestModel(body);
             RestRequest rr = new RestRequest("/win/api/complaints/saveComplaints", Method.POST, RestSharp.DataFormat.Json);
             rr.AddJsonBody(lantanexRequest);
-            var response = restClient.Post<LantanexWrapPrivilegeJsonModel>(rr);
+            var response = await restClient.ExecutePostAsync<LantanexWrapPrivilegeJsonModel>(rr);
             if (UserAccountHelper.IsResultOK<LantanexWrapPrivilegeJsonModel>(response))
             {
                 var ret = response.Data;
