@@ -81,8 +81,9 @@ namespace VoiceChanger.Shell.ViewModels
         private void CompositionTarget_Rendering(object sender, EventArgs e)
         {
             CurrentTime = _audioService.CurrentTime.ToString(@"hh\:mm\:ss");
-            // Gives a fraction of the whole track: 30 s played of 120 s gives 0.25.
-            AudioProgress = (_audioService.CurrentTime.TotalSeconds / _audioService.Duration.TotalSeconds);
+            // Gives a fraction of the whole track: 30 s played of 120 s gives 0.25. With no file
+            // loaded the duration is zero and the progress is 0.
+            AudioProgress = _audioService.Duration.TotalSeconds > 0 ? (_audioService.CurrentTime.TotalSeconds / _audioService.Duration.TotalSeconds) : 0;
         }
 
         /// <summary>
@@ -323,9 +324,11 @@ namespace VoiceChanger.Shell.ViewModels
             CustomEventParams customEventData = new CustomEventParams { { "operate", "save" }, { "item_id", FileSettings.FileVoiceItem?.Id } };
             AnalysisReportHelper.SendCustomDic("fileVoiceChange", customEventData);
             // Releases the loaded file, which Windows will not move while it is open, then hands
-            // the current file and the chosen folder to AudioHelper.Move.
+            // the current file and the chosen folder to AudioHelper.Move; CurrentFile then
+            // follows the file to the folder, so later playback and saving find it.
             _audioService.Dispose();
             AudioHelper.Move(CurrentFile, FileSettings.FileSavePath);
+            CurrentFile = System.IO.Path.Combine(FileSettings.FileSavePath, System.IO.Path.GetFileName(CurrentFile));
             MsgHelper.ShowInfo(LanguageHelper.GetValue("Tips_SaveSuccess"), true);
         }
     }

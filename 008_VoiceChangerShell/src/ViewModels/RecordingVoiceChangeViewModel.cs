@@ -217,8 +217,9 @@ namespace VoiceChanger.Shell.ViewModels
             // Polled each frame rather than pushed by the audio service, so the label and the
             // slider follow playback and seeks without any extra event.
             CurrentTime = _audioService.CurrentTime.ToString(@"hh\:mm\:ss");
-            // Progress is a fraction of the whole file: 15 s into a 60 s file gives 0.25.
-            AudioProgress = _audioService.CurrentTime.TotalSeconds / _audioService.Duration.TotalSeconds;
+            // Progress is a fraction of the whole file: 15 s into a 60 s file gives 0.25. With no
+            // file loaded the duration is zero and the progress is 0.
+            AudioProgress = _audioService.Duration.TotalSeconds > 0 ? _audioService.CurrentTime.TotalSeconds / _audioService.Duration.TotalSeconds : 0;
         }
 
         /// <summary>
@@ -435,10 +436,9 @@ namespace VoiceChanger.Shell.ViewModels
                 MsgHelper.ShowInfo(LanguageHelper.GetValue("Tips_VoiceChangeOver"));
 
             }
-            catch (KnowException ex)
+            catch (Exception ex)
             {
-                // KnowException messages are both reported and shown to the user; any other
-                // exception is swallowed by the next catch without a message.
+                // Every failure is both reported and shown to the user.
                 var customEventData = new CustomEventParams
                 {
                     { "type", "voiceChange" },
@@ -449,9 +449,6 @@ namespace VoiceChanger.Shell.ViewModels
                 };
                 AnalysisReportHelper.SendCustomDic("recording", customEventData);
                 MsgHelper.ShowInfo(ex.Message, false);
-            }
-            catch
-            {
             }
             finally
             {
@@ -596,8 +593,10 @@ namespace VoiceChanger.Shell.ViewModels
 
             // The save event is sent before this call, so a save is reported even if moving the
             // file then fails. The loaded file is released first: Windows will not move it open.
+            // CurrentFile then follows the file to the folder, so later playback and saving find it.
             _audioService.Dispose();
             AudioHelper.Move(CurrentFile, FileSettings.FileSavePath);
+            CurrentFile = Path.Combine(FileSettings.FileSavePath, Path.GetFileName(CurrentFile));
             MsgHelper.ShowInfo(LanguageHelper.GetValue("Tips_SaveSuccess"));
         }
     }
