@@ -24,7 +24,7 @@ namespace VoiceChanger.Shell.ViewModels
 
         /// <summary>
         /// This is computed from WorkshopData, so it must be raised by hand after WorkshopData
-        /// changes, as the toggle does at its end.
+        /// changes, as LoadDetailsAsync and the toggle do.
         /// </summary>
         public string SubscriptionButtonText => WorkshopData.IsSubscribed ? "取消订阅" : "订阅";
 
@@ -70,6 +70,10 @@ namespace VoiceChanger.Shell.ViewModels
             }
 
 
+
+            // A successful call changes the subscription at once, so the button is right even
+            // when the reload below brings nothing.
+            if (success) WorkshopData.IsSubscribed = !WorkshopData.IsSubscribed;
 
             // 操作完成后，重新从服务加载最新状态
             await LoadDetailsAsync();
@@ -124,6 +128,7 @@ namespace VoiceChanger.Shell.ViewModels
                 {
                     // 更新内部数据源
                     WorkshopData = fullDetails;
+                    OnPropertyChanged(nameof(SubscriptionButtonText));
 
                     // 更新界面绑定的属性
                     Cover = fullDetails.PreviewImageUrl;

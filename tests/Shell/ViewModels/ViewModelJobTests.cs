@@ -3,9 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using Prism.Events;
 using Prism.Regions;
 using Prism.Services.Dialogs;
+using Steamworks.Ugc;
+using VoiceChanger.Core.Abstractions;
 using VoiceChanger.Core.Configurations;
 using VoiceChanger.Core.Enums;
 using VoiceChanger.Core.Models;
@@ -29,6 +33,18 @@ namespace VoiceChanger.Tests.Shell.ViewModels
                 Shown.Add((name, parameters));
                 callback?.Invoke(new DialogResult(Answer));
             }
+        }
+
+        /// <summary>A workshop whose calls succeed; a pack's state is read back as State holds it.</summary>
+        private sealed class WorkshopStub : ISteamWorkshopService
+        {
+            public WorkshopVoicePack State;
+            public Task<WorkshopQueryResult> QueryItemsAsync(uint page = 1, Query? query = null) => Task.FromResult(new WorkshopQueryResult());
+            public Task<bool> SubscribeItemAsync(ulong itemId) => Task.FromResult(true);
+            public Task<bool> UnsubscribeItemAsync(ulong itemId) => Task.FromResult(true);
+            public Task<bool> DownloadAsync(ulong itemId, Action<float> progress = null, int milisecondsUpdateDelay = 60, CancellationToken ct = default) => Task.FromResult(true);
+            public Task<WorkshopVoicePack> GetItemStateAsync(ulong itemId) => Task.FromResult(State);
+            public Task<ulong> PublishItemAsync(VoicePackSubmission submission, ulong itemIdToUpdate = 0, IProgress<float> progress = null) => Task.FromResult(0UL);
         }
 
         // The shared settings are pointed at a temp file, so no test writes the user's settings;
@@ -141,6 +157,26 @@ namespace VoiceChanger.Tests.Shell.ViewModels
                 vm.ToggleGpuSwitchCommand.Execute(null);
                 Assert.Equal(AiInferType.Cpu, settings.DeviceSettings.AiInferType);
             });
+        }
+
+        [Fact]
+        public async Task WorkshopButtonFollowsTheSubscription()
+        {
+            var steam = new WorkshopStub();
+            var item = new WorkshopItemViewModel(new WorkshopVoicePack { Id = 7 }, steam);
+            var raised = new List<string>();
+            item.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            // A reload finds the pack subscribed, e.g. from the Steam client: the button is told.
+            steam.State = new WorkshopVoicePack { Id = 7, IsSubscribed = true };
+            await item.LoadDetailsAsync();
+            Assert.Contains(nameof(item.SubscriptionButtonText), raised);
+            Assert.Equal("取消订阅", item.SubscriptionButtonText);
+
+            // The unsubscribe succeeds but the reload brings nothing back.
+            steam.State = null;
+            await item.ToggleSubscriptionCommand.ExecuteAsync(null);
+            Assert.Equal("订阅", item.SubscriptionButtonText);
         }
     }
 }
