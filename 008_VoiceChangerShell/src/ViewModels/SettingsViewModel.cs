@@ -64,6 +64,10 @@ namespace VoiceChanger.Shell.ViewModels
         /// torn down when the page is left.
         /// </summary>
         private WaveInEvent _waveIn;
+        /// <summary>
+        /// True while the page is shown; a device change made elsewhere then starts no meter.
+        /// </summary>
+        private bool _isPageShown;
         #endregion
 
         #region Public Properties
@@ -157,7 +161,9 @@ namespace VoiceChanger.Shell.ViewModels
                 _waveIn.DataAvailable -= OnDataAvailable;
                 _waveIn.StopRecording();
                 _waveIn.Dispose();
+                _waveIn = null;
             }
+            _isPageShown = false;
             // Pairs with the Subscribe in OnNavigatedTo, so device change events only refresh the
             // lists while this page is shown.
             _eventAggregator.GetEvent<DeviceChangeEvent>().Unsubscribe(DeviceChange);
@@ -165,6 +171,7 @@ namespace VoiceChanger.Shell.ViewModels
 
         public override void OnNavigatedTo(NavigationContext navigationContext)
         {
+            _isPageShown = true;
             _eventAggregator.GetEvent<DeviceChangeEvent>().Subscribe(DeviceChange);
         }
 
@@ -197,12 +204,13 @@ namespace VoiceChanger.Shell.ViewModels
 
         private void DeviceSettings_SettingChanged()
         {
-            // Every setting change is saved at once, then volumes and the meter are rebound in
-            // case the selected device changed.
+            // Every setting change is saved at once, then volumes and, while the page is shown, the
+            // meter are rebound in case the selected device changed; Loaded restarts the meter
+            // when the page is shown again.
             AppSettings.Instance.Save();
 
             InitializeSysVolume();
-            MonitorVolume();
+            if (_isPageShown) MonitorVolume();
         }
 
         [RelayCommand]
@@ -224,9 +232,13 @@ namespace VoiceChanger.Shell.ViewModels
                 await LoadDevices();
                 HasVirtualDevice = _deviceService.VerifyVirtualSoundCard();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                AnalysisReport.AnalysisReportHelper.SendCustomDic("virtualSoundInstall", new CustomEventParams()
+                {
+                    ["state"] = "error",
+                    ["info"] = ex.Message
+                });
             }
             finally
             {
@@ -406,12 +418,14 @@ namespace VoiceChanger.Shell.ViewModels
 
         void MonitorVolume()
         {
-            // The previous capture is stopped and unhooked before a new one is made, because this
-            // runs on every load and every setting change.
+            // The previous capture is stopped, unhooked and released before a new one is made,
+            // because this runs on every load and every setting change.
             if (_waveIn != null)
             {
                 _waveIn.StopRecording();
                 _waveIn.DataAvailable -= OnDataAvailable;
+                _waveIn.Dispose();
+                _waveIn = null;
             }
            
             // With no selected input the meter stays off and RealVolume keeps its last value.
