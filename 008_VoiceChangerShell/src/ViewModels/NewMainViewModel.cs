@@ -152,10 +152,12 @@ namespace VoiceChanger.Shell.ViewModels
         {
             //验证大陆还是国际：
             Internationality = !LanguageHelper.LangCode.Contains("zh");
-            AppManager.Current.Account.UserChanged += Account_UserChanged; //账号VIP状态发生变化
-            AppManager.Current.Account.LoginStateChanged += Account_LoginStateChanged; //账号登陆状态发生变化
-            // Removing the handler before adding it keeps a single subscription even when both
+            // Removing each handler before adding it keeps a single subscription even when both
             // Loaded and AppInitialize run.
+            AppManager.Current.Account.UserChanged -= Account_UserChanged;
+            AppManager.Current.Account.UserChanged += Account_UserChanged; //账号VIP状态发生变化
+            AppManager.Current.Account.LoginStateChanged -= Account_LoginStateChanged;
+            AppManager.Current.Account.LoginStateChanged += Account_LoginStateChanged; //账号登陆状态发生变化
             AppManager.Current.Payment.GoodsWindowClosed -= Payment_GoodsWindowClosed1;
             AppManager.Current.Payment.GoodsWindowClosed += Payment_GoodsWindowClosed1;
             // Tips stay hidden for the whole block of startup checks and are turned back on once
@@ -460,7 +462,9 @@ namespace VoiceChanger.Shell.ViewModels
             InitializeMenu();
             //验证大陆还是国际：
             Internationality = !LanguageHelper.LangCode.Contains("zh");
+            AppManager.Current.Account.UserChanged -= Account_UserChanged;
             AppManager.Current.Account.UserChanged += Account_UserChanged; //账号VIP状态发生变化
+            AppManager.Current.Account.LoginStateChanged -= Account_LoginStateChanged;
             AppManager.Current.Account.LoginStateChanged += Account_LoginStateChanged; //账号登陆状态发生变化
             AppManager.Current.Payment.GoodsWindowClosed -= Payment_GoodsWindowClosed1;
             AppManager.Current.Payment.GoodsWindowClosed += Payment_GoodsWindowClosed1;
