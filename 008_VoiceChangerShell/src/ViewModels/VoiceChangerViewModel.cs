@@ -184,16 +184,18 @@ namespace VoiceChanger.Shell.ViewModels
 
         /// <summary>
         /// Runs every rendered frame but publishes at most once per 40 ms. Progress is the played
-        /// share as a whole percent: 12 s into a 48 s clip gives 12 / 48 * 100 = 25.
+        /// share as a whole percent: 12 s into a 48 s clip gives 12 / 48 * 100 = 25. The tracked
+        /// item is read once, since other threads may clear the field meanwhile.
         /// </summary>
         private void CompositionTarget_Rendering(object sender, EventArgs e)
         {
-            if (_soundPlayItem == null) return;
+            var soundPlayItem = _soundPlayItem;
+            if (soundPlayItem == null) return;
             if (_stopwatch.ElapsedMilliseconds < 40) return;
 
             int progress = (int)(_audioService.CurrentTime.TotalSeconds / _audioService.Duration.TotalSeconds * 100);
-            _soundPlayItem.Progress = progress;
-            _eventAggregator.UpdateSoundPlayProgress(_soundPlayItem);
+            soundPlayItem.Progress = progress;
+            _eventAggregator.UpdateSoundPlayProgress(soundPlayItem);
             _stopwatch.Restart();
         }
 
@@ -429,8 +431,8 @@ namespace VoiceChanger.Shell.ViewModels
                 EarReturnLoading = true;
                 ToggleDisabled = true;
                 // The setting is flipped before SwitchEarReturn runs, and the open or close
-                // feedback sound for the new state plays. Any exception is swallowed, so the
-                // flipped setting stays even if the switch fails.
+                // feedback sound for the new state plays. On a failure the setting is flipped
+                // back, voice input follows what the voice changer is doing, and the user is told.
                 VoiceSettings.EarReturn = !VoiceSettings.EarReturn;
                 if (VoiceSettings.EarReturn)
                 {
@@ -448,7 +450,12 @@ namespace VoiceChanger.Shell.ViewModels
                 }
                 await _voiceChanger.SwitchEarReturn();
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                VoiceSettings.EarReturn = !VoiceSettings.EarReturn;
+                VoiceSettings.VoiceInput = _voiceChanger.IsRunning;
+                MsgHelper.ShowError(ex.Message, false);
+            }
             finally
             {
                 EarReturnLoading = false;
