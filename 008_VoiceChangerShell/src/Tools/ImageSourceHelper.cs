@@ -147,6 +147,8 @@ namespace VoiceChanger.Shell.Tools
             // Re-encodes the GDI+ bitmap as PNG so that WPF can decode it. bmp is not disposed
             // here; the caller keeps ownership of it.
             bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+            // Save leaves the position at the end; the decoder reads from the current position.
+            ms.Position = 0;
             BitmapImage bitmapimage = new BitmapImage();
             bitmapimage.BeginInit();
             bitmapimage.StreamSource = ms;
@@ -161,12 +163,12 @@ namespace VoiceChanger.Shell.Tools
         /// <returns></returns>
         public static ImageSource QRcodeStrToImageSource(string qrcodeStr)
         {
-            QRCodeGenerator qrGenerator = new QRCodeGenerator();
+            using QRCodeGenerator qrGenerator = new QRCodeGenerator();
             // ECC level Q lets about a quarter of the symbol be damaged and still scan.
-            QRCodeData qrCodeData = qrGenerator.CreateQrCode(qrcodeStr, QRCodeGenerator.ECCLevel.Q);
-            QRCode qrCode = new QRCode(qrCodeData);
-            // Draws each QR module as a 4 by 4 block of pixels.
-            Bitmap img = qrCode.GetGraphic(4);
+            using QRCodeData qrCodeData = qrGenerator.CreateQrCode(qrcodeStr, QRCodeGenerator.ECCLevel.Q);
+            using QRCode qrCode = new QRCode(qrCodeData);
+            // Draws each QR module as a 4 by 4 block of pixels; the PNG copy outlives the bitmap.
+            using Bitmap img = qrCode.GetGraphic(4);
             return BitmapToBitmapImage(img);
         }
     }
