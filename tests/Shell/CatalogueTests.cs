@@ -68,6 +68,11 @@ namespace VoiceChanger.Tests.Shell
 
                     var groups = RealsTimesHelp.GetTotleList(voices).Classic;
                     Assert.Equal(new[] { "group_default", "Funny", "AI" }, groups.Select(g => g.Id));
+
+                    // GetClassicData fills an empty cache with resolved items whose covers are the fetched files.
+                    ConfigDownHelp.VoiceItems = null;
+                    Assert.Equal(6, RealsTimesHelp.GetClassicData().GetAwaiter().GetResult().Count);
+                    Assert.All(ConfigDownHelp.VoiceItems, v => Assert.True(File.Exists(v.Cover), v.Cover));
                 }
                 finally
                 {

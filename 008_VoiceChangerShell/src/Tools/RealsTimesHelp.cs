@@ -46,8 +46,8 @@ namespace VoiceChanger.Shell.Tools
                     ConfigDownHelp.VoiceItems = VoiceItems.Select(dto =>
                   {
                       var result = VoiceItemResolveHelp.CreatVoiceItemResolve(dto);
-                      dto.Cover = System.IO.Path.Combine(VoiceOssHelp.LocalDownloadPath, dto.Cover);
-                      dto.IsSelected = false;
+                      result.Cover = System.IO.Path.Combine(VoiceOssHelp.LocalDownloadPath, dto.Cover);
+                      result.IsSelected = false;
                       return result;
                   }).ToList();
                 }
