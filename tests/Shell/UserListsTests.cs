@@ -55,6 +55,41 @@ namespace VoiceChanger.Tests.Shell
         }
 
         [Fact]
+        public void ListFileLeftEmptyByACutShortWriteIsWrittenAgain()
+        {
+            ShellTestEnv.WithContainer(() =>
+            {
+                string Empty(string name) { var path = Fresh(name); File.WriteAllText(path, ""); return path; }
+                var fav = Empty("fav-empty.bin");
+                var a = Item("a");
+                a.IsFavour = true;
+                FavourtyHelp.SetRealVoiceFavourty(a, fav);
+                Assert.Equal(new[] { "a" }, FavourtyHelp.GetFaviourtyData(fav).Select(i => i.Id));
+                var recent = Empty("recent-empty.bin");
+                FavourtyHelp.SetSoundRecently(Item("r"), recent);
+                Assert.Equal(new[] { "r" }, FavourtyHelp.GetRecentlyData(recent).Select(i => i.Id));
+                var mine = Empty("mine-empty.bin");
+                FavourtyHelp.SetSoundMineMusic(Item("m"), mine);
+                Assert.Equal(new[] { "m" }, FavourtyHelp.GetMineData(mine).Select(i => i.Id));
+                var keys = Empty("addkey-empty.bin");
+                FavourtyHelp.SetAddKeyData(new VoiceAddKeyItem { Id = "k", AddKeyWord = "Control+F3" }, keys);
+                Assert.Equal("Control+F3", FavourtyHelp.GetAddKeyData(keys).Single().AddKeyWord);
+            });
+        }
+
+        [Fact]
+        public void ImageCopiedWithOverwriteReplacesTheOldOne()
+        {
+            var (source, target) = (Fresh("new.png"), Fresh("old.png"));
+            File.WriteAllText(source, "new");
+            File.WriteAllText(target, "old");
+            Assert.True(PathUtils.CopyImageToDirectory(source, target));
+            Assert.Equal("old", File.ReadAllText(target));
+            Assert.True(PathUtils.CopyImageToDirectory(source, target, true));
+            Assert.Equal("new", File.ReadAllText(target));
+        }
+
+        [Fact]
         public void ShortcutTypedForAnotherItemIsADuplicate()
         {
             var old = FavourtyHelp.AddKeyPath;

@@ -143,13 +143,13 @@ namespace VoiceChanger.Shell.Tools
         {
             try
             {
-                // When the file is missing, a new file is written only for an item that is being
-                // favourited; un-favouriting creates nothing.
-                if (File.Exists(locationPath))
+                // When the file is missing or empty (a write below that failed after truncating
+                // it), a new file is written only for an item that is being favourited;
+                // un-favouriting creates nothing.
+                if (File.Exists(locationPath) && new FileInfo(locationPath).Length > 0)
                 {
                     string jsonString = File.ReadAllText(locationPath);
-                    // The text read here only serves as an emptiness check. An existing but empty
-                    // file is left untouched and the item is not recorded.
+                    // The text read here only serves as an emptiness check.
                     if (!string.IsNullOrEmpty(jsonString))
                     {
                         // The list is parsed from the path by the helper, not from the text just
@@ -270,7 +270,9 @@ namespace VoiceChanger.Shell.Tools
                 // The flag is set on the caller's object itself, so it is also changed outside
                 // this method and is saved with the item.
                 item.IsSelected = true;
-                if (File.Exists(locationPath))
+                // An empty file (a write below that failed after truncating it) is started anew
+                // like a missing one.
+                if (File.Exists(locationPath) && new FileInfo(locationPath).Length > 0)
                 {
                     string jsonString = File.ReadAllText(locationPath);
                     if (!string.IsNullOrEmpty(jsonString))
@@ -324,7 +326,8 @@ namespace VoiceChanger.Shell.Tools
                 }
                 else
                 {
-                    // Without a file, a new file is started that holds only this item.
+                    // Without a file, or with an empty one, a new file is started that holds only
+                    // this item.
                     List<VoiceItem> voiceItems = new List<VoiceItem>();
                     voiceItems.Add(item);
                     using (FileStream stream = new FileStream(locationPath, FileMode.Create, FileAccess.Write, FileShare.None))
@@ -446,7 +449,8 @@ namespace VoiceChanger.Shell.Tools
         {
             try
             {
-                if (File.Exists(locationPath))
+                // An empty file is started anew like a missing one.
+                if (File.Exists(locationPath) && new FileInfo(locationPath).Length > 0)
                 {
                     string jsonString = File.ReadAllText(locationPath);
                     if (!string.IsNullOrEmpty(jsonString))
@@ -518,7 +522,8 @@ namespace VoiceChanger.Shell.Tools
         {
             try
             {
-                if (File.Exists(locationPath))
+                // An empty file is started anew like a missing one.
+                if (File.Exists(locationPath) && new FileInfo(locationPath).Length > 0)
                 {
                     string jsonString = File.ReadAllText(locationPath);
                     if (!string.IsNullOrEmpty(jsonString))
@@ -672,9 +677,9 @@ namespace VoiceChanger.Shell.Tools
                     MsgHelper.ShowError(LanguageHelper.GetValue("RealTime_music_up_error6"), true);
                     return false;
                 }
-                // File.Copy only runs when the target does not exist. An existing target is kept
-                // as it is and still counts as success.
-                if (!File.Exists(targetPath))
+                // An existing target is replaced when overwriteIfExists is set; otherwise it is
+                // kept as it is and still counts as success.
+                if (!File.Exists(targetPath) || overwriteIfExists)
                 {
                     File.Copy(sourceImagePath, targetPath, overwriteIfExists);
                 }
