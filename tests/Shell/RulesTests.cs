@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Threading;
 using VoiceChanger.Core.Models;
 using VoiceChanger.Core.Shortcut;
 using VoiceChanger.Shell.Tools;
@@ -28,6 +32,24 @@ namespace VoiceChanger.Tests.Shell
             {
                 (ConfigDownHelp.VoiceItems, ConfigDownHelp.VoiceAIItems, ConfigDownHelp.SoundItems, FavourtyHelp.SoundMineUsedPath) = old;
             }
+        }
+
+        [Fact]
+        public void CountdownListenersSubscribedAfterTheStartGetTheFullTimeFirst()
+        {
+            // As ItemChangeAnimation does: start, then subscribe; the countdown ticks on the caller's dispatcher.
+            var updates = new List<TimeSpan>();
+            var thread = new Thread(() =>
+            {
+                var frame = new DispatcherFrame();
+                CountdownHelper.StartCountdown(0.3, "item");
+                CountdownHelper.CountdownUpdated += updates.Add;
+                CountdownHelper.CountdownCompleted += () => frame.Continue = false;
+                Dispatcher.PushFrame(frame);
+            }) { IsBackground = true };
+            thread.Start();
+            Assert.True(thread.Join(10000));
+            Assert.Equal(new[] { 300, 200, 100, 0 }, updates.Select(t => (int)t.TotalMilliseconds));
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 /*
  * Runs one shared countdown on a DispatcherTimer that ticks every 100 ms and reports the remaining
  * time through static events. StartCountdown replaces any running countdown along with its
- * handlers, so listeners must subscribe after calling it.
+ * handlers, so listeners must subscribe after calling it; the first, full-time update is posted to
+ * the dispatcher so that they still receive it.
  */
 using System;
 using System.Windows.Threading;
@@ -63,7 +64,7 @@ namespace VoiceChanger.Shell.Tools
             };
 
             // 触发第一次更新
-            CountdownUpdated?.Invoke(_remainingTime);
+            CountdownTimer.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => CountdownUpdated?.Invoke(_remainingTime)));
             CountdownTimer.Start();
         }
 
