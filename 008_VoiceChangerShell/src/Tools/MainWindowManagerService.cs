@@ -1,9 +1,9 @@
 /*
  * Creates one NewMainView when first needed, makes it the application's main window, and brings it
  * to the front. All of this runs on the UI thread through Dispatcher.Invoke, so callers on any
- * thread can use it. ShowMainWindow shows and activates the window at once. OpenMainWindow hides a
- * visible window, shows it again, and leaves activation until load or idle time. Both share the
- * static _mainWindow, so whichever runs first creates it.
+ * thread can use it. ShowMainWindow shows and activates the window at once, or with false only
+ * shows it. OpenMainWindow hides a visible window, shows it again, and leaves activation until load
+ * or idle time. Both share the static _mainWindow, so whichever runs first creates it.
  */
 using VoiceChanger.Shell.Views;
 using System.Windows;
@@ -14,7 +14,7 @@ namespace VoiceChanger.Shell.Tools
 {
     public class MainWindowManagerService
     {
-        static bool _isActived = false;
+        static bool _isActived = true;
         static NewMainView _mainWindow = null;
 
         public static void ShowMainWindow()
@@ -29,8 +29,10 @@ namespace VoiceChanger.Shell.Tools
 
                 if (_mainWindow.WindowState == WindowState.Minimized)
                     _mainWindow.WindowState = WindowState.Normal;
+                _mainWindow.ShowActivated = _isActived;
                 _mainWindow.Show();
-                ActivateWindow(_mainWindow);
+                if (_isActived)
+                    ActivateWindow(_mainWindow);
             });
         }
 
@@ -65,7 +67,7 @@ namespace VoiceChanger.Shell.Tools
         {
             _isActived = IsActived;
             ShowMainWindow();
-            _isActived = false;
+            _isActived = true;
         }
         static void ActivateWindow(Window window)
         {
