@@ -58,14 +58,20 @@ namespace VoiceChanger.Shell.Tools
             var textbox = this.FindInnerTextBox(this.AssociatedObject);
             if (textbox != null)
             {
-                // Removing the handler before adding it keeps a repeated Loaded event, for example
-                // after the bar re-enters the visual tree, from sending each key twice.
+                // Removing the handlers before adding them keeps a repeated Loaded event, for
+                // example after the bar re-enters the visual tree, from sending each key twice.
                 textbox.KeyDown -= InnerTextBox_KeyDown;
                 textbox.KeyDown += InnerTextBox_KeyDown;
                 // Marking text input as handled stops typed characters from appearing, so the box
                 // only shows what the command writes into it.
-                textbox.PreviewTextInput += (s, args) => args.Handled = true;
+                textbox.PreviewTextInput -= InnerTextBox_PreviewTextInput;
+                textbox.PreviewTextInput += InnerTextBox_PreviewTextInput;
             }
+        }
+
+        private void InnerTextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            e.Handled = true;
         }
 
         /// <summary>
@@ -133,6 +139,7 @@ namespace VoiceChanger.Shell.Tools
             if (textbox != null)
             {
                 textbox.KeyDown -= InnerTextBox_KeyDown;
+                textbox.PreviewTextInput -= InnerTextBox_PreviewTextInput;
             }
         }
     }
