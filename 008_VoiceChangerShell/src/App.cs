@@ -418,9 +418,9 @@ namespace VoiceChanger.Shell
         {
             try
             {
-                // An autostart argument counts only on the Official platform; on others OnStartup
-                // returns before the mutex and base startup, so no shell, tray icon or hotkeys are
-                // set up.
+                // An autostart argument counts only on the Official platform; on others the app
+                // shuts down before the mutex and base startup, so no shell, tray icon or hotkeys
+                // are set up and no process is left behind.
                 if (e.Args.Length != 0 && e.Args[0].Trim().Equals("autostart", StringComparison.OrdinalIgnoreCase))
                 {
                     if (_appConfigProvider.Platform == PublishPlatform.Official)
@@ -429,6 +429,7 @@ namespace VoiceChanger.Shell
                     }
                     else
                     {
+                        Application.Current.Shutdown();
                         return;
                     }
                 }
