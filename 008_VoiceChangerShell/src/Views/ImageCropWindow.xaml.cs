@@ -5,7 +5,7 @@
  * re-placed around it after every change. A press on the mask starts a drag and a press on a
  * handle starts a resize; both capture the mouse on CropMask, so CropMask_MouseMove drives the
  * update until mouse-up or leave. Cancel closes with DialogResult false, and the crop button
- * closes with true after the copy succeeds.
+ * closes with true after the copy succeeds, leaving the copied pixels in CroppedBitmap.
  */
 using System;
 using System.Windows;
@@ -42,6 +42,11 @@ namespace VoiceChanger.Shell.Views
         /// otherwise it is empty.
         /// </summary>
         private string _resizeDirection;
+
+        /// <summary>
+        /// The cropped pixels, set when the crop button closes the window with DialogResult true.
+        /// </summary>
+        public WriteableBitmap CroppedBitmap { get; private set; }
 
         public ImageCropWindow(string imagePath)
         {
@@ -180,17 +185,19 @@ namespace VoiceChanger.Shell.Views
                 // 调整裁剪区域大小
                 double deltaX = currentMousePos.X - _lastMousePos.X;
                 double deltaY = currentMousePos.Y - _lastMousePos.Y;
-                // The resize uses only the straight-line distance travelled, not its direction. A
-                // move of (30,40) gives delta 50, so a start radius of 60 becomes 85, then clamped
-                // between 20 and half the image's smaller side; the halving is integer, so 301×400
-                // gives 150.
-                double delta = Math.Sqrt(deltaX * deltaX + deltaY * deltaY);
+                // The resize uses the straight-line distance travelled, positive when the move
+                // leads away from the circle past the dragged corner and negative when it leads
+                // inward. A move of (30,40) on BR gives delta 50, so a start radius of 60 becomes
+                // 85, then clamped between 20 and half the image's smaller side; the halving is
+                // integer, so 301×400 gives 150. Without an image only the minimum applies.
+                double delta = Math.Sqrt(deltaX * deltaX + deltaY * deltaY)
+                    * Math.Sign((_resizeDirection[1] == 'R' ? deltaX : -deltaX) + (_resizeDirection[0] == 'B' ? deltaY : -deltaY));
 
                 // 根据拖动方向调整半径和圆心
                 double newRadius = Clamp(
                     _originalRadius + delta * 0.5,
                     20, // 最小半径
-                    Math.Min(_originalBitmap.PixelWidth, _originalBitmap.PixelHeight) / 2 // 最大半径
+                    _originalBitmap == null ? double.MaxValue : Math.Min(_originalBitmap.PixelWidth, _originalBitmap.PixelHeight) / 2 // 最大半径
                 );
 
                 Point newCenter = _originalCenter;
@@ -350,6 +357,7 @@ namespace VoiceChanger.Shell.Views
                     0
                 );
                 croppedBitmap.WritePixels(new Int32Rect(0, 0, width, height), pixels, stride, 0);
+                CroppedBitmap = croppedBitmap;
                 MessageBox.Show($"裁剪成功！", "提示");
                 DialogResult = true;
                 Close();
