@@ -3,8 +3,8 @@
  * the view model, keeps the bar's clear button and placeholder in step with that text, and asks
  * for the next page when the scroll viewer reaches its bottom. Both search handlers share
  * currentSearchText, so text already handled by either one is ignored. Paging only starts after
- * Loaded has set _isUiInitialized, and Loaded also subscribes to the view model's
- * RequestScrollToTop event.
+ * Loaded has set _isUiInitialized, and Loaded also subscribes, once however often it runs, to the
+ * view model's RequestScrollToTop event.
  */
 using Prism.Events;
 using System.Windows;
@@ -35,6 +35,7 @@ public partial class RealTimeVoiceChangeView : UserControl
             _isUiInitialized = true;
             if (this.DataContext is RealTimeVoiceChangeViewModel viewModel)
             {
+                viewModel.RequestScrollToTop -= ViewModel_RequestScrollToTop;
                 viewModel.RequestScrollToTop += ViewModel_RequestScrollToTop;
             }
         };

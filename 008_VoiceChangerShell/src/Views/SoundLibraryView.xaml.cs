@@ -1,9 +1,9 @@
 /*
  * Code-behind for the sound library list. It feeds search-bar text to SoundLibraryViewModel,
  * toggles the bar's clear button and placeholder, and loads more pages when the scroll viewer
- * reaches bottom. On Loaded it sets _isUiInitialized. Only if the data context is a
- * RealTimeVoiceChangeViewModel does it also load the first page and subscribe to that model's
- * scroll request. The search and scroll handlers act only on a SoundLibraryViewModel.
+ * reaches bottom. On Loaded it sets _isUiInitialized, loads the next page and subscribes once to
+ * the model's scroll request. The Loaded, search and scroll handlers act only on a
+ * SoundLibraryViewModel.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -32,11 +32,12 @@ public partial class SoundLibraryView : UserControl
         this.Loaded += async (s, e) =>
         {
             _isUiInitialized = true;
-            if(this.DataContext is RealTimeVoiceChangeViewModel viewModel)
+            if(this.DataContext is SoundLibraryViewModel viewModel)
             {
                 // The first page is awaited before subscribing, so a scroll request raised during
                 // that load is not handled here.
                 await viewModel.LoadNextPage();
+                viewModel.RequestScrollToTop -= ViewModel_RequestScrollToTop;
                 viewModel.RequestScrollToTop += ViewModel_RequestScrollToTop;
             }
         };
