@@ -233,10 +233,10 @@ namespace VoiceChanger.Shell.Views
                     Height = 900 * scale;
 
                     // 居中显示
-                    Left = (screenWidth - Width) / 2;
-                    // Centering uses only the work area's width and height, offsetting from
-                    // coordinate 0.
-                    Top = (screenHeight - Height) / 2;
+                    Left = SystemParameters.WorkArea.Left + (screenWidth - Width) / 2;
+                    // Centering is measured from the work area's origin, which is not 0 when the
+                    // taskbar sits at the top or left.
+                    Top = SystemParameters.WorkArea.Top + (screenHeight - Height) / 2;
                 }
             }
         }
