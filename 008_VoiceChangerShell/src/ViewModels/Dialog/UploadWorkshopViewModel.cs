@@ -162,7 +162,7 @@ namespace VoiceChanger.Shell.ViewModels.Dialog
                     ContentFolderPath = stagingPath,
                     PreviewImagePath = PreviewImagePath,
                     ChangeLog = ChangeLog,
-                    Tags = new List<string> { "Male" }
+                    Tags = Tags.Where(t => t.IsChecked).Select(t => t.Title).ToList()
                 };
                 // Progress<T> posts callbacks to the context captured here, which is the UI
                 // thread. The value only rises: after 0.42 sets 42, a later 0.40 report leaves 42,
@@ -176,6 +176,8 @@ namespace VoiceChanger.Shell.ViewModels.Dialog
                 if (publishedFileId != 0)
                 {
                     MessageBox.Show($"上传成功！您的物品ID是: {publishedFileId}", "成功", MessageBoxButton.OK, MessageBoxImage.Information);
+                    // Cleared before the close request, which CanCloseDialog would refuse while set.
+                    IsUploading = false;
                     RequestClose?.Invoke(new DialogResult(ButtonResult.OK));
                 }
                 else
