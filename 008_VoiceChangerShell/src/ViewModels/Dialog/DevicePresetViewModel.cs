@@ -100,14 +100,15 @@ namespace VoiceChanger.Shell.ViewModels.Dialog
             await Task.Run(() =>
             {
                 MMDeviceEnumerator enumerator = MMDeviceManager.Instance.DeviceEnumerator;
-                MMDevice captureDefault = enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Multimedia),
-                                        renderDefault = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+                // A machine with no microphone or no speaker has no default endpoint for it.
+                MMDevice captureDefault = enumerator.HasDefaultAudioEndpoint(DataFlow.Capture, Role.Multimedia) ? enumerator.GetDefaultAudioEndpoint(DataFlow.Capture, Role.Multimedia) : null,
+                                        renderDefault = enumerator.HasDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia) ? enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia) : null;
 
                 // An entry matches when its Name contains the default endpoint's friendly name,
                 // and entries with a null Name never match. With no match the first entry is used,
-                // and on an empty list that indexer throws.
-                var input = InputDevices.FirstOrDefault(x => x.Name?.Contains(captureDefault.DeviceFriendlyName) ?? false) ?? InputDevices[0];
-                var output = OutputDevices.FirstOrDefault(x => x.Name?.Contains(renderDefault.DeviceFriendlyName) ?? false) ?? OutputDevices[0];
+                // and on an empty list nothing is selected.
+                var input = InputDevices.FirstOrDefault(x => captureDefault != null && (x.Name?.Contains(captureDefault.DeviceFriendlyName) ?? false)) ?? InputDevices.FirstOrDefault();
+                var output = OutputDevices.FirstOrDefault(x => renderDefault != null && (x.Name?.Contains(renderDefault.DeviceFriendlyName) ?? false)) ?? OutputDevices.FirstOrDefault();
 
                 // The selection properties raise change notifications for bound controls, so they
                 // are set through the dispatcher rather than inside the worker task.
@@ -180,9 +181,9 @@ namespace VoiceChanger.Shell.ViewModels.Dialog
                     // A device whose ID is still listed is reselected; otherwise the first listed
                     // device takes its place, so unplugging the saved device selects whichever one
                     // now comes first. Unlike the page selections, this writes to AppSettings at
-                    // once, without waiting for Save. An empty list makes the indexer throw.
-                    AppSettings.Instance.DeviceSettings.InputDevice = InputDevices.FirstOrDefault(x => x.MMDeviceID == _selectedInputId) ?? InputDevices[0];
-                    AppSettings.Instance.DeviceSettings.OutputDevice = OutputDevices.FirstOrDefault(x => x.MMDeviceID == _selectedOutputId) ?? OutputDevices[0];
+                    // once, without waiting for Save. An empty list selects no device.
+                    AppSettings.Instance.DeviceSettings.InputDevice = InputDevices.FirstOrDefault(x => x.MMDeviceID == _selectedInputId) ?? InputDevices.FirstOrDefault();
+                    AppSettings.Instance.DeviceSettings.OutputDevice = OutputDevices.FirstOrDefault(x => x.MMDeviceID == _selectedOutputId) ?? OutputDevices.FirstOrDefault();
 
                     InputDevice = AppSettings.Instance.DeviceSettings.InputDevice;
                     OutputDevice = AppSettings.Instance.DeviceSettings.OutputDevice;
