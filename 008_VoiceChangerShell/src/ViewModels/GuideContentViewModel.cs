@@ -69,6 +69,8 @@ namespace VoiceChanger.Shell.ViewModels
 				this.SeleNum = 0;
 				if (GuideTypeConverter.TryConvertFromString(ss, out GuideTypeEnum valueT))
 				{
+					// Guides without a step list below show no steps rather than the last guide's.
+					this.Steps = new ObservableCollection<StepModel>();
 					switch (valueT)
 					{
 						case GuideTypeEnum.Select:
@@ -131,8 +133,9 @@ namespace VoiceChanger.Shell.ViewModels
 					}
                     // The first step is passed through SelectStep so that the IsSelected flags,
                     // CurrentStep and SeleNum all agree with it.
-                    CurrentStep = this.Steps.First();
-					SelectStep(this.CurrentStep);
+                    CurrentStep = this.Steps.FirstOrDefault();
+					if (CurrentStep != null)
+						SelectStep(this.CurrentStep);
 				}
 			}
 		}

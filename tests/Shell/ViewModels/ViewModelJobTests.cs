@@ -71,7 +71,24 @@ namespace VoiceChanger.Tests.Shell.ViewModels
                 content.SelectStepCommand.Execute(content.Steps.Last());
                 Assert.Equal(content.Steps.Count - 1, content.SeleNum);
                 Assert.Single(content.Steps, s => s.IsSelected);
+
+                // A guide with no step list (FNF) shows none, not the steps of the one before.
+                content.OnNavigatedTo(new NavigationContext(null, new Uri(menu.CommandParameter, UriKind.Relative), new NavigationParameters { { "DataKey", "FNF" } }));
+                Assert.Empty(content.Steps);
+                Assert.Null(content.CurrentStep);
             }
+        }
+
+        [Fact]
+        public void InstallDialogIsReadyWhenTheUnpackSucceedsAfterAFailedOne()
+        {
+            var vm = new InstallCoreViewModel();
+            var report = typeof(InstallCoreViewModel).GetMethod("ConfigDownHelp_BaseOnnxProgressAction", BindingFlags.NonPublic | BindingFlags.Instance);
+            var ready = typeof(InstallCoreViewModel).GetField("_vecDownloadReady", BindingFlags.NonPublic | BindingFlags.Instance);
+            report.Invoke(vm, new object[] { 100, false });
+            Assert.False((bool)ready.GetValue(vm));
+            report.Invoke(vm, new object[] { 100, true });
+            Assert.True((bool)ready.GetValue(vm));
         }
 
         [Fact]

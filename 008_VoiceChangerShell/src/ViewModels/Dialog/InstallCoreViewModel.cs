@@ -62,12 +62,12 @@ namespace VoiceChanger.Shell.ViewModels.Dialog
         }
 
         /// <summary>
-        /// Repeated values are dropped. If 100 first arrives with arg2 false, a later 100 with arg2
-        /// true also returns early, and the ready flag stays unset.
+        /// Repeated values are dropped, except a 100 with arg2 true: after a 100 with arg2 false, it
+        /// still sets the ready flag.
         /// </summary>
         private void ConfigDownHelp_BaseOnnxProgressAction(int arg1, bool arg2)
         {
-            if (ProgressValue == arg1)
+            if (ProgressValue == arg1 && !(arg1 == 100 && arg2))
                 return;
             ProgressValue = arg1;
 
