@@ -8,7 +8,7 @@ namespace VoiceChanger.Tests.Shell
 {
     /// <summary>
     /// One OSS stand-in folder for the Shell tests: a temp copy of the sample set shipped for it
-    /// (008_VoiceChangerShell/oss), removed when the process ends; and the container App sets up.
+    /// (VoiceChanger.Shell/oss), removed when the process ends; and the container App sets up.
     /// </summary>
     internal static class ShellTestEnv
     {
