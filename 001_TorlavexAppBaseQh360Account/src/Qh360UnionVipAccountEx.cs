@@ -84,12 +84,12 @@ namespace Torlavex.AppBase.Qh360Account
                     // The result is whatever the app account's LoginAsync reports.
                     return await AppManager.Current.Account.LoginAsync(user);
                 }
-                return Task.FromResult(false).Result;
+                return false;
             }
             catch (Exception ex)
             {
                 Logger.Debug($"TryLoginWith360UnionVipAsync:{ex}", nameof(TryLoginWith360UnionVipAsync));
-                return Task.FromResult(false).Result;
+                return false;
             }
         }
     }
