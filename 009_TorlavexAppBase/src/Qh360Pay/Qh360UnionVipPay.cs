@@ -81,8 +81,6 @@ namespace Torlavex.AppBase.Qh360Pay
                 // thread pool; without a parent window, IntPtr.Zero is passed.
                 IntPtr windowHandle = parentWindow == null ? IntPtr.Zero : new WindowInteropHelper(parentWindow).Handle;
 
-                bool success = true;
-
                 // The task is queued without waiting, so OpenPage reports true as soon as it is
                 // queued and any error while showing the checkout is only logged.
                 Task.Run(async () =>
@@ -99,7 +97,7 @@ namespace Torlavex.AppBase.Qh360Pay
                     }
 
                 });
-                return success;
+                return true;
 
             }
             catch (Exception)
