@@ -35,7 +35,7 @@ namespace VoiceChanger.Tests.Qh360
             Assert.Equal((uint)Marshal.SizeOf(typeof(OderRequest)), nativeRequest.dwSize);
             Assert.Equal(1u, nativeRequest.dwDeductionOnOff);
             var requestBack = new Qh360SdkOrderRequest();
-            requestBack.CopyFromOderResponse(nativeRequest);
+            requestBack.CopyFromOderRequest(nativeRequest);
             Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(request), Newtonsoft.Json.JsonConvert.SerializeObject(requestBack));
 
             var response = new Qh360SdkOrderResponse
@@ -59,7 +59,7 @@ namespace VoiceChanger.Tests.Qh360
         public void OnlyDeductionFlagOneReadsAsOn()
         {
             var request = new Qh360SdkOrderRequest();
-            request.CopyFromOderResponse(new OderRequest { dwDeductionOnOff = 2, dwDeductionType = 1 });
+            request.CopyFromOderRequest(new OderRequest { dwDeductionOnOff = 2, dwDeductionType = 1 });
             Assert.False(request.DeductionOnOff);
             Assert.Equal(Qh360DeductionType.Months, request.DeductionType);
             Assert.Equal(0u, new Qh360SdkOrderRequest().ToOderRequest().dwDeductionOnOff);

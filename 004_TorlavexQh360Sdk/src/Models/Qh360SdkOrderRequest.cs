@@ -1,7 +1,7 @@
 /*
  * Managed form of the OderRequest struct passed to SDK360_Pay and SDK360_AsyncPay. ToOderRequest
  * builds the native struct, turning the boolean and the enum into the unsigned fields the SDK
- * takes. CopyFromOderResponse maps such a struct back into the properties.
+ * takes. CopyFromOderRequest maps such a struct back into the properties.
  */
 namespace Torlavex.Qh360Sdk.Models
 {
@@ -91,7 +91,7 @@ namespace Torlavex.Qh360Sdk.Models
         /// Copies strings and numbers as they are, so a struct built by ToOderRequest maps back to
         /// the same property values.
         /// </summary>
-        internal void CopyFromOderResponse(Torlavex.Qh360Sdk.Native.OderRequest oderRequest)
+        internal void CopyFromOderRequest(Torlavex.Qh360Sdk.Native.OderRequest oderRequest)
         {
             Amount = oderRequest.dwAmount;
             OrderCreateTime = oderRequest.tOrderCreateTime;
@@ -135,7 +135,7 @@ namespace Torlavex.Qh360Sdk.Models
     }
 
     /// <summary>
-    /// These numbers are what ToOderRequest writes into dwDeductionType, and CopyFromOderResponse
+    /// These numbers are what ToOderRequest writes into dwDeductionType, and CopyFromOderRequest
     /// casts them back. They must therefore keep matching the SDK's codes: 0 for days, 1 for
     /// months.
     /// </summary>
