@@ -13,7 +13,7 @@ namespace Torlavex.Qh360Sdk.Native
         /// <summary>
         /// Instance field. Zero is the not-loaded state that every member checks.
         /// </summary>
-        private nint s_hModule = IntPtr.Zero;
+        private nint _hModule = IntPtr.Zero;
 
         #region dll import
 
@@ -27,12 +27,12 @@ namespace Torlavex.Qh360Sdk.Native
         private static extern bool FreeLibrary(nint hModule);
         #endregion dll import
 
-        public bool IsLoaded => s_hModule != IntPtr.Zero;
+        public bool IsLoaded => _hModule != IntPtr.Zero;
 
         public void LoadDll(string path)
         {
-            s_hModule = LoadLibrary(path);
-            if (s_hModule == IntPtr.Zero)
+            _hModule = LoadLibrary(path);
+            if (_hModule == IntPtr.Zero)
             {
                 // The exception carries no message. The Win32 error recorded through SetLastError
                 // can still be read with Marshal.GetLastWin32Error right after the failure.
@@ -42,19 +42,19 @@ namespace Torlavex.Qh360Sdk.Native
 
         public void FreeDll()
         {
-            if (s_hModule != IntPtr.Zero)
+            if (_hModule != IntPtr.Zero)
             {
-                FreeLibrary(s_hModule);
+                FreeLibrary(_hModule);
                 // Clearing the handle makes IsLoaded false, and GetDelegate refuses further
                 // lookups.
-                s_hModule = IntPtr.Zero;
+                _hModule = IntPtr.Zero;
             }
         }
 
         public T GetDelegate<T>()
             where T : Delegate
         {
-            if (s_hModule == IntPtr.Zero)
+            if (_hModule == IntPtr.Zero)
             {
                 throw new InvalidOperationException("DLL file not loaded.");
             }
@@ -62,7 +62,7 @@ namespace Torlavex.Qh360Sdk.Native
             // Looks the export up by the delegate type's simple name, so GetDelegate<SDK360_Pay>()
             // asks for the export "SDK360_Pay".
             string procName = typeof(T).Name;
-            var pFunc = GetProcAddress(s_hModule, procName);
+            var pFunc = GetProcAddress(_hModule, procName);
             if (pFunc == IntPtr.Zero)
             {
                 throw new EntryPointNotFoundException();
@@ -70,8 +70,7 @@ namespace Torlavex.Qh360Sdk.Native
 
             // The calling convention and string marshalling come from T's UnmanagedFunctionPointer
             // attribute.
-            var del = Marshal.GetDelegateForFunctionPointer<T>(pFunc);
-            return del;
+            return Marshal.GetDelegateForFunctionPointer<T>(pFunc);
         }
     }
 }
