@@ -46,12 +46,12 @@ public class VoiceItemResolveHelp
                     // are kept.
                     if (LanguageHelper.Sound_langItems.ContainsKey(dto.Grouptitleid))
                     {
-                        foreach (var free in LanguageHelper.Sound_langItems[dto.Grouptitleid])
+                        foreach (var sound in LanguageHelper.Sound_langItems[dto.Grouptitleid])
                         {
-                            if (free.Id.Equals(dto.Id))
+                            if (sound.Id.Equals(dto.Id))
                             {
-                                item.Title = free.Title_zh;
-                                item.Grouptitle = free.Grouptitle_zh;
+                                item.Title = sound.Title_zh;
+                                item.Grouptitle = sound.Grouptitle_zh;
                                 break;
                             }
                         }
@@ -62,12 +62,12 @@ public class VoiceItemResolveHelp
 
                     if (LanguageHelper.Sound_langItems.ContainsKey(dto.Grouptitleid))
                     {
-                        foreach (var free in LanguageHelper.Sound_langItems[dto.Grouptitleid])
+                        foreach (var sound in LanguageHelper.Sound_langItems[dto.Grouptitleid])
                         {
-                            if (free.Id.Equals(dto.Id))
+                            if (sound.Id.Equals(dto.Id))
                             {
-                                item.Title = free.Title;
-                                item.Grouptitle = free.Grouptitle;
+                                item.Title = sound.Title;
+                                item.Grouptitle = sound.Grouptitle;
                                 break;
                             }
                         }
