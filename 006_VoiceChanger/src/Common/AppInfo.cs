@@ -223,21 +223,21 @@ namespace VoiceChanger.Common
             {
                 // Reads the culture name stored under the value maunChangeLanguage at AppRegPath;
                 // an empty string is the default when nothing is stored.
-                string adress = RegistryHelper.GetValue<string>("maunChangeLanguage", "", AppRegPath);
+                string savedLanguage = RegistryHelper.GetValue<string>("maunChangeLanguage", "", AppRegPath);
                 List<ArchiveLanguage> languageChanges = GetLaunageChangeLocationData();
                 // An empty or missing saved value leaves both UICulture_Name and LangCode
                 // untouched, so the current language stays.
-                if (!string.IsNullOrEmpty(adress))
+                if (!string.IsNullOrEmpty(savedLanguage))
                 {
                     // The saved name is applied even when the table lacks it; then the loop below
                     // finds no match and LangCode keeps its previous value.
-                    LanguageHelper.UICulture_Name = adress;
+                    LanguageHelper.UICulture_Name = savedLanguage;
                     List<ArchiveLanguage> languageModels = GetLaunageChangeLocationData();
                     // Stops at the first full-name match: a saved ja-JP sets LangCode to ja, and
                     // both zh-CN and zh-Hant give zh.
                     foreach (var item in languageModels)
                     {
-                        if (item.Language == adress)
+                        if (item.Language == savedLanguage)
                         {
                             LanguageHelper.LangCode = item.Code;
                             break;

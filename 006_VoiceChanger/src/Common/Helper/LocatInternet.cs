@@ -64,11 +64,11 @@ namespace VoiceChanger.Common.Helper
         {
             // The id comes from the user's Windows region setting, not the network, so changing
             // that setting changes the result.
-            int office = LocatInternet.GetUserGeoID(LocatInternet.GEOCLASS_NATION);
+            int geoId = LocatInternet.GetUserGeoID(LocatInternet.GEOCLASS_NATION);
 
             // Only id 45 gives false; every other id, including the value returned when no
             // location is set, gives true.
-            if (office == 45)
+            if (geoId == 45)
             {
                 return false;
             }
@@ -80,9 +80,9 @@ namespace VoiceChanger.Common.Helper
         /// <returns></returns>
         public static bool IsRussiaArea()
         {
-            int office = LocatInternet.GetUserGeoID(LocatInternet.GEOCLASS_NATION);
+            int geoId = LocatInternet.GetUserGeoID(LocatInternet.GEOCLASS_NATION);
             //Russia：俄罗斯
-            if (office == 203)
+            if (geoId == 203)
             {
                 return true;
             }
@@ -90,9 +90,9 @@ namespace VoiceChanger.Common.Helper
         }
         public static bool IsBrazilArea()
         {
-            int office = LocatInternet.GetUserGeoID(LocatInternet.GEOCLASS_NATION);
+            int geoId = LocatInternet.GetUserGeoID(LocatInternet.GEOCLASS_NATION);
             //巴西地区32
-            if (office == 32)
+            if (geoId == 32)
             {
                 return true;
             }
@@ -100,9 +100,9 @@ namespace VoiceChanger.Common.Helper
         }
         public static bool IsMircTkArgArea()
         {
-            int office = LocatInternet.GetUserGeoID(LocatInternet.GEOCLASS_NATION);
+            int geoId = LocatInternet.GetUserGeoID(LocatInternet.GEOCLASS_NATION);
             //墨西哥166 土耳其235 阿根廷11
-            if (office == 166 || office == 235 || office == 11)
+            if (geoId == 166 || geoId == 235 || geoId == 11)
             {
                 return true;
             }
