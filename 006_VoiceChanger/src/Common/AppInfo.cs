@@ -224,7 +224,6 @@ namespace VoiceChanger.Common
                 // Reads the culture name stored under the value maunChangeLanguage at AppRegPath;
                 // an empty string is the default when nothing is stored.
                 string savedLanguage = RegistryHelper.GetValue<string>("maunChangeLanguage", "", AppRegPath);
-                List<ArchiveLanguage> languageChanges = GetLaunageChangeLocationData();
                 // An empty or missing saved value leaves both UICulture_Name and LangCode
                 // untouched, so the current language stays.
                 if (!string.IsNullOrEmpty(savedLanguage))
@@ -257,7 +256,7 @@ namespace VoiceChanger.Common
         /// </summary>
         public List<ArchiveLanguage> GetLaunageChangeLocationData()
         {
-            List<ArchiveLanguage> localLanguages = new List<ArchiveLanguage>
+            return new List<ArchiveLanguage>
             {
                   new ArchiveLanguage(){ Code="ar",Language="ar-SA" },
                   new ArchiveLanguage(){ Code="bn",Language="bn-BD" },
@@ -278,7 +277,6 @@ namespace VoiceChanger.Common
                   new ArchiveLanguage(){ Code="zh",Language="zh-CN" },
                   new ArchiveLanguage(){ Code="zh",Language="zh-Hant" },
             };
-            return localLanguages;
         }
     }
 

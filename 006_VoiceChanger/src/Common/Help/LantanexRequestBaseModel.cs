@@ -108,9 +108,8 @@ namespace VoiceChanger.Common.Help
                 .Select(p => p.Key + "=" + p.Value).ToList();
             // A dictionary without a key entry throws KeyNotFoundException here.
             strs.Add("key=" + param["key"]);
-            IEnumerable<string> str = strs;
-            var ss = string.Join("&", str);
-            byte[] bytes = Encoding.UTF8.GetBytes(ss.ToString());
+            var ss = string.Join("&", strs);
+            byte[] bytes = Encoding.UTF8.GetBytes(ss);
             using (var md5 = MD5.Create())
             {
                 bytes = md5.ComputeHash(bytes);
