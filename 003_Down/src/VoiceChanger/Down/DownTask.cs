@@ -374,9 +374,7 @@ namespace VoiceChanger.Down
 
                 DateTime expiration = DateTime.UtcNow.AddMinutes(expirationMinutes);
                 var uri = _client.GeneratePresignedUri(_bucketName, ossKey, expiration);
-                string urlText = uri?.ToString() ?? string.Empty;
-
-                return urlText;
+                return uri?.ToString() ?? string.Empty;
             }
             catch (Exception)
             {
