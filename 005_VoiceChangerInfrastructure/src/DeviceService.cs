@@ -69,8 +69,7 @@ namespace VoiceChanger.Infrastructure
         /// </summary>
         public int InstallVirtualSoundCard()
         {
-            int exitCode = RunVirtualCardInstallProcess();
-            return exitCode;
+            return RunVirtualCardInstallProcess();
         }
 
         /// <summary>
@@ -79,8 +78,7 @@ namespace VoiceChanger.Infrastructure
         /// </summary>
         public string GetInstallDescription(int key)
         {
-            string result;
-                result = key switch
+            return key switch
                 {
                     -1 => "ProcessException",
                     0 => "Success",
@@ -90,7 +88,6 @@ namespace VoiceChanger.Infrastructure
                     4 => "RefreshFail",
                     _ => "Unkown",
                 };
-            return result;
         }
 
         /// <summary>

@@ -52,8 +52,7 @@ namespace VoiceChanger.Infrastructure
         /// </summary>
         public string GetOnnxFolder()
         {
-            var resPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorlavexVoiceChange", "NetOx");
-            return resPath;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorlavexVoiceChange", "NetOx");
         }
 
         /// <summary>
@@ -75,8 +74,7 @@ namespace VoiceChanger.Infrastructure
                     name = "Ambient";
                     break;
             }
-            var resPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorlavexVoiceChange", name);
-            return resPath;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorlavexVoiceChange", name);
         }
     }
 }

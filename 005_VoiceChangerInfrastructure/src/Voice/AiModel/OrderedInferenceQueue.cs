@@ -299,8 +299,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
                                 if (task.InferData == null)
                                     continue;
                                 task.StartInferTime = Stopwatch.GetTimestamp();
-                                var result = _infer.InferData(task.InferData);
-                                task.Output = result;
+                                task.Output = _infer.InferData(task.InferData);
                                 task.EndInferTime = Stopwatch.GetTimestamp();
                                 // 推理完成，进入播放队列
                                 _playQueue.Enqueue(task);
