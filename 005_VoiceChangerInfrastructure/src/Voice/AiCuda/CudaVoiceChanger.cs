@@ -169,7 +169,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiCuda
         public Task StartAsync(VoiceItem item)
         {
             string path = Path.Combine(_folderService.GetOnnxFolder(), item.RealFileName);
-            _modelSampleRate = Convert.ToInt32(Convert.ToInt32(item.AiInferSettings.AiInfer_SampleRate));
+            _modelSampleRate = item.AiInferSettings.AiInfer_SampleRate;
 
             // 250 / 50 = 5 segments per batch.
             _segPerBatchNum = _inferPerMs / _segMilliseconds;

@@ -178,7 +178,7 @@ namespace VoiceChanger.Infrastructure.Voice.AiModel
         public Task StartAsync(VoiceItem item)
         {
             string path = Path.Combine(_folderService.GetOnnxFolder(), item.RealFileName);
-            _modelSampleRate = Convert.ToInt32(Convert.ToInt32(item.AiInferSettings.AiInfer_SampleRate));
+            _modelSampleRate = item.AiInferSettings.AiInfer_SampleRate;
             _segPerBatchNum = _inferPerMs / _segMilliseconds; //一批推理需要的数据段数
             // The length of one capture chunk, e.g. 44100 * 50 / 1000 = 2205 samples per segment.
             _segLength = _modelSampleRate * _segMilliseconds / 1000; //一段数据长度
