@@ -243,17 +243,17 @@ namespace VoiceChanger.Infrastructure
         public void OpenSteamStoreView()
         {
             // Same protocol-launch pattern as OpenSteamDlcView, but for the app's own store page.
-            var steamDlcUrl = $"steam://store/{_appId}";
+            var steamStoreUrl = $"steam://store/{_appId}";
 
             try
             {
                 var psi = new ProcessStartInfo
                 {
-                    FileName = steamDlcUrl,
+                    FileName = steamStoreUrl,
                     UseShellExecute = true // 必须为 true 才能调用协议
                 };
                 Process.Start(psi);
-                Console.WriteLine($"已打开 Steam 页面: {steamDlcUrl}");
+                Console.WriteLine($"已打开 Steam 页面: {steamStoreUrl}");
             }
             catch (Exception ex)
             {

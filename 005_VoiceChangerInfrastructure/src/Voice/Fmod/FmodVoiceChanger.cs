@@ -220,8 +220,8 @@ namespace VoiceChanger.Infrastructure.Voice.Fmod
             // For example, 100 Hz hum and 5 kHz hiss are both removed.
             noiseRemovalFilter.setParameterFloat(0, 300f); // 去除低频噪声
             // 模拟去噪：低通滤波去除高频噪声
-            sys.createDSPByType(DSP_TYPE.LOWPASS, out DSP highPassFilter);
-            highPassFilter.setParameterFloat(0, 3400f); // 通过低频，去噪
+            sys.createDSPByType(DSP_TYPE.LOWPASS, out DSP lowPassFilter);
+            lowPassFilter.setParameterFloat(0, 3400f); // 通过低频，去噪
 
             // 添加失真效果（电话音质模拟）
             sys.createDSPByType(DSP_TYPE.DISTORTION, out DSP distortion);
@@ -234,7 +234,7 @@ namespace VoiceChanger.Infrastructure.Voice.Fmod
 
             // 添加到语音通道中
             ch.addDSP(0, noiseRemovalFilter);
-            ch.addDSP(0, highPassFilter);
+            ch.addDSP(0, lowPassFilter);
             ch.addDSP(0, distortion);
             ch.addDSP(0, compressor);
         }
@@ -381,9 +381,9 @@ namespace VoiceChanger.Infrastructure.Voice.Fmod
         private void ApplyHellDemonVoice(FMOD.System sys, Channel ch)
         {
             // 降低音调
-            sys.createDSPByType(DSP_TYPE.PITCHSHIFT, out DSP pitchUp);
+            sys.createDSPByType(DSP_TYPE.PITCHSHIFT, out DSP pitchDown);
             // The pitch ratio multiplies frequencies, so 0.8 moves a 200 Hz voice down to 160 Hz.
-            pitchUp.setParameterFloat(0, 0.8f); // 恶意
+            pitchDown.setParameterFloat(0, 0.8f); // 恶意
 
             // 低频恶意 EQ（更低频）
             sys.createDSPByType(DSP_TYPE.PARAMEQ, out DSP eqLow);
@@ -417,7 +417,7 @@ namespace VoiceChanger.Infrastructure.Voice.Fmod
             reverb.setParameterFloat(12, 0f);    // 维持原音
 
             // Six inserts at index 0 leave the reverb at index 0 and the pitch shifter at index 5.
-            ch.addDSP(0, pitchUp);
+            ch.addDSP(0, pitchDown);
             ch.addDSP(0, eqLow);
             ch.addDSP(0, eqLow2);
             ch.addDSP(0, distortion);
