@@ -351,7 +351,7 @@ namespace VoiceChanger.Pay.ViewModel
             {
                 item.Name = item.VipType.GetVipName();
 
-                item.Desc1 = $"折合：￥{item.Price / (decimal)item.VipType.GetDays():0.00} 元/天";
+                item.Desc1 = $"折合：￥{item.Price / item.VipType.GetDays():0.00} 元/天";
 
                 if (item.VipType == VipType.VIP_YEAR_HAPPY)
                 {

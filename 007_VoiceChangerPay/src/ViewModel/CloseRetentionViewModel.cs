@@ -262,7 +262,7 @@ namespace VoiceChanger.Pay.ViewModel
                 }
                 else
                 {
-                    item.Desc1 = $"￥{item.Price / (decimal)item.VipType.GetDays():0.00}/天";
+                    item.Desc1 = $"￥{item.Price / item.VipType.GetDays():0.00}/天";
                 }
 
                 if (item.VipType == VipType.VIP_NORMAL12M)
