@@ -236,10 +236,10 @@ namespace VoiceChanger.Pay.ViewModel
             ContactServiceCommand = EnsureCommand(ContactServiceHandle);
 
             // A typed RelayCommand, so a bound closing event can hand over its CancelEventArgs.
-            CloseingCommand = new RelayCommand<CancelEventArgs>(CloseingHandleAsync);
+            CloseingCommand = new RelayCommand<CancelEventArgs>(CloseingHandle);
         }
 
-        private void CloseingHandleAsync (CancelEventArgs args)
+        private void CloseingHandle (CancelEventArgs args)
         {
         }
 
@@ -461,14 +461,14 @@ namespace VoiceChanger.Pay.ViewModel
         {
             try
             {
-                var token = new System.Threading.CancellationTokenSource();
+                var tokenSource = new System.Threading.CancellationTokenSource();
 
                 // Published so Unloaded can cancel this loop.
-                _countDownTokenSource = token;
+                _countDownTokenSource = tokenSource;
 
-                while (!token.IsCancellationRequested)
+                while (!tokenSource.IsCancellationRequested)
                 {
-                    token.Token.ThrowIfCancellationRequested();
+                    tokenSource.Token.ThrowIfCancellationRequested();
 
                     // Taken from the wall clock rather than decremented, so missed or late passes
                     // do not accumulate error.
