@@ -440,7 +440,7 @@ namespace VoiceChanger.Shell
                 if (!createdNew)
                 {
                     // 广播唤醒已运行的实例 (HWND_BROADCAST)
-                    NativeMethods.PostMessage((IntPtr)0xFFFF, NativeMethods.WM_SHOWME, IntPtr.Zero, IntPtr.Zero);
+                    NativeMethods.PostMessage((IntPtr)NativeMethods.HWND_BROADCAST, NativeMethods.WM_SHOWME, IntPtr.Zero, IntPtr.Zero);
                     Application.Current.Shutdown();
                     return;
                 }
