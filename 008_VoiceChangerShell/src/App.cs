@@ -208,16 +208,15 @@ namespace VoiceChanger.Shell
         public void LoadChangeLanuage()
         {
             try {
-                var wenhuan = RegistryHelper.GetValue<string>("maunChangeLanguage", "",
+                var cultureName = RegistryHelper.GetValue<string>("maunChangeLanguage", "",
                 AppInfo.Current.AppRegPath);
-                var location = GetLaunageChangeLocationData();
-                if (!string.IsNullOrEmpty(wenhuan))
+                if (!string.IsNullOrEmpty(cultureName))
                 {
-                    LanguageHelper.UICulture_Name = wenhuan;
-                    var locationans2 = GetLaunageChangeLocationData();
-                    foreach (var item in locationans2)
+                    LanguageHelper.UICulture_Name = cultureName;
+                    var languages = GetLaunageChangeLocationData();
+                    foreach (var item in languages)
                     {
-                        if (item.Language == wenhuan)
+                        if (item.Language == cultureName)
                         {
                             LanguageHelper.LangCode = item.Code;
                             break;
