@@ -235,7 +235,7 @@ namespace VoiceChanger.Shell
         /// </summary>
         public List<ArchiveLanguage> GetLaunageChangeLocationData()
         {
-            var data = new List<ArchiveLanguage>()
+            return new List<ArchiveLanguage>()
             {
                 new ArchiveLanguage() { Code = "ar", Language ="ar-SA" },
                 new ArchiveLanguage() { Code = "bn", Language ="bn-BD" },
@@ -256,8 +256,6 @@ namespace VoiceChanger.Shell
                 new ArchiveLanguage() { Code = "zh", Language="zh-CN" },
                 new ArchiveLanguage() { Code = "zh", Language="zh-Hant" }//繁中
             };
-
-            return data;
         }
 
         private void ShowTrayIcon()
@@ -744,7 +742,6 @@ namespace VoiceChanger.Shell
         {
             try
             {
-                string message = "捕获线程内未处理异常：" + e.Exception.ToString();
                 // 标记异常已被观察，防止进程被终止
                 e.SetObserved();
                 AppManager.Current.Analysis.SendExceptionEvent(e.Exception);
