@@ -52,8 +52,8 @@ namespace VoiceChanger.Shell
                 if (File.Exists(jsonPath))
                 {
                     hasAds = true;
-                    string voiceChangerAdJsonUrl = File.ReadAllText(jsonPath);
-                    data = JsonConvert.DeserializeObject<Dictionary<string, object>>(voiceChangerAdJsonUrl);
+                    string voiceChangerAdJson = File.ReadAllText(jsonPath);
+                    data = JsonConvert.DeserializeObject<Dictionary<string, object>>(voiceChangerAdJson);
                 }
             }
             catch (Exception ex)
