@@ -23,7 +23,6 @@ public partial class FeedBackView : Window
     private void OnSearchSuggestTextChanged(object sender, TextChangedEventArgs e)
     {
         TextBox textBox = sender as TextBox;
-        var text = textBox.Text;
        
         if (this.DataContext is FeedBackViewModel viewModel)
         {
@@ -34,7 +33,6 @@ public partial class FeedBackView : Window
     private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
     {
         TextBox textBox = sender as TextBox;
-        var text = textBox.Text;
 
         if (this.DataContext is FeedBackViewModel viewModel)
         {
