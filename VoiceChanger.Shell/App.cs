@@ -208,16 +208,15 @@ namespace VoiceChanger.Shell
         public void LoadChangeLanuage()
         {
             try {
-                var wenhuan = RegistryHelper.GetValue<string>("maunChangeLanguage", "",
+                var cultureName = RegistryHelper.GetValue<string>("maunChangeLanguage", "",
                 AppInfo.Current.AppRegPath);
-                var location = GetLaunageChangeLocationData();
-                if (!string.IsNullOrEmpty(wenhuan))
+                if (!string.IsNullOrEmpty(cultureName))
                 {
-                    LanguageHelper.UICulture_Name = wenhuan;
-                    var locationans2 = GetLaunageChangeLocationData();
-                    foreach (var item in locationans2)
+                    LanguageHelper.UICulture_Name = cultureName;
+                    var languages = GetLaunageChangeLocationData();
+                    foreach (var item in languages)
                     {
-                        if (item.Language == wenhuan)
+                        if (item.Language == cultureName)
                         {
                             LanguageHelper.LangCode = item.Code;
                             break;
@@ -236,7 +235,7 @@ namespace VoiceChanger.Shell
         /// </summary>
         public List<ArchiveLanguage> GetLaunageChangeLocationData()
         {
-            var data = new List<ArchiveLanguage>()
+            return new List<ArchiveLanguage>()
             {
                 new ArchiveLanguage() { Code = "ar", Language ="ar-SA" },
                 new ArchiveLanguage() { Code = "bn", Language ="bn-BD" },
@@ -257,8 +256,6 @@ namespace VoiceChanger.Shell
                 new ArchiveLanguage() { Code = "zh", Language="zh-CN" },
                 new ArchiveLanguage() { Code = "zh", Language="zh-Hant" }//繁中
             };
-
-            return data;
         }
 
         private void ShowTrayIcon()
@@ -440,7 +437,7 @@ namespace VoiceChanger.Shell
                 if (!createdNew)
                 {
                     // 广播唤醒已运行的实例 (HWND_BROADCAST)
-                    NativeMethods.PostMessage((IntPtr)0xFFFF, NativeMethods.WM_SHOWME, IntPtr.Zero, IntPtr.Zero);
+                    NativeMethods.PostMessage((IntPtr)NativeMethods.HWND_BROADCAST, NativeMethods.WM_SHOWME, IntPtr.Zero, IntPtr.Zero);
                     Application.Current.Shutdown();
                     return;
                 }
@@ -745,7 +742,6 @@ namespace VoiceChanger.Shell
         {
             try
             {
-                string message = "捕获线程内未处理异常：" + e.Exception.ToString();
                 // 标记异常已被观察，防止进程被终止
                 e.SetObserved();
                 AppManager.Current.Analysis.SendExceptionEvent(e.Exception);
