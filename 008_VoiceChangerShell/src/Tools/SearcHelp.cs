@@ -38,12 +38,11 @@ namespace VoiceChanger.Shell.Tools
                     // the original.
                     return originalItems;
                 }
-                var insance = originalItems.Where(item =>
+                return originalItems.Where(item =>
                 {
                     string trimmedItemText = (item.Title ?? string.Empty).Replace(" ", "").ToLower();
                     return trimmedItemText.Contains(trimmedSearchText);
                 }).ToObservableCollection();
-                return insance;
             }
             catch (Exception)
             {
@@ -62,7 +61,7 @@ namespace VoiceChanger.Shell.Tools
             try
             {
                 if (groupBtn == null) return new ObservableCollection<VoiceItem>();  
-                ObservableCollection<VoiceItem> insance = new ObservableCollection<VoiceItem>();                                                          
+                ObservableCollection<VoiceItem> filtered = new ObservableCollection<VoiceItem>();                                                          
                 if (groupBtn.Id.Equals("group_Sound_default"))
                 {
                     return originalGroups;
@@ -76,10 +75,10 @@ namespace VoiceChanger.Shell.Tools
                         // into an empty collection.
                         if (item.Grouptitleid.Contains(groupBtn.Id))
                         {
-                            insance.Add(item);
+                            filtered.Add(item);
                         }
                     }
-                    return insance;
+                    return filtered;
                 }
             }
             catch (Exception)
@@ -101,7 +100,7 @@ namespace VoiceChanger.Shell.Tools
                 return await Task.Run(() =>
                 {
                     if (groupBtn == null) return originalItems;
-                    List<VoiceItem> insance = new List<VoiceItem>();
+                    List<VoiceItem> filtered = new List<VoiceItem>();
                     if (groupBtn.Id.Equals("group_Sound_default") || groupBtn.Id.Equals("group_default"))
                     {
                         return originalItems;
@@ -112,10 +111,10 @@ namespace VoiceChanger.Shell.Tools
                         {
                             if (item.Grouptitleid.Contains(groupBtn.Id))
                             {
-                                insance.Add(item);
+                                filtered.Add(item);
                             }
                         }
-                        return insance;
+                        return filtered;
                     }
                 });
             }
@@ -140,12 +139,11 @@ namespace VoiceChanger.Shell.Tools
                     {
                         return originalItems;
                     }
-                    var insance = originalItems.Where(item =>
+                    return originalItems.Where(item =>
                     {
                         string trimmedItemText = (item.Title ?? string.Empty).Replace(" ", "").ToLower();
                         return trimmedItemText.Contains(trimmedSearchText);
                     }).ToList();
-                    return insance;
                 });
             }
             catch (Exception)
