@@ -79,8 +79,7 @@ namespace VoiceChanger.Shell.Tools
                 // Malformed base64 throws FormatException. The catch below turns it into null, the
                 // same result as bytes that are not a decodable image.
                 byte[] imgBytesIn = Convert.FromBase64String(baseStr);
-                var result = BytesToImageSource(imgBytesIn);
-                return result;
+                return BytesToImageSource(imgBytesIn);
             }
             catch (Exception)
             {
@@ -94,13 +93,11 @@ namespace VoiceChanger.Shell.Tools
         {
             try
             {
-                var imgUrl = path;
-
                 BitmapImage bitmap_img = new BitmapImage();
                 bitmap_img.BeginInit();
                 // new Uri(path) needs an absolute URI or a full file path. A relative path throws
                 // UriFormatException, and the method returns null.
-                bitmap_img.UriSource = new Uri(imgUrl);
+                bitmap_img.UriSource = new Uri(path);
                 bitmap_img.EndInit();
 
                 return bitmap_img;

@@ -53,8 +53,7 @@ namespace VoiceChanger.Shell.Tools
             // path.
             if (string.IsNullOrEmpty(fileName))
                 return "";
-            string path = Path.Combine(absoluteDirectoryPath, fileName);
-            return path;
+            return Path.Combine(absoluteDirectoryPath, fileName);
         }
 
         /// <summary>
@@ -237,12 +236,7 @@ namespace VoiceChanger.Shell.Tools
                         // Each stored item is passed through
                         // VoiceItemResolveHelp.CreatVoiceItemResolve, so callers get the resolved
                         // form and not the raw deserialized object.
-                        var list = dtos.Select(dto =>
-                        {
-                            var voiceItem = VoiceItemResolveHelp.CreatVoiceItemResolve(dto);
-                            return voiceItem;
-                        }).ToList();
-                        return list;
+                        return dtos.Select(dto => VoiceItemResolveHelp.CreatVoiceItemResolve(dto)).ToList();
                     }
                     else
                     {
@@ -360,12 +354,7 @@ namespace VoiceChanger.Shell.Tools
                     if (!string.IsNullOrEmpty(str))
                     {
                         var dtos = DownLaodHelp.FileExcelParseData<List<VoiceItem>>(locationPath);
-                        var list = dtos.Select(dto =>
-                        {
-                            var voiceItem = VoiceItemResolveHelp.CreatVoiceItemResolve(dto);
-                            return voiceItem;
-                        }).ToList();
-                        return list;
+                        return dtos.Select(dto => VoiceItemResolveHelp.CreatVoiceItemResolve(dto)).ToList();
                     }
                     else
                     {
@@ -600,8 +589,7 @@ namespace VoiceChanger.Shell.Tools
                     {
                         // A null parse result is passed straight to the caller here, since nothing
                         // is called on it that could throw and reach the catch.
-                        var dtos = DownLaodHelp.FileExcelParseData<List<VoiceAddKeyItem>>(locationPath);
-                        return dtos;
+                        return DownLaodHelp.FileExcelParseData<List<VoiceAddKeyItem>>(locationPath);
                     }
                     else
                     {
@@ -634,12 +622,7 @@ namespace VoiceChanger.Shell.Tools
                         var dtos = DownLaodHelp.FileExcelParseData<List<VoiceItem>>(locationPath);
                         // A null parse result makes Select throw, and the catch below turns that
                         // into an empty list.
-                        var list = dtos.Select(dto =>
-                        {
-                            var voiceItem = VoiceItemResolveHelp.CreatVoiceItemResolve(dto);
-                            return voiceItem;
-                        }).ToList();
-                        return list;
+                        return dtos.Select(dto => VoiceItemResolveHelp.CreatVoiceItemResolve(dto)).ToList();
                     }
                     else
                     {

@@ -267,20 +267,17 @@ namespace VoiceChanger.Shell.Tools
         /// </summary>
         public static List<VoiceItem> GetSoundFaviourtyData()
         {
-            var lists = FavourtyHelp.GetFaviourtyData(FavourtyHelp.SoundLocalDownloadPath);
-            return lists;
+            return FavourtyHelp.GetFaviourtyData(FavourtyHelp.SoundLocalDownloadPath);
         }
 
          public static List<VoiceItem> GetSoundMineData()
         {
-            var lists = FavourtyHelp.GetMineData(FavourtyHelp.SoundMineUsedPath);
-            return lists;
+            return FavourtyHelp.GetMineData(FavourtyHelp.SoundMineUsedPath);
         }
 
         public static List<VoiceItem> GetVoiceListRecnyFaviourtyData()
         {
-            var lists = FavourtyHelp.GetFaviourtyData(FavourtyHelp.VoiceLocalDownloadPath);
-            return lists;
+            return FavourtyHelp.GetFaviourtyData(FavourtyHelp.VoiceLocalDownloadPath);
         }
 
         /// <summary>
