@@ -305,18 +305,18 @@ public static class ConfigDownHelp
     }
 
     /// <summary>
-    /// videoPath is the archive name: it is fetched from Onnx/&lt;name&gt;, looked for under the
+    /// archiveName names the archive: it is fetched from Onnx/&lt;name&gt;, looked for under the
     /// ONNX directory and unpacked there. Nothing happens when the extracted model file already
     /// exists, so a run whose extraction failed starts over on the next call.
     /// </summary>
-    public static async Task DownSystemOnnx(string videoPath)
+    public static async Task DownSystemOnnx(string archiveName)
     {
         var resultPath = PathUtils.CreatUserFilePath(ConsTrans.OnnxFileName, ConsTrans.VoiceOnnxDirctName);
 
         if (!File.Exists(resultPath))
         {
             AnalysisReportHelper.SendDownFileCustomEvent(ConsTrans.File_Download_event, "AiModel", ConsTrans.event_state_begin, ConsTrans.OnnxFileName);
-            await VoiceOssHelp.DownloadOnnxBaseFileWithProgressAsync($"Onnx/{videoPath}", (args) =>
+            await VoiceOssHelp.DownloadOnnxBaseFileWithProgressAsync($"Onnx/{archiveName}", (args) =>
             {
 
                 int progress = args.PercentDone;
@@ -325,7 +325,7 @@ public static class ConfigDownHelp
                 if (progress >= 100)
                 {
                     AnalysisReportHelper.SendDownFileCustomEvent(ConsTrans.File_Download_event, "AiModel", ConsTrans.event_state_succ, ConsTrans.OnnxFileName);
-                    var TempPath = PathUtils.CreatUserFilePath(videoPath, ConsTrans.VoiceOnnxDirctName);
+                    var TempPath = PathUtils.CreatUserFilePath(archiveName, ConsTrans.VoiceOnnxDirctName);
                     var extractPath = PathUtils.CreateFileDirectoryIfNeed(ConsTrans.VoiceOnnxDirctName);
 
                     // Extraction is started on the UI dispatcher, and its completion callback

@@ -10,10 +10,10 @@ namespace VoiceChanger.Shell.Tools
     {
         public static bool HasSameInputKeyWord(string inputKeyWord, VoiceItem voiceItem)
         {
-            var trunsList = FavourtyHelp.GetAddKeyData(FavourtyHelp.AddKeyPath, false);
-            if (null != trunsList && trunsList.Count > 0)
+            var addKeyList = FavourtyHelp.GetAddKeyData(FavourtyHelp.AddKeyPath, false);
+            if (null != addKeyList && addKeyList.Count > 0)
             {
-                foreach (var item in trunsList)
+                foreach (var item in addKeyList)
                 {
                     // The match is exact and case-sensitive. An entry with voiceItem's own Id
                     // doesn't count, so saving an unchanged keyword again returns false.

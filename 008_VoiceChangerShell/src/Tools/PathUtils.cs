@@ -740,16 +740,16 @@ namespace VoiceChanger.Shell.Tools
                     // The base name is rewritten by the helper. The result plus the original
                     // extension is the file name looked for, first in the mp3 download folder.
                     var fileName = AlphaNumericObfuscator.Obfuscate(realFileName);
-                    var directry = Path.Combine(VoiceOssHelp.mp3DownloadPath, fileName + extension);
-                    if (File.Exists(directry))
+                    var mp3FilePath = Path.Combine(VoiceOssHelp.mp3DownloadPath, fileName + extension);
+                    if (File.Exists(mp3FilePath))
                     {
-                        return directry;
+                        return mp3FilePath;
                     }
                     // The same rewritten name is then tried in the custom voice folder.
-                    var directry2 = Path.Combine(FavourtyHelp.LocalMineVideoPath, fileName + extension);
-                    if (File.Exists(directry2))
+                    var mineFilePath = Path.Combine(FavourtyHelp.LocalMineVideoPath, fileName + extension);
+                    if (File.Exists(mineFilePath))
                     {
-                        return directry2;
+                        return mineFilePath;
                     }
                 }
 

@@ -60,12 +60,12 @@ namespace VoiceChanger.Shell.Tools
                     {
                         if (addkeyList != null && addkeyList.Count() > 0)
                         {
-                            var pramKey = CompareAddKey(dto, addkeyList);
+                            var addKeyWord = CompareAddKey(dto, addkeyList);
                             // Only a non-empty match overwrites, so an item whose Id has been
                             // removed from the add-key file keeps its old label.
-                            if (!string.IsNullOrEmpty(pramKey))
+                            if (!string.IsNullOrEmpty(addKeyWord))
                             {
-                                dto.AddKeyWord = pramKey;
+                                dto.AddKeyWord = addKeyWord;
                             }
                         }
                         return dto;
@@ -104,9 +104,9 @@ namespace VoiceChanger.Shell.Tools
                             result.Cover = Path.Combine(VoiceOssHelp.LocalDownloadPath, dto.Cover);
                             if (addkeyList !=null && addkeyList.Count()>0)
                             {
-                                var pramKey = CompareAddKey(dto, addkeyList);
-                                if (!string.IsNullOrEmpty(pramKey)) {
-                                    result.AddKeyWord = pramKey;
+                                var addKeyWord = CompareAddKey(dto, addkeyList);
+                                if (!string.IsNullOrEmpty(addKeyWord)) {
+                                    result.AddKeyWord = addKeyWord;
                                 }
                              }
                             result.IsFavour = faviourtyDict.ContainsKey(result.Id);
@@ -179,7 +179,7 @@ namespace VoiceChanger.Shell.Tools
                 List<SortGroup> groups = new List<SortGroup>() { new SortGroup() { Id = "group_default", Name = LanguageHelper.GetValue("Sound_01"), IsSelected = false } };
                 // The query is deferred and only runs when AddRange enumerates it below, which
                 // still happens inside the try.
-                var instance = voiceItems.Where(item => item.Grouptitleid != "Original").
+                var itemGroups = voiceItems.Where(item => item.Grouptitleid != "Original").
                                       GroupBy(item => item.Grouptitleid).Select(group => new SortGroup
                                       {
                                           Id = group.Key,
@@ -188,7 +188,7 @@ namespace VoiceChanger.Shell.Tools
                                       IsSelected = false,
                                   });
 
-                groups.AddRange(instance);
+                groups.AddRange(itemGroups);
                 model.Classic = groups;
                 return model;
             }
@@ -241,10 +241,10 @@ namespace VoiceChanger.Shell.Tools
                             result.Cover = Path.Combine(VoiceOssHelp.LocalDownloadPath, dto.Cover);
                             if (addkeyList != null && addkeyList.Any())
                             {
-                                var pramKey = CompareAddKey(dto, addkeyList);
-                                if (!string.IsNullOrEmpty(pramKey))
+                                var addKeyWord = CompareAddKey(dto, addkeyList);
+                                if (!string.IsNullOrEmpty(addKeyWord))
                                 {
-                                    result.AddKeyWord = pramKey;
+                                    result.AddKeyWord = addKeyWord;
                                 }
                             }
                             result.IsFavour = faviourtyDict.ContainsKey(result.Id);
@@ -291,14 +291,14 @@ namespace VoiceChanger.Shell.Tools
             {
                 VoiceCategoryModel model = new VoiceCategoryModel();
                 var groups = new List<SortGroup>() { new SortGroup() { Id = "group_Sound_default", Name = LanguageHelper.GetValue("Sound_01"), IsSelected = false } };
-                var instance = voiceItems.GroupBy(item => item.Grouptitleid)
+                var itemGroups = voiceItems.GroupBy(item => item.Grouptitleid)
                     .Select(group => new SortGroup
                     {
                         Id = group.Key,
                         Name = group.FirstOrDefault()?.Grouptitle ?? string.Empty,
                         IsSelected = false,
                     });
-                groups.AddRange(instance);
+                groups.AddRange(itemGroups);
                 model.Sound = groups;
                 return model;
             }
