@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework (Torlavex.AppBase): the account manager and the pieces the 360 union-VIP
-// account (part 001) calls. Sign-in stand-in: nobody is logged in until an account provider hands a user
+// account (Torlavex.AppBase.Qh360Account) calls. Sign-in stand-in: nobody is logged in until an account provider hands a user
 // to LoginAsync(User); registered accounts are kept by name.
 using System;
 using System.Collections.Generic;

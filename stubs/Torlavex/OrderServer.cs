@@ -1,5 +1,5 @@
 // Stand-in for the maker's framework (Torlavex.Server, Torlavex.AppBase.Common): the order server the 360 QR-code
-// payment (part 009) reports to. Billing stand-in: it accepts the order records it is sent and answers every order unpaid.
+// payment (Torlavex.AppBase) reports to. Billing stand-in: it accepts the order records it is sent and answers every order unpaid.
 using System;
 using System.Threading.Tasks;
 using Torlavex.AppBase;
