@@ -241,7 +241,7 @@ namespace VoiceChanger.Shell.ViewModels
                     // is selected from the completion callback.
                     if (!string.IsNullOrEmpty(TempPath) && string.IsNullOrEmpty(ExistFileName))
                     {
-                        bool IsCancel = true;
+                        bool isContinue = true;
                         string extractPath = PathUtils.CreateFileDirectoryIfNeed(ConsTrans.VoiceOnnxDirctName);
                         var archiveFile = new ArchiveFile
                         {
@@ -255,7 +255,7 @@ namespace VoiceChanger.Shell.ViewModels
 
                         }, () =>
                         {
-                            return IsCancel;
+                            return isContinue;
                         }, (issuccecc) =>
                         {
                             if (issuccecc)
@@ -302,7 +302,7 @@ namespace VoiceChanger.Shell.ViewModels
                 }
 
             }
-            else if ((int)voiceItem.VoiceType == (int)VoiceType.AudioEffect)
+            else if (voiceItem.VoiceType == VoiceType.AudioEffect)
             {
                 // For audio effects, the file that must exist is the one named by VideoPath.
                 string effVideoPath = PathUtils.IsNeedToDown(voiceItem.VideoPath);
@@ -338,7 +338,7 @@ namespace VoiceChanger.Shell.ViewModels
                
                 if (!string.IsNullOrEmpty(TempPath) && string.IsNullOrEmpty(ExistFileName))
                 {
-                    bool IsCancel = true;
+                    bool isContinue = true;
                     string extractPath = PathUtils.CreateFileDirectoryIfNeed(ConsTrans.VoiceOnnxDirctName);
                     var archiveFile = new ArchiveFile
                     {
@@ -352,7 +352,7 @@ namespace VoiceChanger.Shell.ViewModels
 
                     }, () =>
                     {
-                        return IsCancel;
+                        return isContinue;
                     }, (issuccecc) =>
                     {
                         if (issuccecc)
@@ -406,7 +406,7 @@ namespace VoiceChanger.Shell.ViewModels
                 {
                     if (!string.IsNullOrEmpty(TempPath) && string.IsNullOrEmpty(ExistFileName))
                     {
-                        bool IsCancel = true;
+                        bool isContinue = true;
                         string extractPath = PathUtils.CreateFileDirectoryIfNeed(ConsTrans.VoiceOnnxDirctName);
                         var archiveFile = new ArchiveFile
                         {
@@ -420,7 +420,7 @@ namespace VoiceChanger.Shell.ViewModels
 
                         }, () =>
                         {
-                            return IsCancel;
+                            return isContinue;
                         }, (issuccecc) =>
                         {
                             if (issuccecc)
@@ -451,7 +451,7 @@ namespace VoiceChanger.Shell.ViewModels
                     }
                 }
             }
-            else if ((int)voiceItem.VoiceType == (int)VoiceType.AudioEffect)
+            else if (voiceItem.VoiceType == VoiceType.AudioEffect)
             {
                 string effVideoPath = PathUtils.IsNeedToDown(voiceItem.VideoPath);
                 if (string.IsNullOrEmpty(effVideoPath))
@@ -551,7 +551,7 @@ namespace VoiceChanger.Shell.ViewModels
                                 {
                                     selectedItem.ShowProgress = ShowPro;
                                     counts = counts + 1;
-                                    var count = 30 + (double)counts * 0.001;
+                                    var count = 30 + counts * 0.001;
                                     if (count < 50)
                                     {
                                         selectedItem.ShowProgress = count;
@@ -665,7 +665,7 @@ namespace VoiceChanger.Shell.ViewModels
                                         {
                                             selectedItem.ShowProgress = ShowPro;
                                             counts = counts + 1;
-                                            var count = 30 + (double)counts * 0.001;
+                                            var count = 30 + counts * 0.001;
                                             if(count < 50)
                                             {
                                                 selectedItem.ShowProgress = count;
@@ -1521,7 +1521,7 @@ namespace VoiceChanger.Shell.ViewModels
                                         {
                                             items.ShowProgress = ShowPro;
                                             counts = counts + 1;
-                                            var count = 30 + (double)counts * 0.001;
+                                            var count = 30 + counts * 0.001;
                                             if (count < 50)
                                             {
                                                 items.ShowProgress = count;

@@ -628,8 +628,8 @@ namespace VoiceChanger.Shell.ViewModels
         /// </summary>
         private void ClearVolume()
         {
-            var t1 = ClearBarValuesAsync(InputBarValues, () => VoiceChanger.Shell.Help.FloatVoiceHelp.Current.VoiceVolumeInput = 0);
-            var t2 = ClearBarValuesAsync(OutputBarValues);
+            _ = ClearBarValuesAsync(InputBarValues, () => VoiceChanger.Shell.Help.FloatVoiceHelp.Current.VoiceVolumeInput = 0);
+            _ = ClearBarValuesAsync(OutputBarValues);
         }
 
         /// <summary>
