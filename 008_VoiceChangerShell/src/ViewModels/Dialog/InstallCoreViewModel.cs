@@ -62,18 +62,18 @@ namespace VoiceChanger.Shell.ViewModels.Dialog
         }
 
         /// <summary>
-        /// Repeated values are dropped, except a 100 with arg2 true: after a 100 with arg2 false, it
-        /// still sets the ready flag.
+        /// Repeated values are dropped, except a 100 with succeeded true: after a 100 with succeeded
+        /// false, it still sets the ready flag.
         /// </summary>
-        private void ConfigDownHelp_BaseOnnxProgressAction(int arg1, bool arg2)
+        private void ConfigDownHelp_BaseOnnxProgressAction(int progress, bool succeeded)
         {
-            if (ProgressValue == arg1 && !(arg1 == 100 && arg2))
+            if (ProgressValue == progress && !(progress == 100 && succeeded))
                 return;
-            ProgressValue = arg1;
+            ProgressValue = progress;
 
-            // Ready only when progress reaches 100 and arg2 is true; & on two bools is a logical
-            // AND.
-            if(ProgressValue == 100 &arg2)
+            // Ready only when progress reaches 100 and succeeded is true; & on two bools is a
+            // logical AND.
+            if(ProgressValue == 100 &succeeded)
             {
                 _vecDownloadReady = true;
             }
