@@ -63,15 +63,15 @@ namespace VoiceChanger.Shell.ViewModels
 
 		public void OnNavigatedTo(NavigationContext navigationContext)
 		{
-			if (navigationContext.Parameters.TryGetValue<string>("DataKey", out string ss))
+			if (navigationContext.Parameters.TryGetValue<string>("DataKey", out string dataKey))
 			{
-				this.CurrentDataKey = ss;
+				this.CurrentDataKey = dataKey;
 				this.SeleNum = 0;
-				if (GuideTypeConverter.TryConvertFromString(ss, out GuideTypeEnum valueT))
+				if (GuideTypeConverter.TryConvertFromString(dataKey, out GuideTypeEnum guideType))
 				{
 					// Guides without a step list below show no steps rather than the last guide's.
 					this.Steps = new ObservableCollection<StepModel>();
-					switch (valueT)
+					switch (guideType)
 					{
 						case GuideTypeEnum.Select:
 							break;
@@ -180,48 +180,46 @@ namespace VoiceChanger.Shell.ViewModels
         [RelayCommand]
         private void rightBrower(StepModel stepModel)
         {
-			// If the ID is not found, v stays 0 and the move is made as if from the first step.
+			// If the ID is not found, index stays 0 and the move is made as if from the first step.
 			// Example: with four steps and the given step at index 2, 4 > 3 holds and index 3 is
 			// selected; at index 3, 4 > 4 fails and nothing changes.
-			int v = 0;
+			int index = 0;
             for (int i = 0; i < Steps.Count; i++)
             {
                 var step = Steps[i];
                 if (step.ID == stepModel.ID)
                 {
-					v = i;
+					index = i;
 					break;
                 }
             }
 
-            if (Steps.Count() > v+1)
+            if (Steps.Count() > index+1)
             {
-				var sm = Steps[v + 1];
-				SelectStep(sm);
-				SeleNum = (v + 1);
+				SelectStep(Steps[index + 1]);
+				SeleNum = (index + 1);
 			}
         }
         [RelayCommand]
         private void leftBrower(StepModel stepModel)
         {
-            int v = 0;
+            int index = 0;
             for (int i = 0; i < Steps.Count; i++)
             {
                 var step = Steps[i];
                 if (step.ID == stepModel.ID)
                 {
-                    v = i;
+                    index = i;
                     break;
                 }
             }
 
             // Index 0 has no previous step, so the first step, or a step whose ID is not found,
             // stays where it is; from index 2 this selects index 1.
-            if (0 != v)
+            if (0 != index)
             {
-                var sm = Steps[v - 1];
-                SelectStep(sm);
-                SeleNum = ( v - 1);
+                SelectStep(Steps[index - 1]);
+                SeleNum = ( index - 1);
             }
         }
 	}
