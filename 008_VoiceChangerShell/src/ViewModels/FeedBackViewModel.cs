@@ -92,11 +92,11 @@ namespace VoiceChanger.Shell.ViewModels
             body.systemType = "win";
             body.reasons = Suggest + imageLink;
             body.phoneNo = Contact;
-            LantanexRequestBaseModel cb = new LantanexRequestBaseModel();
-            FeedBackModel lantanexRequest = cb.InitRequestModel(body);
-            RestRequest rr = new RestRequest("/win/api/complaints/saveComplaints", Method.POST, RestSharp.DataFormat.Json);
-            rr.AddJsonBody(lantanexRequest);
-            var response = await restClient.ExecutePostAsync<LantanexWrapPrivilegeJsonModel>(rr);
+            LantanexRequestBaseModel requestBase = new LantanexRequestBaseModel();
+            FeedBackModel lantanexRequest = requestBase.InitRequestModel(body);
+            RestRequest request = new RestRequest("/win/api/complaints/saveComplaints", Method.POST, RestSharp.DataFormat.Json);
+            request.AddJsonBody(lantanexRequest);
+            var response = await restClient.ExecutePostAsync<LantanexWrapPrivilegeJsonModel>(request);
             if (UserAccountHelper.IsResultOK<LantanexWrapPrivilegeJsonModel>(response))
             {
                 var ret = response.Data;

@@ -33,7 +33,7 @@ namespace VoiceChanger.Shell.ViewModels
         /// Invoked by UpMusic only after a successful save, receiving the saved item.
         /// </summary>
         public Action<VoiceItem> OnWindowClosed { get; set; }
-        public Window thWindow { get; set; }
+        public Window ThisWindow { get; set; }
         public bool IsSuccess { get; set; }
 
         public UpMusicViewModel()
