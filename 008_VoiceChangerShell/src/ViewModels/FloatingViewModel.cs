@@ -125,8 +125,8 @@ namespace VoiceChanger.Shell.ViewModels
             volume = 0;
             // With no saved device ID there is no lookup, and the volume stays 0.
             if (settingsDevice?.MMDeviceID == null) return null;
-            MMDeviceCollection outputDevices = enumerator.EnumerateAudioEndPoints(dataFlow, DeviceState.Active);
-            var device = outputDevices.FirstOrDefault(x => x.ID == settingsDevice.MMDeviceID);
+            MMDeviceCollection devices = enumerator.EnumerateAudioEndPoints(dataFlow, DeviceState.Active);
+            var device = devices.FirstOrDefault(x => x.ID == settingsDevice.MMDeviceID);
             // Turns the 0.0 to 1.0 scalar into a percentage; for example 0.456 gives 45.6, which
             // Convert rounds to 46.
             if (device != null) volume = Convert.ToInt16(device.AudioEndpointVolume.MasterVolumeLevelScalar * 100);
@@ -318,18 +318,18 @@ namespace VoiceChanger.Shell.ViewModels
         /// <summary>
         /// 修改设备的值
         /// </summary>
-        public async Task changeVoiceValuAsync(int voices)
+        public async Task changeVoiceValuAsync(int volume)
         {
             try
             {
                 // Local and shared volumes are updated before the device is touched, so the UI
                 // follows the slider even when no device exists.
-                MicVolume = voices;
-                FloatVoiceHelp.Current.ChangeMircVoice = voices;
+                MicVolume = volume;
+                FloatVoiceHelp.Current.ChangeMircVoice = volume;
                 if (_micDeivce != null)
                 {
                     // Converts the percentage to a scalar; for example 75 becomes 0.75.
-                    _micDeivce.AudioEndpointVolume.MasterVolumeLevelScalar = voices / 100f;
+                    _micDeivce.AudioEndpointVolume.MasterVolumeLevelScalar = volume / 100f;
                 }
                 else
                 {

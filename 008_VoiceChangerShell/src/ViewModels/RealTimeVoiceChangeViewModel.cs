@@ -295,12 +295,10 @@ namespace VoiceChanger.Shell.ViewModels
                 // after this method finishes.
                 SeleSortGroup = SelectCategoryMenus.FirstOrDefault();
                 // UI 更新收藏列表
-                var faviourtyList = await Task.Run(() =>
+                FaviourtyList = await Task.Run(() =>
                 {
-                    var realList = RealsTimesHelp.GetVoiceListRecnyFaviourtyData();
-                    return realList;
+                    return RealsTimesHelp.GetVoiceListRecnyFaviourtyData();
                 });
-                FaviourtyList = faviourtyList;
                 LastRecentlyItem = await Task.Run(() =>
                 {
                     var recently = GetRecentlyData(VoiceRecentlyUsedPath);
@@ -377,12 +375,10 @@ namespace VoiceChanger.Shell.ViewModels
             var totalList = TotalContentList;
             // Favourites are read again from disk on every page load rather than taken from
             // FaviourtyList, so toggles made elsewhere show up.
-            var RecnyList = await Task.Run(() =>
+            FaviourtyList = await Task.Run(() =>
             {
-                var realList = RealsTimesHelp.GetVoiceListRecnyFaviourtyData();
-                return realList;
+                return RealsTimesHelp.GetVoiceListRecnyFaviourtyData();
             });
-            FaviourtyList = RecnyList;
             // The favourites tab ignores the sort group and applies only the search text.
             totalList = await NewFilterText(FaviourtyList, InputText);
             var changeItem = ChanageSeleItemObject(totalList, CurrentSeleItem);
@@ -1096,14 +1092,14 @@ namespace VoiceChanger.Shell.ViewModels
                     {
                         var enumerator = MMDeviceManager.Instance.DeviceEnumerator;
                         var settingsDevice = AppSettings.Instance.DeviceSettings.InputDevice;
-                        var _micDeivce = GetDevice(enumerator, DataFlow.Capture, settingsDevice, out var micVolume);
+                        var micDevice = GetDevice(enumerator, DataFlow.Capture, settingsDevice, out var micVolume);
 
-                        if (_micDeivce != null)
+                        if (micDevice != null)
                         {
                             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
                                 FloatVoiceHelp.Current.MicVolume = micVolume;
-                                FloatVoiceHelp.Current.MicDeivce = _micDeivce;
+                                FloatVoiceHelp.Current.MicDeivce = micDevice;
                             }));
                         }
                     });
