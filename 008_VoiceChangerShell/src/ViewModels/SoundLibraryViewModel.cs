@@ -132,8 +132,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
 
             if (models != null && models.Count() > 0)
             {
-                VoiceItem model = models.First();
-                return model;
+                return models.First();
             }
             else
                 return null;
@@ -242,8 +241,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
 
                 if (models != null && models.Count() > 0)
                 {
-                    VoiceItem model = models.First();
-                    return model;
+                    return models.First();
                 }
                 else
                     return null;
@@ -287,8 +285,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
                 {
                     List<VoiceItem> faviourtyList = await Task.Run(() =>
                     {
-                        var model = RealsTimesHelp.GetSoundFaviourtyData();
-                        return model;
+                        return RealsTimesHelp.GetSoundFaviourtyData();
                     });
                     var changeItem = ChanageSeleItemObject(faviourtyList, CurrentSeleItem);
                     FaviourtyList = changeItem;
@@ -301,8 +298,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
                 {
                     List<VoiceItem> mineList = await Task.Run(() =>
                     {
-                        var model = RealsTimesHelp.GetSoundMineData();
-                        return model;
+                        return RealsTimesHelp.GetSoundMineData();
                     });
 
                     var changeItem = ChanageSeleItemObject(mineList, CurrentSeleItem);
@@ -464,21 +460,21 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
     /// </summary>
     public ObservableCollection<VoiceItem> GetCurrentItemData()
     {
-        ObservableCollection<VoiceItem> OnCluntData = new ObservableCollection<VoiceItem>();
+        ObservableCollection<VoiceItem> currentItemData = new ObservableCollection<VoiceItem>();
         if (SelectedCategory == SoundItemCategory.Recommend)
         {
-            OnCluntData = new ObservableCollection<VoiceItem>(TotalContentList.ToList());
+            currentItemData = new ObservableCollection<VoiceItem>(TotalContentList.ToList());
         }
         else if (SelectedCategory == SoundItemCategory.Favorite)
         {
-            OnCluntData = new ObservableCollection<VoiceItem>(FaviourtyList.ToList());
+            currentItemData = new ObservableCollection<VoiceItem>(FaviourtyList.ToList());
         }
         else
         {
-            OnCluntData = new ObservableCollection<VoiceItem>(MineList.ToList());
+            currentItemData = new ObservableCollection<VoiceItem>(MineList.ToList());
         }
 
-        return OnCluntData;
+        return currentItemData;
 
     }
     /// <summary>
@@ -524,7 +520,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
             {
                 // The remote key is the SoundEffect folder plus the item's FileName, e.g. a
                 // FileName of rain.mp3 gives SoundEffect/rain.mp3.
-                string Path = "SoundEffect/" + selectedItem.FileName;
+                string ossKey = "SoundEffect/" + selectedItem.FileName;
                 var progressHandler = new VoiceOssHelp.DownloadProgressHandler((key, downloaded, total, isFail) =>
                 {
                     // A non-positive total would divide by zero, so it is reported as a failed
@@ -552,7 +548,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
                         }
                     });
                 });
-                VoiceOssHelp.DownloadFileWithProgressAsync(Path, progressHandler);
+                VoiceOssHelp.DownloadFileWithProgressAsync(ossKey, progressHandler);
             });
         }
         catch (Exception ex)
@@ -643,7 +639,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
             {
                 Task.Run(async () =>
                 {
-                    string Path = "SoundEffect/" + selectedItem.FileName;
+                    string ossKey = "SoundEffect/" + selectedItem.FileName;
                     var progressHandler = new VoiceOssHelp.DownloadProgressHandler((key, downloaded, total, isFail) =>
                     {
 
@@ -706,7 +702,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
                     });
                     // Not awaited; the completion steps run from the progress callback when it
                     // reports 100 percent.
-                    VoiceOssHelp.DownloadFileWithProgressAsync(Path, progressHandler);
+                    VoiceOssHelp.DownloadFileWithProgressAsync(ossKey, progressHandler);
                 });
             }
             catch (Exception ex)
@@ -762,8 +758,7 @@ public partial class SoundLibraryViewModel : VoiceBaseViewModel
         {
             Application.Current.Dispatcher.BeginInvoke(() =>
             {
-                int progress = soundEffectPlayItem.Progress;
-                currentItem.PlayingProgress = progress;
+                currentItem.PlayingProgress = soundEffectPlayItem.Progress;
             });
         }
     }
