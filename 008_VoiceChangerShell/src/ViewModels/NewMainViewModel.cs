@@ -158,16 +158,16 @@ namespace VoiceChanger.Shell.ViewModels
             AppManager.Current.Account.UserChanged += Account_UserChanged; //账号VIP状态发生变化
             AppManager.Current.Account.LoginStateChanged -= Account_LoginStateChanged;
             AppManager.Current.Account.LoginStateChanged += Account_LoginStateChanged; //账号登陆状态发生变化
-            AppManager.Current.Payment.GoodsWindowClosed -= Payment_GoodsWindowClosed1;
-            AppManager.Current.Payment.GoodsWindowClosed += Payment_GoodsWindowClosed1;
+            AppManager.Current.Payment.GoodsWindowClosed -= Payment_GoodsWindowClosed;
+            AppManager.Current.Payment.GoodsWindowClosed += Payment_GoodsWindowClosed;
             // Tips stay hidden for the whole block of startup checks and are turned back on once
             // the install dialog has been handled.
             MsgHelper.HideTips = true;
             // An empty registry value means no launch has been recorded yet. The current time is
             // stored and the run is flagged as a first install, which later stops ShowHomeVipTrip
             // from offering membership.
-            var fname = RegistryHelper.GetValue<string>(UserAccountHelper.FirstLaunchTime, null, "");
-            if (string.IsNullOrEmpty(fname))
+            var firstLaunchTime = RegistryHelper.GetValue<string>(UserAccountHelper.FirstLaunchTime, null, "");
+            if (string.IsNullOrEmpty(firstLaunchTime))
             {
                 RegistryHelper.SetValue(UserAccountHelper.FirstLaunchTime, DateTime.Now.ToString());
 
@@ -277,13 +277,13 @@ namespace VoiceChanger.Shell.ViewModels
                 // is set whatever the answer, so the prompt appears only once.
                 if (!hasReminderSetup && _steamService.CheckCudaInstalled())
                 {
-                    var sp = new DialogParameters
+                    var tipsParameters = new DialogParameters
                     {
                         { "Key_Title", "Key_TitleTips" },
                         { "Key_Message", "Key_HasGpuAndDlcTips" },
                         { "Key_Confirm","Key_HasGpuAndDlcConfirmTips" }
                     };
-                    _dialogService.ShowDialog(nameof(MessageTipsView), sp, x =>
+                    _dialogService.ShowDialog(nameof(MessageTipsView), tipsParameters, x =>
                     {
                         if (x.Result != ButtonResult.OK)
                         {
@@ -303,13 +303,13 @@ namespace VoiceChanger.Shell.ViewModels
                 // well.
                 if (!hasReminderNoDlc && !_steamService.CheckCudaInstalled())
                 {
-                    var sp = new DialogParameters
+                    var tipsParameters = new DialogParameters
                     {
                         { "Key_Title", "Key_TitleTips" },
                         { "Key_Message", "Key_HasGpuNoDlcTips" },
                         { "Key_Confirm","Key_HasGpuNoDlcConfirmTips" }
                     };
-                    _dialogService.ShowDialog(nameof(MessageTipsView), sp, x =>
+                    _dialogService.ShowDialog(nameof(MessageTipsView), tipsParameters, x =>
                     {
                         if (x.Result != ButtonResult.OK)
                         {
@@ -466,8 +466,8 @@ namespace VoiceChanger.Shell.ViewModels
             AppManager.Current.Account.UserChanged += Account_UserChanged; //账号VIP状态发生变化
             AppManager.Current.Account.LoginStateChanged -= Account_LoginStateChanged;
             AppManager.Current.Account.LoginStateChanged += Account_LoginStateChanged; //账号登陆状态发生变化
-            AppManager.Current.Payment.GoodsWindowClosed -= Payment_GoodsWindowClosed1;
-            AppManager.Current.Payment.GoodsWindowClosed += Payment_GoodsWindowClosed1;
+            AppManager.Current.Payment.GoodsWindowClosed -= Payment_GoodsWindowClosed;
+            AppManager.Current.Payment.GoodsWindowClosed += Payment_GoodsWindowClosed;
 
             // The region must already be registered by the window; AppInitialize depends on
             // running after the UI is created.
@@ -773,7 +773,7 @@ namespace VoiceChanger.Shell.ViewModels
                 }));
             }
         }
-        private void Payment_GoodsWindowClosed1(object sender, GoodsWindowClosedEventArgs e)
+        private void Payment_GoodsWindowClosed(object sender, GoodsWindowClosedEventArgs e)
         {
         }
 
