@@ -523,17 +523,17 @@ namespace VoiceChanger.Shell.ViewModels
                         var CurrentPro = progress.Progress;
                         // Repeats of the same whole percent are skipped, so the display logic
                         // below runs at most once per percent step.
-                        if (selectedItem.DownloadProgress == (int)CurrentPro)
+                        if (selectedItem.DownloadProgress == CurrentPro)
                             return;
                         // A progress of zero or less puts the status back to Normal. This also
                         // reopens the guard at the top, so the item can be queued again.
-                        if ((int)CurrentPro <= 0)
+                        if (CurrentPro <= 0)
                         {
                             selectedItem.DownStatue = DownStatue.Normal;
                         }
                         else
                         {
-                            selectedItem.DownloadProgress = (int)CurrentPro;
+                            selectedItem.DownloadProgress = CurrentPro;
                             // Display curve: ShowProgress runs three times faster for the first
                             // 10%. For example, 5% shows 15 and 10% shows 30. From 11% to 29% it
                             // creeps up from 30 by 0.001 per update, and from 30% on it follows
@@ -541,7 +541,7 @@ namespace VoiceChanger.Shell.ViewModels
                             // always holds the real percent.
                             var ShowPro = CurrentPro * 3;
 
-                            if ((int)CurrentPro < 30)
+                            if (CurrentPro < 30)
                             {
                                 if (ShowPro <= 30)
                                 {
@@ -560,9 +560,9 @@ namespace VoiceChanger.Shell.ViewModels
                             }
                             else
                             {
-                                if ((int)CurrentPro >= selectedItem.ShowProgress)
+                                if (CurrentPro >= selectedItem.ShowProgress)
                                 {
-                                    selectedItem.ShowProgress = (int)CurrentPro;
+                                    selectedItem.ShowProgress = CurrentPro;
                                 }                                
                             }
                             
@@ -1256,9 +1256,7 @@ namespace VoiceChanger.Shell.ViewModels
                     uniqueModifiers.Add(keyValue);
                 }
 
-                var fullKeyCombination = string.Join("+", uniqueModifiers);
-
-                return fullKeyCombination;
+                return string.Join("+", uniqueModifiers);
             }
             else
             {
@@ -1609,7 +1607,7 @@ namespace VoiceChanger.Shell.ViewModels
                 // Trailing slashes on the base URL are trimmed so the query follows the path
                 // directly.
                 string requestUrl = $"{url.Trim().TrimEnd('/')}?{queryString}";
-                HttpWebRequest request = (HttpWebRequest)WebRequest.CreateHttp(requestUrl);
+                HttpWebRequest request = WebRequest.CreateHttp(requestUrl);
                 request.Method = "GET";
                 using HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync();
                 // Error statuses make GetResponseAsync throw a WebException, which is logged and
@@ -1639,7 +1637,7 @@ namespace VoiceChanger.Shell.ViewModels
         {
             try
             {
-                var request= (HttpWebRequest)WebRequest.CreateHttp(url);
+                var request= WebRequest.CreateHttp(url);
                 request.Method = "GET";
                 using var ressponse =(HttpWebResponse)await request.GetResponseAsync();
                 if (ressponse.StatusCode.HasFlag(HttpStatusCode.OK))
